@@ -251,7 +251,7 @@ namespace Steps2 {
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void PositionAdvanced(System.EventHandler handler) {
+        public void AddPositionAdvanced(System.EventHandler handler) {
             // These add and remove methods use a lock-free compare-and-swap loop: retry until no
             // other thread has replaced the delegate in between.
             System.EventHandler current = this.positionAdvanced;
@@ -264,7 +264,7 @@ namespace Steps2 {
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void PositionAdvanced2(System.EventHandler handler) {
+        public void RemovePositionAdvanced(System.EventHandler handler) {
             System.EventHandler current = this.positionAdvanced;
             System.EventHandler previous;
             do {
@@ -275,7 +275,7 @@ namespace Steps2 {
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SampleRecorded(System.EventHandler handler) {
+        public void AddSampleRecorded(System.EventHandler handler) {
             System.EventHandler current = this.sampleRecorded;
             System.EventHandler previous;
             do {
@@ -286,7 +286,7 @@ namespace Steps2 {
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SampleRecorded2(System.EventHandler handler) {
+        public void RemoveSampleRecorded(System.EventHandler handler) {
             System.EventHandler current = this.sampleRecorded;
             System.EventHandler previous;
             do {

@@ -535,8 +535,8 @@ namespace App.Inventory {
                     }
                     bool usePeriodicSnapshots = this.element.GetUsePeriodicSnapshotsExpr().ResolveBooleanValue(this, this.ParentRunSpace);
                     this.SetStatisticCollector(this.GetRunContext().GetSamplerCache().GetOrCreate(anchorTime, bins, usePeriodicSnapshots));
-                    this.GetStatisticCollector().PositionAdvanced(new System.EventHandler(this.OnPositionAdvanced));
-                    this.GetStatisticCollector().SampleRecorded(new System.EventHandler(this.OnSampleRecorded));
+                    this.GetStatisticCollector().AddPositionAdvanced(new System.EventHandler(this.OnPositionAdvanced));
+                    this.GetStatisticCollector().AddSampleRecorded(new System.EventHandler(this.OnSampleRecorded));
                     // If the site objects are not ready yet, the first mark is deferred to
                     // OnSiteInitialized, because the source has no valid starting value before
                     // then.
@@ -628,8 +628,8 @@ namespace App.Inventory {
                 }
                 this.resultsSource = null;
                 this.snapshots.Clear();
-                this.GetStatisticCollector().PositionAdvanced2(new System.EventHandler(this.OnPositionAdvanced));
-                this.GetStatisticCollector().SampleRecorded2(new System.EventHandler(this.OnSampleRecorded));
+                this.GetStatisticCollector().RemovePositionAdvanced(new System.EventHandler(this.OnPositionAdvanced));
+                this.GetStatisticCollector().RemoveSampleRecorded(new System.EventHandler(this.OnSampleRecorded));
                 this.SetStatisticCollector(null);
             }
             base.Clear(mode);
