@@ -158,7 +158,7 @@ namespace Experimentation
 				{
 					throw new System.ArgumentException(global::Xml.NameValidator.EmptyNameMessage, "name");
 				}
-				foreach (App.Experiments.ExperimentResponse response in this.GetResponses2())
+				foreach (App.Experiments.ExperimentResponse response in this.GetExperimentResponses())
 				{
 					if (global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, response.Name))
 					{
@@ -172,19 +172,19 @@ namespace Experimentation
 		{
 			get
 			{
-				return this.GetResponses2().Count;
+				return this.GetExperimentResponses().Count;
 			}
 		}
 		GalteZa.IExperimentResponse GalteZa.IDorvetecCollection<GalteZa.IExperimentResponse>.this[int index]
 		{
 			get
 			{
-				return this.GetResponses2()[index];
+				return this.GetExperimentResponses()[index];
 			}
 		}
 		System.Collections.Generic.IEnumerator<GalteZa.IExperimentResponse> System.Collections.Generic.IEnumerable<GalteZa.IExperimentResponse>.GetEnumerator()
 		{
-			return new global::Expressions2.CastingEnumerator<App.Experiments.ExperimentResponse, GalteZa.IExperimentResponse>(this.GetResponses2());
+			return new global::Expressions2.CastingEnumerator<App.Experiments.ExperimentResponse, GalteZa.IExperimentResponse>(this.GetExperimentResponses());
 		}
 		public GalteZa.IExperimentResponse Create(string name)
 		{
@@ -230,11 +230,11 @@ namespace Experimentation
 		}
 		void GalteZa.IMutableDorvetecCollection<GalteZa.IExperimentResponse>.RemoveAt(int index)
 		{
-			if (index < 0 || index >= this.GetResponses2().Count)
+			if (index < 0 || index >= this.GetExperimentResponses().Count)
 			{
 				throw new System.ArgumentOutOfRangeException("index");
 			}
-			this.RemoveResponse(this.GetResponses2()[index]);
+			this.RemoveResponse(this.GetExperimentResponses()[index]);
 		}
 		void GalteZa.IMutableDorvetecCollection<GalteZa.IExperimentResponse>.RemoveRange(int index, int count)
 		{
@@ -248,7 +248,7 @@ namespace Experimentation
 			}
 			// The whole range is checked before anything is removed, so a bad range removes
 			// nothing.
-			if (index + count > this.GetResponses2().Count)
+			if (index + count > this.GetExperimentResponses().Count)
 			{
 				throw new System.ArgumentException("index and count do not denote a valid range within the collection");
 			}
@@ -257,16 +257,16 @@ namespace Experimentation
 			// 3 and 4.
 			for (int i = 0; i < count; i++)
 			{
-				this.GetResponses2().RemoveAt(index);
+				this.GetExperimentResponses().RemoveAt(index);
 			}
 		}
 		void GalteZa.IMutableDorvetecCollection<GalteZa.IExperimentResponse>.Clear()
 		{
 			// This always removes the first item until the list is empty, so shifting indices
 			// cannot cause items to be skipped.
-			while (this.GetResponses2().Count > 0)
+			while (this.GetExperimentResponses().Count > 0)
 			{
-				this.RemoveResponse(this.GetResponses2()[0]);
+				this.RemoveResponse(this.GetExperimentResponses()[0]);
 			}
 		}
 		GalteZa.IExperimentConstraint GalteZa.INamedDorvetecCollection<GalteZa.IExperimentConstraint>.this[string name]

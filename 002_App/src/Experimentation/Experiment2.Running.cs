@@ -59,7 +59,7 @@ namespace Experimentation
             }
             index += GetInputControls().Count();
             index += GetOutputItems().Count();
-            index += GetResponses2().Count;
+            index += GetExperimentResponses().Count;
             return index;
         }
 
@@ -494,7 +494,7 @@ namespace Experimentation
             }
 
             var responseParameters = new ResponseParametersContext(addIn);
-            foreach (var response in GetResponses2())
+            foreach (var response in GetExperimentResponses())
             {
                 responseParameters.SyncResponseParameters(response);
             }
@@ -1086,7 +1086,7 @@ namespace Experimentation
         public bool CanRankResponses()
         {
             int objectiveCount = 0;
-            foreach (var response in GetResponses2())
+            foreach (var response in GetExperimentResponses())
             {
                 if (response.Objective != ResponseObjective.None)
                 {
@@ -1121,7 +1121,7 @@ namespace Experimentation
         /// </summary>
         public void RankResponses()
         {
-            foreach (var response in GetResponses2())
+            foreach (var response in GetExperimentResponses())
             {
                 if (response.Objective != ResponseObjective.None)
                 {

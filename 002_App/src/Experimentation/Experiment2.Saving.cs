@@ -148,10 +148,10 @@ namespace Experimentation
 			}
 			#endregion
 			#region Responses
-			if( GetResponses2() != null && GetResponses2().Count > 0 )
+			if( GetExperimentResponses() != null && GetExperimentResponses().Count > 0 )
 			{
 				context.Writer.WriteStartElement( "Responses" );
-				foreach( ExperimentResponse response in GetResponses2() )
+				foreach( ExperimentResponse response in GetExperimentResponses() )
 					response.WriteXml( context.Writer, context.DocumentWriter );
 				context.Writer.WriteEndElement();
 			}
@@ -546,9 +546,9 @@ namespace Experimentation
 		#region Event Handling
 		internal void ForEachChild( Action<IParentChangeListener> action )
 		{
-			if( GetResponses2() != null )
+			if( GetExperimentResponses() != null )
 			{
-				foreach( ExperimentResponse item in GetResponses2() )
+				foreach( ExperimentResponse item in GetExperimentResponses() )
 					action( item );
 			}
 			if( GetConstraints() != null )
@@ -935,10 +935,6 @@ namespace Experimentation
 		private void SetConcurrentReplicationLimit( int value )
 		{
 			SetReplicationCount( value );
-		}
-		private ReplicationRunType GetReplicationRunType2()
-		{
-			return GetReplicationRunType();
 		}
 		#endregion
 	}

@@ -523,7 +523,7 @@ namespace Experimentation
                     return;
                 case ListChangedType.ItemAdded:
                     {
-                        ExperimentResponse response = GetResponses2()[e.NewIndex];
+                        ExperimentResponse response = GetExperimentResponses()[e.NewIndex];
                         if (response != null)
                         {
                             experimentSettings.ObjectErrors().ValidateObject(response, true, true);
@@ -546,7 +546,7 @@ namespace Experimentation
                     return;
                 case ListChangedType.ItemChanged:
                     {
-                        ExperimentResponse response = GetResponses2()[e.NewIndex];
+                        ExperimentResponse response = GetExperimentResponses()[e.NewIndex];
                         RaiseListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorChanged, this.ComputeDisplayIndex(e.NewIndex), new ResponsePropertyDescriptor(response)));
                         return;
                     }
@@ -681,7 +681,7 @@ namespace Experimentation
             return GetStatisticsCollector().ResultsArchiveFactory;
         }
 
-        public BindingList<ExperimentResponse> GetResponses2()
+        public BindingList<ExperimentResponse> GetExperimentResponses()
         {
             return inputs;
         }

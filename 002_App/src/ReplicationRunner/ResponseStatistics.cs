@@ -536,7 +536,7 @@ namespace ReplicationRunner
                     }
                 }
                 ExperimentResponse response = null;
-                foreach (ExperimentResponse candidate in experiment.GetResponses2())
+                foreach (ExperimentResponse candidate in experiment.GetExperimentResponses())
                 {
                     if (StringExtensions.IsSameIgnoreCaseAlt(candidate.Name, responseName))
                     {

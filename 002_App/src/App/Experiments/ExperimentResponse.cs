@@ -761,7 +761,7 @@ namespace App.Experiments
                 // by the collection.
                 ExperimentResponse r = new ExperimentResponse("MyResponse", expt);
                 r.ReadResponseElement(reader, context, expt);
-                expt.GetResponses2().Add(r);
+                expt.GetExperimentResponses().Add(r);
                 return r;
             }
             return null;
