@@ -1434,10 +1434,10 @@ namespace ModelElements
 
 					// The raw moment of order r is B^r·Γ(1 + r/A). These are converted to central
 					// moments in the return.
-					double u1 = B * GammaFunctions.Gamma2(1 + 1 / A);
-					double u2 = B * B * GammaFunctions.Gamma2(1 + 2 / A);
-					double u3 = B * B * B * GammaFunctions.Gamma2(1 + 3 / A);
-					double u4 = B * B * B * B * GammaFunctions.Gamma2(1 + 4 / A);
+					double u1 = B * GammaFunctions.Gamma(1 + 1 / A);
+					double u2 = B * B * GammaFunctions.Gamma(1 + 2 / A);
+					double u3 = B * B * B * GammaFunctions.Gamma(1 + 3 / A);
+					double u4 = B * B * B * B * GammaFunctions.Gamma(1 + 4 / A);
 					return new SampleMoments(u2 - u1 * u1, u3 - 3 * u2 * u1 + 2 * u1 * u1 * u1, u4 - 4 * u3 * u1 + 6 * u2 * u1 * u1 - 3 * u1 * u1 * u1 * u1);
 				}
 				default:
@@ -2440,7 +2440,7 @@ namespace ModelElements
 			/// </summary>
 			/// <param name="x">The argument of the gamma function.</param>
 			/// <returns>The approximated value of the gamma function.</returns>
-			public static double Gamma2(double x)
+			public static double Gamma(double x)
 			{
 				double theX = x;  //temporary value for x
 				double gamm, nsq;
