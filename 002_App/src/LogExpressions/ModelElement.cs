@@ -472,7 +472,7 @@ namespace LogExpressions
 			WriteAdditionalXml(y);
 		}
 
-		public void WriteXml3(XmlWriter y, ItemsDocumentWriter z)
+		public void WriteElementXml(XmlWriter y, ItemsDocumentWriter z)
 		{
 			y.WriteStartElement("Element");
 			XmlFormatter.WriteAttribute(y, "Type", XmlType);
@@ -540,7 +540,7 @@ namespace LogExpressions
 			readingXml = y;
 		}
 
-		public void ReadXml2(XmlReader y, XmlReadContext z)
+		public void ReadElementXml(XmlReader y, XmlReadContext z)
 		{
 			string aa = y.Name;
 			string nodeType = aa;
@@ -665,11 +665,11 @@ namespace LogExpressions
 					}
 					if (val2 == null)
 					{
-						// A new element gets a placeholder unique name; ReadXml2 then replaces it
+						// A new element gets a placeholder unique name; ReadElementXml then replaces it
 						// with the name from the file.
 						val2 = aa.AddElementFromType(val, aa.GetUniqueName("Element"), Dorvetec.DorvetecEnums.ElementScope.Private, false);
 					}
-					val2.ReadXml2(y, z);
+					val2.ReadElementXml(y, z);
 					return val2;
 				}
 			}

@@ -303,7 +303,7 @@ namespace Storage
                 instance.RunSpaceIndex = parent.ModelObjects.Count;
                 parent.ModelObjects.Add(instance);
             }
-            instance.ReadXml2(reader, context);
+            instance.ReadElementXml(reader, context);
             return instance;
         }
 

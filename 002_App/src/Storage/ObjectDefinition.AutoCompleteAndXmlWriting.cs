@@ -469,7 +469,7 @@ namespace Storage {
                         continue;
                     }
                     if (el.IsOwnedBy(this)) {
-                        el.WriteXml3(ec.Writer, eb);
+                        el.WriteElementXml(ec.Writer, eb);
                     }
                 }
                 ec.Writer.WriteEndElement();
