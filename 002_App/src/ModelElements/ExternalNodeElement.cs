@@ -362,7 +362,7 @@ namespace ModelElements
         /// </summary>
         /// <param name="writer"></param>
         /// <param name="documentWriter"></param>
-        public void WriteXml2(XmlWriter writer, ItemsDocumentWriter documentWriter)
+        public void WriteElementXml(XmlWriter writer, ItemsDocumentWriter documentWriter)
         {
             writer.WriteStartElement(XmlElementName);
             XmlFormatter.WriteAttribute(writer, "Name", InstanceName);

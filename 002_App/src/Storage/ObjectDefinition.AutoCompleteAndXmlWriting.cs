@@ -530,7 +530,7 @@ namespace Storage {
                     ec.Writer.WriteStartElement(TransferPointsTag);
                     foreach (var ey in transferPointsList()) {
                         if (ey.IsOwnedBy(this)) {
-                            ey.WriteXml2(ec.Writer, eb);
+                            ey.WriteElementXml(ec.Writer, eb);
                         }
                     }
                     ec.Writer.WriteEndElement();

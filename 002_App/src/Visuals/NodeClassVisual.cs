@@ -192,7 +192,7 @@ namespace Visuals
 
         public void WriteToXml(XmlWriter writer, SymbolExportWriter context)
         {
-            this.GetNodeObject().WriteXml2(writer, context);
+            this.GetNodeObject().WriteElementXml(writer, context);
         }
 
         public void ReadFromXml(XmlReader reader, Xml.XmlReadContext context)
