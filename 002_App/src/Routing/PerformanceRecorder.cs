@@ -58,7 +58,7 @@ namespace Routing
 			return false;
 		}
 
-		public void Clear2()
+		public void Clear()
 		{
 			records.Clear();
 		}

@@ -1069,7 +1069,7 @@ internal partial class ModelRun : IRuntimeEventHandler, IDisposable
 	{
 		if (IsProfiling())
 		{
-			Model().GetProfiler().Clear2();
+			Model().GetProfiler().Clear();
 			Model().GetProfiler().Begin(Clock(), ExpressionObserverAccessor());
 		}
 	}
