@@ -175,9 +175,9 @@ namespace ModelHelpers
 				// Reads pass the encrypted flag as the hide flag, so the grid receives masked text
 				// rather than the secret. The own value wins over the fallback default, even when
 				// it is null.
-				if( PropertyValueStore.TryGetValue2( _propertyValues, _name, _encrypted, out object value ) )
+				if( PropertyValueStore.TryGetMaskedValue( _propertyValues, _name, _encrypted, out object value ) )
 					return value;
-				if( PropertyValueStore.TryGetValue2( _defaultPropertyValues, _name, _encrypted, out object defaultValue ) )
+				if( PropertyValueStore.TryGetMaskedValue( _defaultPropertyValues, _name, _encrypted, out object defaultValue ) )
 					return defaultValue;
 				return null;
 			}
@@ -312,7 +312,7 @@ namespace ModelHelpers
 			else
 				return string.Empty;
 		}
-		public static bool TryGetValue2(Dictionary<string, object> propertyValues, string name, bool hideEncryptedValue, out object val)
+		public static bool TryGetMaskedValue(Dictionary<string, object> propertyValues, string name, bool hideEncryptedValue, out object val)
 		{
 			val = null;
 			// A null dictionary counts as not found, and val stays null.

@@ -14,8 +14,8 @@ namespace Properties2
 			object value;
 			// The own value is used unless it is missing or null, and then the default store is
 			// tried. Null is returned only when both fail.
-			if ((GetUserAddInPropertyValues ().GetValues () == null || !PropertyValueStore.TryGetValue2(GetUserAddInPropertyValues ().GetValues (), property.Name, property.ValueShouldBeEncrypted, out value) || value == null) 
-				&& !PropertyValueStore.TryGetValue2 (GetDefaultUserAddInPropertyValues()?.GetValues (), property.Name, property.ValueShouldBeEncrypted, out value))
+			if ((GetUserAddInPropertyValues ().GetValues () == null || !PropertyValueStore.TryGetMaskedValue(GetUserAddInPropertyValues ().GetValues (), property.Name, property.ValueShouldBeEncrypted, out value) || value == null) 
+				&& !PropertyValueStore.TryGetMaskedValue (GetDefaultUserAddInPropertyValues()?.GetValues (), property.Name, property.ValueShouldBeEncrypted, out value))
 				return null;
 			return value;
 		}
@@ -60,7 +60,7 @@ namespace Properties2
 		{
 			var defaults = GetDefaultUserAddInPropertyValues ();
 			// The raw stored value is returned, without the decryption step GetPropertyValue
-			// passes through TryGetValue2.
+			// passes through TryGetMaskedValue.
 			if (defaults != null && defaults.GetValues ().TryGetValue (propertyName, out var v))
 				return v;
 
