@@ -1058,7 +1058,7 @@ namespace Definitions
             this.SetRedirect(global::Localization.StationRedirect.Empty);
             foreach (Station2.RenegeHandler handler in renegeHandlers)
             {
-                handler.Reset3();
+                handler.Reset();
             }
             renegeHandlers.Clear();
             waitingEntities.Clear();
@@ -1251,7 +1251,7 @@ namespace Definitions
                     station.AddWaitingEntity(entity, renegedProcess, index);
                 }
             }
-            public void Reset3()
+            public void Reset()
             {
                 station = null;
                 waitDuration = AllocationModel.ElementHandle<Storage.NumericExpression>.Empty;
