@@ -280,11 +280,11 @@ namespace AddInLoading
                 // successor linking in LinkTasks relies on.
                 if (PrecedenceMethod() == TaskPrecedenceMethod.ByTaskID)
                 {
-                    tasks.Sort(TaskNode.ByTimeComparer2);
+                    tasks.Sort(TaskNode.ByTimeComparer);
                 }
                 else
                 {
-                    tasks.Sort(TaskNode.ByPriorityComparer2);
+                    tasks.Sort(TaskNode.ByPriorityComparer);
                 }
                 rowCount = definition.BranchesTable.GetRowCount((ExecutionContext)runSpace, Sequence().ParentRunSpace, (ElementRunSpace)Sequence());
                 for (int j = 0; j < rowCount; j++)

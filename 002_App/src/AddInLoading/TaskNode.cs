@@ -871,7 +871,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
             /// <summary>
             /// Orders tasks by sequence number, then by ordinal index
             /// </summary>
-            public static Comparer<TaskNode> ByTimeComparer2 { get { return _taskPredecessorComparer; } }
+            public static Comparer<TaskNode> ByTimeComparer { get { return _taskPredecessorComparer; } }
             private static readonly Comparer<TaskNode> _taskPredecessorComparer =
                 Comparer<TaskNode>.Create(delegate (TaskNode first, TaskNode second)
                 {
@@ -892,7 +892,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
             /// <summary>
             /// Orders tasks by priority, then by ordinal index
             /// </summary>
-            public static Comparer<TaskNode> ByPriorityComparer2 { get { return _taskSuccessorComparer; } }
+            public static Comparer<TaskNode> ByPriorityComparer { get { return _taskSuccessorComparer; } }
             private static readonly Comparer<TaskNode> _taskSuccessorComparer =
                 Comparer<TaskNode>.Create(delegate (TaskNode first, TaskNode second)
                 {
