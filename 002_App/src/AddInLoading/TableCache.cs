@@ -313,7 +313,7 @@ namespace AddInLoading
       this.rowCount = new int?(Math.Max(this.RowCount(), row + 1));
     }
 
-    public bool AddOrUpdateRows2(RunSpaceCollection runSpaces, Tables.TableModel model, ModelSession session)
+    public bool AddOrUpdateRows(RunSpaceCollection runSpaces, Tables.TableModel model, ModelSession session)
     {
       bool anyValueWritten = false;
       List<StateVariableDefinition> list = this.Table().GetModel().GetStates().OrderBy<StateVariableDefinition, int>(qt => qt.SortOrder).ToList<StateVariableDefinition>();

@@ -347,7 +347,7 @@ namespace Descriptors
                 throw new ArgumentException("Runspace wasn't created from this tables state set");
             }
             TableCache cache = CreateCache(GetTable(), name, dbStore);
-            cache.AddOrUpdateRows2(runSpace, table.GetModel(), table.Parent.Coordinator);
+            cache.AddOrUpdateRows(runSpace, table.GetModel(), table.Parent.Coordinator);
             return cache;
         }
 
@@ -359,7 +359,7 @@ namespace Descriptors
                 return false;
             }
             cache.ResetColumnValues(model, true);
-            return cache.AddOrUpdateRows2(runSpace, model, session);
+            return cache.AddOrUpdateRows(runSpace, model, session);
         }
 
         internal void RegisterValue(StateVariableDefinition state, int index)
