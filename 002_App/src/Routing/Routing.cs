@@ -535,7 +535,7 @@ namespace Routing {
             // Call this once per acquired context. It returns the context to the run's pool, whose
             // Release calls Reset, and Reset clears modelRun, so a second call would dereference
             // null.
-            this.modelRun.GetSeizeRequestPool2().Release(this);
+            this.modelRun.GetSeizeRequestContextPool().Release(this);
         }
     }
     

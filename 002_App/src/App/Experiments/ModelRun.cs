@@ -218,7 +218,7 @@ internal partial class ModelRun : IRuntimeEventHandler, IDisposable
 
 	private LinkAvailabilityPool linkAvailabilityPool;
 
-	private SeizeRequestPool2 seizeRequestPool2;
+	private SeizeRequestPool2 seizeRequestContextPool;
 
 	private SeizeRecordPool seizeRecordPool;
 
@@ -1784,13 +1784,13 @@ internal partial class ModelRun : IRuntimeEventHandler, IDisposable
 	}
 
 	[Sys.Runtime.CompilerServices.SpecialName]
-	public SeizeRequestPool2 GetSeizeRequestPool2()
+	public SeizeRequestPool2 GetSeizeRequestContextPool()
 	{
-		if (seizeRequestPool2 == null)
+		if (seizeRequestContextPool == null)
 		{
-			seizeRequestPool2 = new SeizeRequestPool2();
+			seizeRequestContextPool = new SeizeRequestPool2();
 		}
-		return seizeRequestPool2;
+		return seizeRequestContextPool;
 	}
 
 	[Sys.Runtime.CompilerServices.SpecialName]

@@ -377,7 +377,7 @@ namespace App.Reservations
 				return true;
 			}
 
-			SeizeRequestContext requestContext = ((ElementRunSpace)owner).GetRunContext().GetSeizeRequestPool2().Acquire( requestObject, mustSimultaneouslySeize, immediatelyTrySeize, GetSeizeConstraintLogic() );
+			SeizeRequestContext requestContext = ((ElementRunSpace)owner).GetRunContext().GetSeizeRequestContextPool().Acquire( requestObject, mustSimultaneouslySeize, immediatelyTrySeize, GetSeizeConstraintLogic() );
 
 			if( immediatelyTrySeize )
 			{
