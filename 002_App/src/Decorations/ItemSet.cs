@@ -45,7 +45,7 @@ namespace Decorations
          return items[0];
       }
 
-      public bool Contains2 (IPositionable obj)
+      public bool Contains (IPositionable obj)
       {
          return items.Contains(obj);
       }

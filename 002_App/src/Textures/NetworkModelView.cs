@@ -1035,7 +1035,7 @@ namespace Textures
 				}
 
 				// If the number of vertices has changed, the selected link has to be redrawn
-				if ( Selection().Contains2(view) )
+				if ( Selection().Contains(view) )
 				{
 					// A selected link is redrawn in full only when its vertex count no longer
 					// matches the display's; a null vertex array counts as zero.

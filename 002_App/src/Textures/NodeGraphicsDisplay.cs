@@ -213,7 +213,7 @@ namespace Textures
                 {
                     // Nested nodes show the label only while selected, and it is removed as soon
                     // as they are deselected.
-                    if (this.owner.Context.Selection().Contains2((IPositionable)this.owner) && this.label == null && this.displayGroup != null)
+                    if (this.owner.Context.Selection().Contains((IPositionable)this.owner) && this.label == null && this.displayGroup != null)
                     {
                         this.label = host.GetFaceList();
                         if (this.label != null)
@@ -222,7 +222,7 @@ namespace Textures
                             this.displayGroup.AddChild((IVisualTransform)this.label);
                         }
                     }
-                    else if (!this.owner.Context.Selection().Contains2((IPositionable)this.owner) && this.label != null)
+                    else if (!this.owner.Context.Selection().Contains((IPositionable)this.owner) && this.label != null)
                     {
                         this.displayGroup?.RemoveChild(this.label);
                         this.label = null;

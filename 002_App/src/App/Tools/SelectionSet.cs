@@ -18,7 +18,7 @@ namespace App.Tools
       /// <summary>
       /// Adds the item if absent; true means it was added.
       /// </summary>
-      public new bool Contains2 (IPositionable obj)
+      public bool AddIfAbsent (IPositionable obj)
       {
          if (!base.Items().Contains(obj))
          {
@@ -28,7 +28,7 @@ namespace App.Tools
          return false;
       }
 
-      public void Remove5 (IPositionable ol)
+      public void Remove (IPositionable ol)
       {
          base.Items().Remove(ol);
       }
