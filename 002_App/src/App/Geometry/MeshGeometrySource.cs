@@ -290,12 +290,12 @@ namespace App.Geometry {
 
 			for (int i = 0; i < PieceList.Count; i++) {
 				DynamicPieceSource editable = GetEditablePiece(i);
-				if (editable.SkeletalVertices2 == null) {
+				if (editable.SkeletalVertices == null) {
 					continue;
 				}
 
-				for (int j = 0; j < editable.SkeletalVertices2.Count; j++) {
-					SkeletalVert skeletalVert = editable.SkeletalVertices2[j];
+				for (int j = 0; j < editable.SkeletalVertices.Count; j++) {
+					SkeletalVert skeletalVert = editable.SkeletalVertices[j];
 					for (int k = 0; k < 4; k++) {
 						if (skeletalVert.GetWeight(k) <= 0) {
 							continue;
@@ -308,7 +308,7 @@ namespace App.Geometry {
 						skeletalVert.SetIndex(k, value);
 					}
 
-					editable.SkeletalVertices2[j] = skeletalVert;
+					editable.SkeletalVertices[j] = skeletalVert;
 				}
 			}
 		}
@@ -381,10 +381,10 @@ namespace App.Geometry {
 					DynamicPieceSource editable = GetEditablePiece(i);
 					// Repeat copies one struct value per vertex. Each vertex has weight 1 on the
 					// new root and 0 in the other slots.
-					editable.SkeletalVertices2 = Enumerable.Repeat(new SkeletalVert {
+					editable.SkeletalVertices = Enumerable.Repeat(new SkeletalVert {
 						Index0 = (ushort)num,
 						Weight0 = 1.0F
-					}, editable.Vertices2.Count).ToList();
+					}, editable.Vertices.Count).ToList();
 				}
 			}
 		}
@@ -410,12 +410,12 @@ namespace App.Geometry {
 
 			for (int i = 0; i < PieceList.Count; i++) {
 				DynamicPieceSource editable = GetEditablePiece(i);
-				if (editable.SkeletalVertices2 == null) {
+				if (editable.SkeletalVertices == null) {
 					continue;
 				}
 
-				for (int j = 0; j < editable.SkeletalVertices2.Count; j++) {
-					SkeletalVert value = editable.SkeletalVertices2[j];
+				for (int j = 0; j < editable.SkeletalVertices.Count; j++) {
+					SkeletalVert value = editable.SkeletalVertices[j];
 					for (int k = 0; k < 4; k++) {
 						foreach (int i2 in indices) {
 							if (value.GetIndex(k) != i2) {
@@ -436,7 +436,7 @@ namespace App.Geometry {
 						value = value.WithNormalizedWeights();
 					}
 
-					editable.SkeletalVertices2[j] = value;
+					editable.SkeletalVertices[j] = value;
 				}
 			}
 		}
@@ -563,10 +563,10 @@ namespace App.Geometry {
 			for (int i = 0; i < PieceList.Count; i++) {
 				DynamicPieceSource editable = GetEditablePiece(i);
 				if (editable != null) {
-					for (int j = 0; j < editable.Vertices2.Count; j++) {
-						PNTCVert pNTCVert = editable.Vertices2[j];
-						SkeletalVert skeletalVert = editable.SkeletalVertices2[j];
-						editable.Vertices2[j] = this.SkinVertex(pNTCVert, skeletalVert, array);
+					for (int j = 0; j < editable.Vertices.Count; j++) {
+						PNTCVert pNTCVert = editable.Vertices[j];
+						SkeletalVert skeletalVert = editable.SkeletalVertices[j];
+						editable.Vertices[j] = this.SkinVertex(pNTCVert, skeletalVert, array);
 					}
 				}
 
@@ -618,10 +618,10 @@ namespace App.Geometry {
 			if (piece is not DynamicPieceSource editable) {
 				DynamicPieceSource copy = new(this);
 				using (IGeometryPieceSourceData geometryPieceSourceData = piece.OpenData()) {
-					copy.Vertices2 = [.. geometryPieceSourceData.Vertices];
-					copy.Indices2 = [.. geometryPieceSourceData.Indices];
-					copy.SkeletalVertices2 = [.. geometryPieceSourceData.SkeletalVertices];
-					copy.Tangents2 = [.. geometryPieceSourceData.Tangents];
+					copy.Vertices = [.. geometryPieceSourceData.Vertices];
+					copy.Indices = [.. geometryPieceSourceData.Indices];
+					copy.SkeletalVertices = [.. geometryPieceSourceData.SkeletalVertices];
+					copy.Tangents = [.. geometryPieceSourceData.Tangents];
 				}
 
 				copy.Kind = piece.Kind;
@@ -732,7 +732,7 @@ namespace App.Geometry {
 			if (pieces != null) {
 				for (int i = 0; i < pieces.Count; i++) {
 					DynamicPieceSource editable = GetEditablePiece(i);
-					foreach (PNTCVert item in editable.Vertices2) {
+					foreach (PNTCVert item in editable.Vertices) {
 						axisAlignedBox.Merge(item.Position);
 					}
 				}
@@ -746,20 +746,20 @@ namespace App.Geometry {
 			if (pieces != null) {
 				for (int j = 0; j < pieces.Count; j++) {
 					DynamicPieceSource editable2 = GetEditablePiece(j);
-					for (int k = 0; k < editable2.Vertices2.Count; k++) {
-						PNTCVert value = editable2.Vertices2[k];
+					for (int k = 0; k < editable2.Vertices.Count; k++) {
+						PNTCVert value = editable2.Vertices[k];
 						Vector3 position = value.Position;
 						position = mat * position;
 						value.Position = position;
 						Vector3 normal = value.Normal;
 						normal = rot * normal;
 						value.Normal = normal;
-						editable2.Vertices2[k] = value;
+						editable2.Vertices[k] = value;
 						// Tangents are assumed to be indexed like vertices.
-						if (editable2.Tangents2?.Count > 0 && k < editable2.Vertices2.Count) {
-							Vector4 value2 = editable2.Tangents2[k];
+						if (editable2.Tangents?.Count > 0 && k < editable2.Vertices.Count) {
+							Vector4 value2 = editable2.Tangents[k];
 							value2 = rot * value2;
-							editable2.Tangents2[k] = value2;
+							editable2.Tangents[k] = value2;
 						}
 					}
 				}

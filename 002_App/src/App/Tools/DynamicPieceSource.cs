@@ -40,9 +40,9 @@ namespace App.Tools
             {
                 get
                 {
-                    // Vertices2 and Indices2 must be set before the data is read; unlike tangents
+                    // Vertices and Indices must be set before the data is read; unlike tangents
                     // and skeletal vertices they have no null check.
-                    return source.Vertices2.Count;
+                    return source.Vertices.Count;
                 }
             }
 
@@ -50,7 +50,7 @@ namespace App.Tools
             {
                 get
                 {
-                    return source.Vertices2;
+                    return source.Vertices;
                 }
             }
 
@@ -58,7 +58,7 @@ namespace App.Tools
             {
                 get
                 {
-                    return source.Tangents2?.Count ?? 0;
+                    return source.Tangents?.Count ?? 0;
                 }
             }
 
@@ -66,7 +66,7 @@ namespace App.Tools
             {
                 get
                 {
-                    IList<Vector4> tangents = source.Tangents2;
+                    IList<Vector4> tangents = source.Tangents;
                     return tangents ?? Enumerable.Empty<Vector4>();
                 }
             }
@@ -75,11 +75,11 @@ namespace App.Tools
             {
                 get
                 {
-                    if (source.SkeletalVertices2 == null)
+                    if (source.SkeletalVertices == null)
                     {
                         return 0;
                     }
-                    return source.SkeletalVertices2.Count;
+                    return source.SkeletalVertices.Count;
                 }
             }
 
@@ -89,7 +89,7 @@ namespace App.Tools
                 {
                     // May return null when no skeletal vertices are set, even though
                     // NumSkeletalVertices reports 0.
-                    return source.SkeletalVertices2;
+                    return source.SkeletalVertices;
                 }
             }
 
@@ -97,7 +97,7 @@ namespace App.Tools
             {
                 get
                 {
-                    return source.Indices2.Count;
+                    return source.Indices.Count;
                 }
             }
 
@@ -105,18 +105,18 @@ namespace App.Tools
             {
                 get
                 {
-                    return source.Indices2;
+                    return source.Indices;
                 }
             }
 
             public ushort GetIndex(int y)
             {
-                return source.Indices2[y];
+                return source.Indices[y];
             }
 
             public PNTCVert GetVertex(int y)
             {
-                return source.Vertices2[y];
+                return source.Vertices[y];
             }
 
             /// <summary>
@@ -126,22 +126,22 @@ namespace App.Tools
             {
             }
         }
-        public IList<PNTCVert> Vertices2;
+        public IList<PNTCVert> Vertices;
 
-        public IList<ushort> Indices2;
+        public IList<ushort> Indices;
 
-        public IList<Vector4> Tangents2;
+        public IList<Vector4> Tangents;
 
-        public IList<SkeletalVert> SkeletalVertices2;
+        public IList<SkeletalVert> SkeletalVertices;
 
         public override bool IsEmpty
         {
             get
             {
                 // A null vertex list counts as empty, the same as zero vertices.
-                if (Vertices2 != null)
+                if (Vertices != null)
                 {
-                    return Vertices2.Count == 0;
+                    return Vertices.Count == 0;
                 }
                 return true;
             }
@@ -154,7 +154,7 @@ namespace App.Tools
                 // Each tangent is four 4-byte floats and each index is 2 bytes; e.g. 4 vertices, 0
                 // tangents and 6 indices give 4 * PNTCVert.ByteSize + 12 bytes. Skeletal vertices
                 // are not counted.
-                return Vertices2.Count * PNTCVert.ByteSize + (Tangents2?.Count ?? 0) * 4 * 4 + Indices2.Count * 2;
+                return Vertices.Count * PNTCVert.ByteSize + (Tangents?.Count ?? 0) * 4 * 4 + Indices.Count * 2;
             }
         }
 
