@@ -25,7 +25,7 @@ namespace App.Collections
         /// Order sets the parameter ids 0..3 used by the unit switch below and by the run-space
         /// getters.
         /// </summary>
-        private static Properties.NameValue[] Parameters1 = new Properties.NameValue[]
+        private static Properties.NameValue[] parameters = new Properties.NameValue[]
         {
             new Properties.NameValue("Volume", ResourceStrings.QueueStateVolumeDescription()),
             new Properties.NameValue("Volume.Rate", ResourceStrings.QueueStateVolumeRateDescription()),
@@ -37,7 +37,7 @@ namespace App.Collections
         {
             get
             {
-                return Parameters1;
+                return parameters;
             }
         }
 
