@@ -72,7 +72,7 @@ namespace App.Inventory
 		/// is the configured UnitType.
 		/// </summary>
 		[Dorvetec.Containers.ElementFunction("Value", IsStatisticFunction = true, HasDynamicUnits = true)]
-		public static double GetValue2(ElementRunSpace runSpace, ExecutionContext context)
+		public static double GetValue(ElementRunSpace runSpace, ExecutionContext context)
 		{
 			return ((OutputStatisticRunSpace)runSpace).EvaluateExpression();
 		}
