@@ -130,7 +130,7 @@ namespace Properties2
 				}
 			}
 		}
-		public void AddRange2(PropertyRow[] range)
+		public void AddRange(PropertyRow[] range)
 		{
 			// Adds the rows as given, with no duplicate check, no dirty flag and no RowInserted
 			// event.

@@ -560,7 +560,7 @@ namespace Storage
                             if (cListNew != null)
                             {
                                 cListNew.ClearRows();
-                                cListNew.AddRange2(instanceDefaultsList);
+                                cListNew.AddRange(instanceDefaultsList);
                             }
                         }
 
