@@ -478,7 +478,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		{
 			// Snapshot taken before the list is removed: a copy of the values plus the current row
 			// list, so an undo can put both back.
-			return Tuple.Create<object, RowBindingList>(this.values.Clone2(), this.rowList);
+			return Tuple.Create<object, RowBindingList>(this.values.Snapshot(), this.rowList);
 		}
 		return null;
 	}
@@ -794,7 +794,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 			this.matrix = null;
 		}
 
-		public object Clone2()
+		public object Snapshot()
 		{
 			// Returns null when nothing has been stored yet. Restore then leaves the current table
 			// unchanged.
