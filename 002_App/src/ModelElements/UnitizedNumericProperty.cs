@@ -626,7 +626,7 @@ namespace ModelElements
         {
             // In this mode a currency property is skipped whenever the base would skip it, even if
             // its unit counts as non-default.
-            if (context.PreserveExternal2)
+            if (context.PreserveExternal)
             {
                 if (this.GetUnitType() == UnitType.Currency
                     || this.GetUnitType() == UnitType.Currency_Per_Time)

@@ -465,7 +465,7 @@ namespace Storage {
             if (Elements.Count > 0) {
                 ec.Writer.WriteStartElement(ElementsTag);
                 foreach (var el in Elements) {
-                    if (eb.PreserveExternal2 && el.AutoCreated && eb.IsPublished) {
+                    if (eb.PreserveExternal && el.AutoCreated && eb.IsPublished) {
                         continue;
                     }
                     if (el.IsOwnedBy(this)) {
@@ -486,7 +486,7 @@ namespace Storage {
                 foreach (var eo in Processes) {
                     var eq = new ProcessXmlWriter();
                     eq.Owner = eo;
-                    if (eb.PreserveExternal2 && (eb.IsDeprecated || eb.IsPublished && eq.Owner.AutoCreated)) {
+                    if (eb.PreserveExternal && (eb.IsDeprecated || eb.IsPublished && eq.Owner.AutoCreated)) {
                         continue;
                     }
                     if (eq.Owner.IsOwnedBy(this)) {
@@ -498,7 +498,7 @@ namespace Storage {
             if (ModelObjects.Count > 0 || FacilityNodes.Count > 0) {
                 ec.Writer.WriteStartElement(ObjectsTag);
                 foreach (var es in ModelObjects) {
-                    if (eb.PreserveExternal2 && eb.IsExpanded && es.AutoCreated) {
+                    if (eb.PreserveExternal && eb.IsExpanded && es.AutoCreated) {
                         continue;
                     }
                     if (es.IsOwnedBy(this) && !(es is RouteLink)) {
@@ -506,7 +506,7 @@ namespace Storage {
                     }
                 }
                 foreach (var eu in FacilityNodes) {
-                    if (eb.PreserveExternal2 && eb.IsExpanded && eu.AutoCreated) {
+                    if (eb.PreserveExternal && eb.IsExpanded && eu.AutoCreated) {
                         continue;
                     }
                     if (eu.IsOwnedBy(this) && eu.ParentObject == null) {
@@ -514,7 +514,7 @@ namespace Storage {
                     }
                 }
                 foreach (var ew in RouteLinks) {
-                    if (eb.PreserveExternal2 && eb.IsExpanded && ew.AutoCreated) {
+                    if (eb.PreserveExternal && eb.IsExpanded && ew.AutoCreated) {
                         continue;
                     }
                     if (ew.IsOwnedBy(this) && ew != null) {

@@ -334,9 +334,9 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
             if (this.Subdefinitions.Count > 0)
             {
                 ChildDefinition last = this.Subdefinitions.Last();
-                // For Kind6 editions without IncludeLinks2, the new record takes the edition from the last
+                // For Kind6 editions without IncludeLinks, the new record takes the edition from the last
                 // one, so a difference in that field alone does not start a new entry.
-                if (this.ResolveDefaultAuthor().GetEdition() == SourceKind.Kind6 && !recordWriter.Context.IncludeLinks2)
+                if (this.ResolveDefaultAuthor().GetEdition() == SourceKind.Kind6 && !recordWriter.Context.IncludeLinks)
                 {
                     current.SetEdition(last.Edition);
                 }

@@ -58,7 +58,7 @@ internal class ItemsDocumentWriter
 
 	internal const int DefaultFileVersion = 257;
 
-	private bool includeLinks2;
+	private bool includeLinks;
 
 	private int? fileVersion;
 
@@ -68,7 +68,7 @@ internal class ItemsDocumentWriter
 
 	private IArchiveStore archive;
 
-	private bool preserveExternal2;
+	private bool preserveExternal;
 
 	private readonly Dictionary<Image, string> imageNames = new Dictionary<Image, string>();
 
@@ -152,15 +152,15 @@ internal class ItemsDocumentWriter
 		}
 	}
 
-	public bool IncludeLinks2
+	public bool IncludeLinks
 	{
 		get
 		{
-			return includeLinks2;
+			return includeLinks;
 		}
 		set
 		{
-			includeLinks2 = value;
+			includeLinks = value;
 		}
 	}
 
@@ -359,15 +359,15 @@ internal class ItemsDocumentWriter
 		}
 	}
 
-	public bool PreserveExternal2
+	public bool PreserveExternal
 	{
 		get
 		{
-			return preserveExternal2;
+			return preserveExternal;
 		}
 		set
 		{
-			preserveExternal2 = value;
+			preserveExternal = value;
 		}
 	}
 
