@@ -456,7 +456,7 @@ internal static class AppContainerHelper
 				relay.InputPipe.DisposeLocalCopyOfClientHandle();
 				relay.OutputPipe.DisposeLocalCopyOfClientHandle();
 				relay.ErrorPipe.DisposeLocalCopyOfClientHandle();
-				relay.Start2(System.IO.Path.GetFileNameWithoutExtension(executablePath));
+				relay.Start(System.IO.Path.GetFileNameWithoutExtension(executablePath));
 			}
 
 			NativeProcess.ProcessIdToSessionId(processInformation.dwProcessId, out uint session);

@@ -82,7 +82,7 @@ internal class ProcessOutputRelay : IDisposable
         inputPipe = new AnonymousPipeServerStream(PipeDirection.Out, HandleInheritability.Inheritable);
         outputCancellation = new CancellationTokenSource();
         errorCancellation = new CancellationTokenSource();
-        // The threads are only created here and are started by Start2, so the pipes can be handed
+        // The threads are only created here and are started by Start, so the pipes can be handed
         // to the child before any reading begins.
         outputThread = new Thread(ReadOutput);
         errorThread = new Thread(ReadError);
@@ -92,7 +92,7 @@ internal class ProcessOutputRelay : IDisposable
     /// Starts a thread for reading process output and errors until such time as the logger is disposed
     /// </summary>
     /// <param name="processName">A name to prepend to lines of output and error</param>
-    public void Start2(string processName)
+    public void Start(string processName)
     {
         // This must be set before the threads start, because each thread builds its line prefix
         // from it as it begins.
