@@ -498,7 +498,7 @@ namespace Textures
         {
           var q = ((ElementRunSpace)token).GetRunContext().GetEventPool().Rent();
           q.SetCallback(new TableRowHandler(ExecuteBreakpoint));
-          q.SetPayload(new ExecutionContext() { Token = token, Breakpoint2 = breakpoint });
+          q.SetPayload(new ExecutionContext() { Token = token, Breakpoint = breakpoint });
           token.GetModelContext().ScheduleImmediate(q);
           token.AddEvent(q);
         }, breakpoint))
@@ -513,7 +513,7 @@ namespace Textures
       var context = (ExecutionContext)calendarEvent.Payload();
       context.Token.RemoveEvent(calendarEvent);
       // The breakpoint is held in an enabled scope while the token resumes.
-      using (new EnabledScope(context.Breakpoint2))
+      using (new EnabledScope(context.Breakpoint))
       {
         context.Token.traceInfo.Execute(context.Token);
       }
@@ -522,7 +522,7 @@ namespace Textures
     private class ExecutionContext
     {
       public TokenRunSpace2 Token;
-      public BreakpointItem Breakpoint2;
+      public BreakpointItem Breakpoint;
     }
 
     #endregion
