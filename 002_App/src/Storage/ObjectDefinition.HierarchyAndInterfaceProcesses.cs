@@ -243,8 +243,16 @@ using BoundTable = Tables.BoundTable;
         /// </summary>
         public string GetParentName() => ParentFacility.Name;
         /// <summary>
-        /// Root 0, child 1, grandchild 2.
+        /// Same count as CountAncestors: root 0, child 1, grandchild 2.
         /// </summary>
+        public int GetNestingLevel2()
+        {
+            if (ParentFacility == null)
+            {
+                return 0;
+            }
+            return ParentFacility.GetNestingLevel2() + 1;
+        }
         public int CountAncestors()
         {
             int num = 0;
