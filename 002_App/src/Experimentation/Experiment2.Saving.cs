@@ -936,6 +936,10 @@ namespace Experimentation
 		{
 			SetReplicationCount( value );
 		}
+		private ReplicationRunType GetReplicationRunType2()
+		{
+			return GetReplicationRunType();
+		}
 		#endregion
 	}
 }

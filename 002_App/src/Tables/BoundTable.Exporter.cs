@@ -781,6 +781,16 @@ namespace Tables
 			TimeIndexed = value;
 		}
 
+		private Dorvetec.Engine.Tables.TableStartTimeType GetStartTimeType2()
+		{
+			return GetStartTimeType();
+		}
+
+		private void SetStartTimeType2(Dorvetec.Engine.Tables.TableStartTimeType value)
+		{
+			SetStartTimeType(value);
+		}
+
 		private bool IsStartTimeTypeVisible()
 		{
 			return TimeIndexed;
@@ -874,6 +884,16 @@ namespace Tables
 		private bool IsProcessNameEditable()
 		{
 			return TimeIndexed;
+		}
+
+		private Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption GetKeepValuesOption2()
+		{
+			return GetKeepValuesOption();
+		}
+
+		private void SetKeepValuesOption2(Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption value)
+		{
+			SetKeepValuesOption(value);
 		}
 
 		private bool IsIncludedObjectReference(ObjectReferenceProperty propertyDefinition)
