@@ -100,7 +100,7 @@ namespace Nodes
             linkElement = routeLink.definition as LinkElement;
 
             // Crossings of the movement state schedule when the next edge leaves.
-            this.SetMovementEvent(new CrossingScheduler((StateInstance)GetQualifiedName()));
+            this.SetMovementEvent(new CrossingScheduler((StateInstance)GetDistanceFromFirstEdgeToEndState()));
 
             // The hold event starts inactive. AcquireMovementHold schedules it, and when it fires
             // it sets the movement rate to zero.
@@ -113,10 +113,10 @@ namespace Nodes
             releaseHandler = new TableRowHandler(this.HandleMovementEvent);
 
             // Register state change notification callbacks.
-            GetRunContext().AddSubscription(new RuleVisitor(this.OnSpeedChanged), default(StateInstance.NotificationScope?));
-            GetDisplayPath().AddSubscription(new RuleVisitor(this.OnMovementChanged), default(StateInstance.NotificationScope?));
-            IsRoot().AddSubscription(new RuleVisitor(this.OnDirectionChanged), default(StateInstance.NotificationScope?));
-            GetElementData().AddSubscription(new RuleVisitor(this.OnCapacityChanged), default(StateInstance.NotificationScope?));
+            GetDesiredSpeedState().AddSubscription(new RuleVisitor(this.OnSpeedChanged), default(StateInstance.NotificationScope?));
+            GetMovementState().AddSubscription(new RuleVisitor(this.OnMovementChanged), default(StateInstance.NotificationScope?));
+            GetDesiredDirectionState().AddSubscription(new RuleVisitor(this.OnDirectionChanged), default(StateInstance.NotificationScope?));
+            GetCurrentTravelerCapacityState().AddSubscription(new RuleVisitor(this.OnCapacityChanged), default(StateInstance.NotificationScope?));
 
             constantCapacity = GetConstantCapacity(routeLink);
         }
@@ -125,72 +125,72 @@ namespace Nodes
 
         #region Properties
 
-        public IntegerCell ShouldReportStatistics()
+        public IntegerCell GetTransferInState()
         {
             return (IntegerCell)StateRunSpaces[5];
         }
 
-        public DoubleState GetRunContext()
+        public DoubleState GetDesiredSpeedState()
         {
             return (DoubleState)StateRunSpaces[6];
         }
 
-        public CostValues GetDisplayPath()
+        public CostValues GetMovementState()
         {
             return (CostValues)StateRunSpaces[7];
         }
 
-        public QueueState<LinkAvailability> GetNameWithDisplay()
+        public QueueState<LinkAvailability> GetEntryQueue()
         {
             return (QueueState<LinkAvailability>)StateRunSpaces[8];
         }
 
-        public TimeCrossRunSpace GetQualifiedName()
+        public TimeCrossRunSpace GetDistanceFromFirstEdgeToEndState()
         {
             return (TimeCrossRunSpace)StateRunSpaces[9];
         }
 
-        public IntegerCell IsRoot()
+        public IntegerCell GetDesiredDirectionState()
         {
             return (IntegerCell)StateRunSpaces[10];
         }
 
-        public IntegerCell GetElementData()
+        public IntegerCell GetCurrentTravelerCapacityState()
         {
             return (IntegerCell)StateRunSpaces[11];
         }
 
-        public CostValues MovementState()
+        public CostValues GetCurrentVolumeFlowInState()
         {
             return (CostValues)StateRunSpaces[12];
         }
 
-        public CostValues CreationTime()
+        public CostValues GetCurrentVolumeFlowOutState()
         {
             return (CostValues)StateRunSpaces[13];
         }
 
-        public CostValues ResetRecursively()
+        public CostValues GetCurrentWeightFlowInState()
         {
             return (CostValues)StateRunSpaces[14];
         }
 
-        public CostValues GetExpressionHolder()
+        public CostValues GetCurrentWeightFlowOutState()
         {
             return (CostValues)StateRunSpaces[15];
         }
 
-        public VolumeWeightRunSpace IsLogResourceUsage()
+        public VolumeWeightRunSpace GetContentsQueue()
         {
             return (VolumeWeightRunSpace)StateRunSpaces[16];
         }
 
-        public DoubleState UsesDefaultCostCenter()
+        public DoubleState GetAvailableVolumeFlowInRateState()
         {
             return (DoubleState)StateRunSpaces[17];
         }
 
-        public DoubleState RefreshesCostCenter()
+        public DoubleState GetAvailableWeightFlowInRateState()
         {
             return (DoubleState)StateRunSpaces[18];
         }
@@ -219,7 +219,7 @@ namespace Nodes
         /// </summary>
         public int RunOnRunInitializedProcess()
         {
-            return IsLogResourceUsage().NumberInQueue;
+            return GetContentsQueue().NumberInQueue;
         }
 
         /// <summary>
@@ -227,13 +227,13 @@ namespace Nodes
         /// </summary>
         private int ComputeRemainingCapacity()
         {
-            if (GetElementData().Operations() == double.PositiveInfinity) {
+            if (GetCurrentTravelerCapacityState().Operations() == double.PositiveInfinity) {
                 return int.MaxValue;
             }
 
             // For example, a capacity of 5 with 3 travelers on the link and 1 reserved entry
             // leaves 1.
-            return (int)GetElementData().Operations() - RunOnRunInitializedProcess() - QueuedCount();
+            return (int)GetCurrentTravelerCapacityState().Operations() - RunOnRunInitializedProcess() - QueuedCount();
         }
 
         public int RunOnDestroyingProcess()
@@ -288,7 +288,7 @@ namespace Nodes
         /// </summary>
         public double RunOnRunEndingProcess()
         {
-            return IsLogResourceUsage().MinimumNumberWaitingStatistic();
+            return GetContentsQueue().MinimumNumberWaitingStatistic();
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace Nodes
         /// </summary>
         public double ResolveSizeIndex()
         {
-            return IsLogResourceUsage().MaximumNumberWaitingStatistic();
+            return GetContentsQueue().MaximumNumberWaitingStatistic();
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace Nodes
         /// </summary>
         public double ResetSizeIndex()
         {
-            return IsLogResourceUsage().AverageNumberWaitingStatistic();
+            return GetContentsQueue().AverageNumberWaitingStatistic();
         }
 
         /// <summary>
@@ -370,7 +370,7 @@ namespace Nodes
         /// </summary>
         public double HasFacilityView()
         {
-            return IsLogResourceUsage().MinimumTimeWaitingStatistic();
+            return GetContentsQueue().MinimumTimeWaitingStatistic();
         }
 
         /// <summary>
@@ -378,7 +378,7 @@ namespace Nodes
         /// </summary>
         public double GetObjectLevel()
         {
-            return IsLogResourceUsage().MaximumTimeWaitingStatistic();
+            return GetContentsQueue().MaximumTimeWaitingStatistic();
         }
 
         /// <summary>
@@ -386,27 +386,27 @@ namespace Nodes
         /// </summary>
         public double FlowRateRaw()
         {
-            return IsLogResourceUsage().AverageTimeWaitingStatistic();
+            return GetContentsQueue().AverageTimeWaitingStatistic();
         }
 
         public double IsSizeIndexAssigned()
         {
-            return MovementState().Value - volumeFlowInBaseline;
+            return GetCurrentVolumeFlowInState().Value - volumeFlowInBaseline;
         }
 
         public double SizeLength()
         {
-            return CreationTime().Value - volumeFlowOutBaseline;
+            return GetCurrentVolumeFlowOutState().Value - volumeFlowOutBaseline;
         }
 
         public double SizeHeight()
         {
-            return ResetRecursively().Value - weightFlowInBaseline;
+            return GetCurrentWeightFlowInState().Value - weightFlowInBaseline;
         }
 
         public double SizeWidth()
         {
-            return GetExpressionHolder().Value - weightFlowOutBaseline;
+            return GetCurrentWeightFlowOutState().Value - weightFlowOutBaseline;
         }
 
         /// <summary>
@@ -478,7 +478,7 @@ namespace Nodes
         {
             int count = Activate();
             this.SetEnteredCount(count + 1);
-            IsLogResourceUsage().InsertItemWithRank(((ElementRunSpace)this).GetRunContext().entityPopulation.Acquire(entity), this.GetModelContext().CurrentHours());
+            GetContentsQueue().InsertItemWithRank(((ElementRunSpace)this).GetRunContext().entityPopulation.Acquire(entity), this.GetModelContext().CurrentHours());
 
             // An entity with a facility reference was counted in the queued count. Entering turns
             // its reservation into occupancy.
@@ -500,13 +500,13 @@ namespace Nodes
         {
             int count = RaiseInitialized();
             this.SetExitedCount(count + 1);
-            IsLogResourceUsage().RemoveQueueItem((ObjectRunSpace)entity);
+            GetContentsQueue().RemoveQueueItem((ObjectRunSpace)entity);
 
             this.SetRemainingCapacity(ComputeRemainingCapacity());
 
             // The direction is reset to 3 only when no traveler is on the link and none is
             // reserved.
-            if (QueuedCount() + IsLogResourceUsage().NumberInQueue == 0) {
+            if (QueuedCount() + GetContentsQueue().NumberInQueue == 0) {
                 this.SetTrafficDirection(Dorvetec.DorvetecEnums.TrafficDirection.Both);
             }
         }
@@ -568,7 +568,7 @@ namespace Nodes
             this.SetQueuedCount(count - 1);
             this.SetRemainingCapacity(ComputeRemainingCapacity());
 
-            if (QueuedCount() + IsLogResourceUsage().NumberInQueue == 0) {
+            if (QueuedCount() + GetContentsQueue().NumberInQueue == 0) {
                 this.SetTrafficDirection(Dorvetec.DorvetecEnums.TrafficDirection.Both);
             }
         }
@@ -692,14 +692,14 @@ namespace Nodes
         public void TryAdvanceQueue()
         {
             if (BlockingEntity() == null
-                && GetNameWithDisplay().NumberInQueue != 0
-                && IsRoot().ReadIntegerValue() != 3d
-                && GetElementData().ReadIntegerValue() > 0) {
+                && GetEntryQueue().NumberInQueue != 0
+                && GetDesiredDirectionState().ReadIntegerValue() != 3d
+                && GetCurrentTravelerCapacityState().ReadIntegerValue() > 0) {
                 QueueEntry<LinkAvailability> node = null;
                 // On link type 1, a ridden traveler in the queue gets first pick. Only the first
                 // ridden traveler is tried, even if it cannot enter.
                 if (LinkType() == Dorvetec.DorvetecEnums.LinkType.Bidirectional) {
-                    using (EntryQueue<LinkAvailability>.EntryEnumerator enumerator = GetNameWithDisplay().GetItemQueue().CreateEnumerator()) {
+                    using (EntryQueue<LinkAvailability>.EntryEnumerator enumerator = GetEntryQueue().GetItemQueue().CreateEnumerator()) {
                         while (enumerator.MoveNext()) {
                             QueueEntry<LinkAvailability> queueNode = enumerator.Current;
                             if (queueNode.GetItem().GetAssociatedObject().IsRidden()) {
@@ -713,7 +713,7 @@ namespace Nodes
                 }
 
                 if (node == null) {
-                    using (EntryQueue<LinkAvailability>.EntryEnumerator enumerator = GetNameWithDisplay().GetItemQueue().CreateEnumerator()) {
+                    using (EntryQueue<LinkAvailability>.EntryEnumerator enumerator = GetEntryQueue().GetItemQueue().CreateEnumerator()) {
                         while (enumerator.MoveNext()) {
                             QueueEntry<LinkAvailability> candidate = enumerator.Current;
                             if (this.CanAcceptPacket(candidate.GetItem())) {
@@ -736,7 +736,7 @@ namespace Nodes
                     LinkAvailability traveler = node.GetItem();
                     // The traveler is removed from the queue before the transfer, so the
                     // recomputed capacity and the queue count leave it out.
-                    GetNameWithDisplay().RemoveItem(node);
+                    GetEntryQueue().RemoveItem(node);
                     this.ExitLinkTransfer(traveler.GetAssociatedObject(), traveler.GetToken());
                     traveler.Release();
                 }
@@ -745,7 +745,7 @@ namespace Nodes
             // The blocking-state cell is cleared only when no entity blocks the link.
             // ExitLinkTransfer and EnterFromQueue set it back to 1.
             if (BlockingEntity() == null) {
-                ShouldReportStatistics().SetIntegerValue(0);
+                GetTransferInState().SetIntegerValue(0);
             }
         }
 
@@ -797,7 +797,7 @@ namespace Nodes
             // A desired direction of 3 closes the link to new entities, but entities with a
             // facility reference may still enter. A requested direction of 3 means the entity is
             // at neither end node, so it can never enter.
-            if (entity.FacilityRef == null && IsRoot().ReadIntegerValue() == 3 || direction == Dorvetec.DorvetecEnums.TrafficDirection.Both) {
+            if (entity.FacilityRef == null && GetDesiredDirectionState().ReadIntegerValue() == 3 || direction == Dorvetec.DorvetecEnums.TrafficDirection.Both) {
                 return false;
             }
             if (((PopulationAgent)entity).ShouldReportStatistics().Speed() == 0d && entity.HasPrimaryInlet() && !entity.HasPendingInput()) {
@@ -819,7 +819,7 @@ namespace Nodes
                 switch (TrafficRule())
                 {
                 case Dorvetec.DorvetecEnums.TrafficDirectionRule.FirstInFirstOut:
-                    if (GetNameWithDisplay().NumberInQueue == 0) {
+                    if (GetEntryQueue().NumberInQueue == 0) {
                         return true;
                     }
 
@@ -827,10 +827,10 @@ namespace Nodes
                     // head of the queue. Other entities are ranked against the head by the queue
                     // ranking.
                     if (entity.GetTransitionState() != Dorvetec.EntityLocationTransitionState.WaitingToTransferToLink) {
-                        if (isBlocker && !GetNameWithDisplay().GetItemQueue().Head().GetItem().GetAssociatedObject().IsRidden()) {
+                        if (isBlocker && !GetEntryQueue().GetItemQueue().Head().GetItem().GetAssociatedObject().IsRidden()) {
                             return true;
                         }
-                        Dorvetec.DorvetecEnums.QueueRanking enteringRanking = GetNameWithDisplay().GetItemQueue().Ranking();
+                        Dorvetec.DorvetecEnums.QueueRanking enteringRanking = GetEntryQueue().GetItemQueue().Ranking();
                         switch (enteringRanking) {
                         case Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut:
                             return false;
@@ -842,11 +842,11 @@ namespace Nodes
                         case Dorvetec.DorvetecEnums.QueueRanking.LargestValueFirst:
                             using (PooledRunSpace transientObject = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (ElementRunSpace)this, ParentRunSpace, (RunSpaceTableCache)null)) {
                                 double fValue = (double)routeLink.GetEntryRankingExpressionProperty().Evaluate(transientObject, ParentRunSpace);
-                                double pValue = GetNameWithDisplay().GetItemQueue().Head().GetRank();
+                                double pValue = GetEntryQueue().GetItemQueue().Head().GetRank();
                                 // Ranking 2 admits a newcomer whose ranking value is smaller than
                                 // the head's value, and ranking 3 admits one whose value is
                                 // larger.
-                                return GetNameWithDisplay().GetItemQueue().Ranking() == Dorvetec.DorvetecEnums.QueueRanking.SmallestValueFirst ? fValue < pValue : fValue > pValue;
+                                return GetEntryQueue().GetItemQueue().Ranking() == Dorvetec.DorvetecEnums.QueueRanking.SmallestValueFirst ? fValue < pValue : fValue > pValue;
                             }
 
                         default:
@@ -854,10 +854,10 @@ namespace Nodes
                         }
                     }
 
-                    return (object)entity == (object)GetNameWithDisplay().GetItemQueue().Head().GetItem().GetAssociatedObject();
+                    return (object)entity == (object)GetEntryQueue().GetItemQueue().Head().GetItem().GetAssociatedObject();
 
                 case Dorvetec.DorvetecEnums.TrafficDirectionRule.SameDirectionBypass:
-                    if (GetNameWithDisplay().NumberInQueue == 0) {
+                    if (GetEntryQueue().NumberInQueue == 0) {
                         return true;
                     }
 
@@ -867,7 +867,7 @@ namespace Nodes
 
                     // Under rule 2 the entity may bypass the queue only when every waiting
                     // traveler wants the same direction as it does.
-                    using (EntryQueue<LinkAvailability>.EntryEnumerator node = GetNameWithDisplay().GetItemQueue().CreateEnumerator()) {
+                    using (EntryQueue<LinkAvailability>.EntryEnumerator node = GetEntryQueue().GetItemQueue().CreateEnumerator()) {
                         while (node.MoveNext()) {
                             QueueEntry<LinkAvailability> loopNode = node.Current;
                             if (direction != loopNode.GetItem().GetDirection()) {
@@ -961,7 +961,7 @@ namespace Nodes
                 LinkAvailability traveler = ((ElementRunSpace)runSpace).GetRunContext().GetLinkAvailabilityPool().Acquire(runSpace, entity, this);
                 // A ridden entity may be admitted at once, ahead of earlier waiters, by the
                 // ridden-first pass in TryAdvanceQueue.
-                GetNameWithDisplay().InsertItemWithRank(((ElementRunSpace)runSpace).GetRunContext().linkAvailabilityPopulation.Acquire(traveler), runSpace.GetModelContext().CurrentHours());
+                GetEntryQueue().InsertItemWithRank(((ElementRunSpace)runSpace).GetRunContext().linkAvailabilityPopulation.Acquire(traveler), runSpace.GetModelContext().CurrentHours());
                 if (entity.IsRidden()) {
                     TryAdvanceQueue();
                 }
@@ -971,7 +971,7 @@ namespace Nodes
                 }
             }
             else {
-                GetNameWithDisplay().ClearStatistics();
+                GetEntryQueue().ClearStatistics();
                 this.ExitLinkTransfer(entity, runSpace);
             }
         }
@@ -1056,7 +1056,7 @@ namespace Nodes
             this.SetBlockingEntity(entity);
 
             BlockingEntity().GetTransferringEvent().Raise((ObjectRunSpace)BlockingEntity());
-            ShouldReportStatistics().SetIntegerValue(1);
+            GetTransferInState().SetIntegerValue(1);
 
             entity.EnterLink(this);
 
@@ -1141,7 +1141,7 @@ namespace Nodes
             // skips links already on the path and stops on cycles. The mark is cleared on every
             // return.
             this.SetUsesDefaultCostCenter(true);
-            using (EntryQueue<LinkAvailability>.EntryEnumerator node = GetNameWithDisplay().GetItemQueue().CreateEnumerator()) {
+            using (EntryQueue<LinkAvailability>.EntryEnumerator node = GetEntryQueue().GetItemQueue().CreateEnumerator()) {
                 while (node.MoveNext()) {
                     TravelingEntity entity = node.Current.GetItem().GetAssociatedObject();
                     if ((object)entity.GetTailLink() == (object)link) {
@@ -1254,7 +1254,7 @@ namespace Nodes
 
                 this.SetBlockingEntity(entity);
 
-                ShouldReportStatistics().SetIntegerValue(1);
+                GetTransferInState().SetIntegerValue(1);
 
                 this.FireOnTurnedAround(entity);
 
@@ -1267,25 +1267,25 @@ namespace Nodes
         /// </summary>
         private void OnCapacityChanged(StateInstance state)
         {
-            if (GetElementData().Operations() < 0d) {
+            if (GetCurrentTravelerCapacityState().Operations() < 0d) {
                 runtimeWarningHandler(
                     ParentRunSpace,
                     new RuntimeWarning("Link_InvalidTravelerCapacityAssignment"),
                     (TokenRunSpace2)null,
                     string.Format(
                         ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading,
-                        GetElementData().GetHierarchicalName(), GetElementData().Operations()),
+                        GetCurrentTravelerCapacityState().GetHierarchicalName(), GetCurrentTravelerCapacityState().Operations()),
                     ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent,
                     (string)null);
-                GetElementData().SetDoubleIfChanged(0d);
+                GetCurrentTravelerCapacityState().SetDoubleIfChanged(0d);
             }
 
             this.SetRemainingCapacity(ComputeRemainingCapacity());
 
             // Only an increase can let a waiting traveler in, so a decrease does not scan the
             // queue.
-            bool capacityIncreased = GetElementData().Operations() > previousCapacity;
-            previousCapacity = GetElementData().Operations();
+            bool capacityIncreased = GetCurrentTravelerCapacityState().Operations() > previousCapacity;
+            previousCapacity = GetCurrentTravelerCapacityState().Operations();
             if (capacityIncreased) {
                 TryAdvanceQueue();
             }
@@ -1316,14 +1316,14 @@ namespace Nodes
         /// </summary>
         public void ScheduleMovement(double releaseDistance, double rate, object payload)
         {
-            GetQualifiedName().SetPositionAndVelocity(releaseDistance, rate);
+            GetDistanceFromFirstEdgeToEndState().SetPositionAndVelocity(releaseDistance, rate);
 
             MovementEvent().Schedule(0d, Dorvetec.DorvetecEnums.CrossDirection.Negative, releaseHandler, payload, compareReleaseNode, (System.Func<object, int>)null, false);
         }
 
         public void ClearMovementSchedule()
         {
-            GetQualifiedName().SetPositionAndVelocity(double.NaN, double.NaN);
+            GetDistanceFromFirstEdgeToEndState().SetPositionAndVelocity(double.NaN, double.NaN);
 
             MovementEvent().Cancel();
         }
@@ -1654,9 +1654,9 @@ namespace Nodes
         {
             // The desired direction is an integer state that can be set from outside, so it is
             // checked against the enum.
-            if (!System.Enum.IsDefined(typeof(Dorvetec.DorvetecEnums.TrafficDirection), IsRoot().ReadIntegerValue())) {
+            if (!System.Enum.IsDefined(typeof(Dorvetec.DorvetecEnums.TrafficDirection), GetDesiredDirectionState().ReadIntegerValue())) {
                 ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorLinkInvalidDesiredDirectionAssignment(),
-                                           IsRoot().ReadIntegerValue(), IsRoot().GetHierarchicalName()));
+                                           GetDesiredDirectionState().ReadIntegerValue(), GetDesiredDirectionState().GetHierarchicalName()));
             }
 
             if (IsReportingStatistics() != null) {
@@ -1673,19 +1673,19 @@ namespace Nodes
             switch (direction)
             {
                 case Dorvetec.DorvetecEnums.TrafficDirection.Both:
-                    if (IsRoot().ReadIntegerValue() != 3)
+                    if (GetDesiredDirectionState().ReadIntegerValue() != 3)
                         return false;
                     break;
                 case Dorvetec.DorvetecEnums.TrafficDirection.Either:
-                    if (IsRoot().ReadIntegerValue() == 3)
+                    if (GetDesiredDirectionState().ReadIntegerValue() == 3)
                         return false;
                     break;
                 case Dorvetec.DorvetecEnums.TrafficDirection.Forward:
-                    if (IsRoot().ReadIntegerValue() == 2 || IsRoot().ReadIntegerValue() == 3)
+                    if (GetDesiredDirectionState().ReadIntegerValue() == 2 || GetDesiredDirectionState().ReadIntegerValue() == 3)
                         return false;
                     break;
                 case Dorvetec.DorvetecEnums.TrafficDirection.Reverse:
-                    if (IsRoot().ReadIntegerValue() == 1 || IsRoot().ReadIntegerValue() == 3)
+                    if (GetDesiredDirectionState().ReadIntegerValue() == 1 || GetDesiredDirectionState().ReadIntegerValue() == 3)
                         return false;
                     break;
                 default:
@@ -1741,27 +1741,27 @@ namespace Nodes
 
         private void OnMovementHoldEvent(CalendarEvent calendarEvent)
         {
-            GetDisplayPath().StartValue = 0d;
+            GetMovementState().StartValue = 0d;
         }
 
         private void VerifyMovementState()
         {
             this.SetRefreshesCostCenter(false);
 
-            if (double.IsNaN(GetDisplayPath().StartValue) || GetDisplayPath().StartValue < 0d)
+            if (double.IsNaN(GetMovementState().StartValue) || GetMovementState().StartValue < 0d)
             {
                 ErrorReporter.ReportErrorInContext(
                     (ExecutionContext)this,
                     string.Format(
                         ResourceStrings.ErrorLinkInvalidMovementRateAssignment(),
-                        ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(GetDisplayPath().StartValue, Dorvetec.DorvetecEnums.UnitType.TravelRate).ToString(),
+                        ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(GetMovementState().StartValue, Dorvetec.DorvetecEnums.UnitType.TravelRate).ToString(),
                         ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName(Dorvetec.DorvetecEnums.UnitType.TravelRate),
                         HierarchicalName));
             }
 
             if (!CanMove())
             {
-                GetDisplayPath().StartValue = 0d;
+                GetMovementState().StartValue = 0d;
                 if (((ElementRunSpace)this).GetRunContext().TraceFlag)
                 {
                     ((ElementRunSpace)this).GetRunContext().traceMethod(
@@ -1770,9 +1770,9 @@ namespace Nodes
                         ((ElementRunSpace)this).GetDisplayPath()));
                 }
             }
-            else if (speedLimit < GetDisplayPath().StartValue)
+            else if (speedLimit < GetMovementState().StartValue)
             {
-                GetDisplayPath().StartValue = speedLimit;
+                GetMovementState().StartValue = speedLimit;
                 if (((ElementRunSpace)this).GetRunContext().TraceFlag)
                 {
                     ((ElementRunSpace)this).GetRunContext().traceMethod(
@@ -1784,7 +1784,7 @@ namespace Nodes
 
             // The overflow flag records that the rate is below the speed limit. ComputeFlowRate
             // then reports the link as limited.
-            if (GetDisplayPath().StartValue < speedLimit)
+            if (GetMovementState().StartValue < speedLimit)
             {
                 this.SetRefreshesCostCenter(true);
             }
@@ -1803,7 +1803,7 @@ namespace Nodes
         private void OnMovementChanged(StateInstance state)
         {
             this.VerifyMovementState();
-            double distance = GetDisplayPath().StartValue;
+            double distance = GetMovementState().StartValue;
 
             using (NestingCounter.CounterScope scope = movementUpdateCounter.CreateScope())
             {
@@ -1898,7 +1898,7 @@ namespace Nodes
                     // give 3 cells.
                     this.SetCellCount((int)System.Math.Floor(base.SizeLength() / CellSize()));
                 }
-                cellAlignmentScheduler = new CrossingScheduler((StateInstance)GetDisplayPath(), false);
+                cellAlignmentScheduler = new CrossingScheduler((StateInstance)GetMovementState(), false);
                 // The reset fires at the link length rounded up to whole cells. For example, a
                 // length of 10 and a cell size of 3 give ceil(10 / 3) * 3 = 12.
                 cellAlignmentScheduler.Schedule(System.Math.Ceiling(base.SizeLength() / CellSize()) * CellSize(), Dorvetec.DorvetecEnums.CrossDirection.Positive, new TableRowHandler(this.OnCellAlignmentEvent), this, false);
@@ -1914,7 +1914,7 @@ namespace Nodes
             if (!cellsAligned) {
                 cellsAligned = true;
                 if ((Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)routeLink.GetAutoAlignCellsProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace) == Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption.AutoAlign) {
-                    GetDisplayPath().Value = ((PopulationAgent)entity).ShouldReportStatistics().Position();
+                    GetMovementState().Value = ((PopulationAgent)entity).ShouldReportStatistics().Position();
                 }
             }
         }
@@ -1924,7 +1924,7 @@ namespace Nodes
             using (((ElementRunSpace)this).GetRunContext().ExpressionObserverAccessor()?.BeginScope("Reset Movement State"))
             using (((ElementRunSpace)this).GetRunContext().ExpressionObserverAccessor()?.BeginScope(string.Concat("Reset Movement State (", HierarchicalName, ")"), ElementDefinition))
             {
-                GetDisplayPath().Value = 0d;
+                GetMovementState().Value = 0d;
             }
         }
 
@@ -1959,7 +1959,7 @@ namespace Nodes
                 if (movementHoldEvent.IsScheduled()) {
                     this.GetModelContext().Unschedule(movementHoldEvent);
                 }
-                GetDisplayPath().StartValue = GetRunContext().GetValue();
+                GetMovementState().StartValue = GetDesiredSpeedState().GetValue();
             }
         }
 
@@ -1985,30 +1985,30 @@ namespace Nodes
             if (movementSuspensions > 0) {
                 return false;
             }
-            if (GetDisplayPath().StartValue < speedLimit && MovementHoldCount() == 0) {
+            if (GetMovementState().StartValue < speedLimit && MovementHoldCount() == 0) {
                 return false;
             }
-            return GetRunContext().GetValue() >= speedLimit;
+            return GetDesiredSpeedState().GetValue() >= speedLimit;
         }
 
         private void UpdateMovement()
         {
             // The effective rate is the lower of the speed limit and the desired speed, and zero
             // while movement is suspended.
-            double speed = System.Math.Min(speedLimit, GetRunContext().GetValue());
+            double speed = System.Math.Min(speedLimit, GetDesiredSpeedState().GetValue());
             if (this.CurrentNumberMovementSuspensions > 0) {
                 speed = 0d;
             }
             // When the rate is unchanged, the suspended entities are refreshed instead, so they
             // pick up changed limits.
-            if (GetDisplayPath().StartValue == speed) {
+            if (GetMovementState().StartValue == speed) {
                 RefreshEntityMovement();
                 return;
             }
             // Inside OnMovementChanged the rate is assigned only to stop movement or to lower it
             // below the limit, which keeps the handler from re-entering itself.
-            if (speed == 0d || !movementUpdateCounter.IsActive || GetDisplayPath().StartValue > speedLimit) {
-                GetDisplayPath().StartValue = speed;
+            if (speed == 0d || !movementUpdateCounter.IsActive || GetMovementState().StartValue > speedLimit) {
+                GetMovementState().StartValue = speed;
             }
         }
 
@@ -2073,7 +2073,7 @@ namespace Nodes
 
         public override bool ReportStateStatistics(StateInstance state)
         {
-            return (object)state != (object)IsLogResourceUsage();
+            return (object)state != (object)GetContentsQueue();
         }
 
         #endregion
@@ -2206,20 +2206,20 @@ namespace Nodes
             if (masterResetFlag)
             {
                 this.routeLink.UpdateGeometry(this, false);
-                ((QueueState<TravelingEntity>)IsLogResourceUsage()).SetRanking(Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut, (NumericExpression)null);
-                GetNameWithDisplay().SetRankingWithCallback(
+                ((QueueState<TravelingEntity>)GetContentsQueue()).SetRanking(Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut, (NumericExpression)null);
+                GetEntryQueue().SetRankingWithCallback(
                     (Dorvetec.DorvetecEnums.QueueRanking)this.routeLink.GetEntryRankingRuleProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace),
                     this.routeLink.GetEntryRankingExpressionProperty(),
                     HandlerCache.CancelHandler ?? (HandlerCache.CancelHandler = new System.Action<ExecutionContext, QueueEntry<LinkAvailability>>(CancelEnteringTraveler)));
                 QueueObjects().Drain(Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut);
                 double travelerCapacity = System.Math.Floor((double)this.routeLink.GetInitialTravelerCapacityProperty().Evaluate(this, ParentRunSpace));
                 this.previousCapacity = travelerCapacity;
-                GetElementData().SetDoubleValue(travelerCapacity);
+                GetCurrentTravelerCapacityState().SetDoubleValue(travelerCapacity);
                 this.SetRemainingCapacity(ComputeRemainingCapacity());
                 this.SetTrafficRule((Dorvetec.DorvetecEnums.TrafficDirectionRule)this.routeLink.GetTrafficDirectionRuleProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace));
                 InitializeCellSpacing();
-                GetRunContext().SetValue((double)this.routeLink.GetInitialDesiredSpeedProperty().Evaluate(this, ParentRunSpace));
-                IsRoot().SetIntegerValue((int)(double)this.routeLink.GetInitialDesiredDirectionProperty().Evaluate(this, ParentRunSpace));
+                GetDesiredSpeedState().SetValue((double)this.routeLink.GetInitialDesiredSpeedProperty().Evaluate(this, ParentRunSpace));
+                GetDesiredDirectionState().SetIntegerValue((int)(double)this.routeLink.GetInitialDesiredDirectionProperty().Evaluate(this, ParentRunSpace));
                 // The link ends flows when the condition fails and the K value is zero. Queue
                 // counts and flow totals then use this flag.
                 if (!this.routeLink.GetDrawnToScaleProperty().ResolveBooleanValue(this, ParentRunSpace) && (double)this.routeLink.GetLogicalLengthProperty().Evaluate(this, ParentRunSpace) == 0d) {
@@ -2235,8 +2235,8 @@ namespace Nodes
             }
             if (runResetFlag)
             {
-                IsLogResourceUsage().EnsureStatistics();
-                GetNameWithDisplay().EnsureStatistics();
+                GetContentsQueue().EnsureStatistics();
+                GetEntryQueue().EnsureStatistics();
                 this.SetEnteredCount(0);
                 this.SetExitedCount(0);
                 // Minimum and maximum restart from the count at the moment of reset, not from
@@ -2245,10 +2245,10 @@ namespace Nodes
                 maxTravelerCount = RunOnRunWarmUpEndingProcess();
                 weightedTravelerTime = 0d;
                 lastTravelerCountChangeTime = this.GetModelContext().CurrentHours();
-                volumeFlowInBaseline = MovementState().Value;
-                volumeFlowOutBaseline = CreationTime().Value;
-                weightFlowInBaseline = ResetRecursively().Value;
-                weightFlowOutBaseline = GetExpressionHolder().Value;
+                volumeFlowInBaseline = GetCurrentVolumeFlowInState().Value;
+                volumeFlowOutBaseline = GetCurrentVolumeFlowOutState().Value;
+                weightFlowInBaseline = GetCurrentWeightFlowInState().Value;
+                weightFlowOutBaseline = GetCurrentWeightFlowOutState().Value;
                 statisticsStartTime = this.GetModelContext().CurrentHours();
             }
         }
@@ -2412,10 +2412,10 @@ namespace Nodes
                 }
             }
 
-            this.MovementState().StartValue = volumeTotal;
-            this.ResetRecursively().StartValue = weightedVolumeTotal;
-            this.CreationTime().StartValue = unitTotal;
-            this.GetExpressionHolder().StartValue = weightedUnitTotal;
+            this.GetCurrentVolumeFlowInState().StartValue = volumeTotal;
+            this.GetCurrentWeightFlowInState().StartValue = weightedVolumeTotal;
+            this.GetCurrentVolumeFlowOutState().StartValue = unitTotal;
+            this.GetCurrentWeightFlowOutState().StartValue = weightedUnitTotal;
         }
 
         /// <summary>
@@ -2453,14 +2453,14 @@ namespace Nodes
         {
             switch (unitType) {
             case Dorvetec.DorvetecEnums.FlowRateUnitType.VolumeFlowRate:
-                this.UsesDefaultCostCenter().SetValue(value);
-                RefreshesCostCenter().SetValue(value * entity.GetDensity());
+                this.GetAvailableVolumeFlowInRateState().SetValue(value);
+                GetAvailableWeightFlowInRateState().SetValue(value * entity.GetDensity());
                 return;
             case Dorvetec.DorvetecEnums.FlowRateUnitType.WeightFlowRate:
                 // The two rate states are kept in step. Unit 8 is stored directly, and unit 9 is
                 // converted through br in either direction.
-                this.UsesDefaultCostCenter().SetValue(value / entity.GetDensity());
-                RefreshesCostCenter().SetValue(value);
+                this.GetAvailableVolumeFlowInRateState().SetValue(value / entity.GetDensity());
+                GetAvailableWeightFlowInRateState().SetValue(value);
                 return;
             }
         }

@@ -1061,7 +1061,7 @@ namespace Nodes
                                 entity.ShouldReportStatistics().SetBoundary(location);
                                 if (entity.AllLeadingEdgesIdle())
                                 {
-                                    link.GetQualifiedName().SetPositionAndVelocity(link.SizeLength() - entity.ShouldReportStatistics().Position(), -entity.ShouldReportStatistics().Speed());
+                                    link.GetDistanceFromFirstEdgeToEndState().SetPositionAndVelocity(link.SizeLength() - entity.ShouldReportStatistics().Position(), -entity.ShouldReportStatistics().Speed());
                                 }
                             }
                         }

@@ -488,8 +488,8 @@ namespace Recording
             }
 
             if (link.QueuedCount() == 0
-                && link.IsLogResourceUsage().NumberInQueue == 1
-                && ReferenceEquals(link.IsLogResourceUsage().GetItemQueue().Head().GetItem(), transfer.Entity))
+                && link.GetContentsQueue().NumberInQueue == 1
+                && ReferenceEquals(link.GetContentsQueue().GetItemQueue().Head().GetItem(), transfer.Entity))
             {
                 return true;
             }

@@ -447,18 +447,18 @@ namespace Routing
 			} else if (GetNetwork ().GraphType == NetworkShortestPathsGraphType.Directed) {
 				if (link.StartNode () == from.GetNode ()) {
 					// Direction 0 allows both ways, 1 only start to end, 2 only end to start.
-					if ((link.IsRoot ().ReadIntegerValue () == 1) || (link.IsRoot ().ReadIntegerValue () == 0)) {
+					if ((link.GetDesiredDirectionState ().ReadIntegerValue () == 1) || (link.GetDesiredDirectionState ().ReadIntegerValue () == 0)) {
 						return true;
 					}
 				} else if (link.EndNode () == from.GetNode ()) {
-					if ((link.IsRoot ().ReadIntegerValue () == 2) || (link.IsRoot ().ReadIntegerValue () == 0)) {
+					if ((link.GetDesiredDirectionState ().ReadIntegerValue () == 2) || (link.GetDesiredDirectionState ().ReadIntegerValue () == 0)) {
 						return true;
 					}
 				}
 			} else if (GetNetwork ().GraphType == NetworkShortestPathsGraphType.Flow) {
 				if (link.LinkType () == LinkType.Unidirectional) {
 					return true;
-				} else if ((link.QueuedCount () == 0) && (link.IsLogResourceUsage ().NumberInQueue == 1) && (link.IsLogResourceUsage ().GetItemQueue ().Head ().GetItem ().IsEntering ())) {
+				} else if ((link.QueuedCount () == 0) && (link.GetContentsQueue ().NumberInQueue == 1) && (link.GetContentsQueue ().GetItemQueue ().Head ().GetItem ().IsEntering ())) {
 					return true;
 				}
 				if (link.StartNode () == from.GetNode ()) {

@@ -92,13 +92,13 @@ namespace Steps
             link.AutoAlignCells(entity);
             if (link.CellSize() > 0d)
             {
-                var distTravelled = Math.Abs(link.GetDisplayPath().Value - ((PopulationAgent)entity).ShouldReportStatistics().Position());
+                var distTravelled = Math.Abs(link.GetMovementState().Value - ((PopulationAgent)entity).ShouldReportStatistics().Position());
                 // Whole cells passed and the offset into the current cell; e.g. distance 7.5 with
                 // cell size 2 gives 3 cells and 1.5 into the cell.
                 var cellsBlocked = (int) Math.Floor(distTravelled/link.CellSize());
                 // When the entry position is ahead of the tail the remainder is measured from the
                 // other side, e.g. 2 - 1.5 = 0.5.
-                var linkPosition = link.GetDisplayPath().Value > ((PopulationAgent)entity).ShouldReportStatistics().Position()
+                var linkPosition = link.GetMovementState().Value > ((PopulationAgent)entity).ShouldReportStatistics().Position()
                     ? link.CellSize() - (distTravelled - cellsBlocked*link.CellSize())
                     : distTravelled - cellsBlocked*link.CellSize();
                 if (linkPosition < Tolerance || link.CellSize() - linkPosition < Tolerance)
@@ -118,7 +118,7 @@ namespace Steps
                     }
                     entity.SetReportingStatistics(true);
                     ((PopulationAgent)entity).ShouldReportStatistics().Assign(0d);
-                    entity.ApplyMoveRequest(linkPosition, -link.GetDisplayPath().StartValue, token);
+                    entity.ApplyMoveRequest(linkPosition, -link.GetMovementState().StartValue, token);
                     PrimaryExit.Complete(token, entity.GetEngagedEvent());
                     return;
                 }
@@ -139,7 +139,7 @@ namespace Steps
                 else
                     entity.UpdateLinkMovement(null);
             }
-            ((PopulationAgent)entity).ShouldReportStatistics().Assign(link.GetDisplayPath().StartValue);
+            ((PopulationAgent)entity).ShouldReportStatistics().Assign(link.GetMovementState().StartValue);
             entity.ShouldReportStatistics().Touch();
             PrimaryExit.Execute(token, false);
         }

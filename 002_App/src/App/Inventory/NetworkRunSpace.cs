@@ -142,7 +142,7 @@ namespace App.Inventory
     {
       // Fires only when the queue grows to exactly one, so a direction change is recomputed once
       // per occupation rather than on every arrival; the event is suppressed.
-      if (link.LinkType() == LinkType.Bidirectional && m_autoUpdate && GraphType == NetworkShortestPathsGraphType.DynamicWithTrafficDirection && link.IsLogResourceUsage().NumberInQueue == 1)
+      if (link.LinkType() == LinkType.Bidirectional && m_autoUpdate && GraphType == NetworkShortestPathsGraphType.DynamicWithTrafficDirection && link.GetContentsQueue().NumberInQueue == 1)
       {
         UpdatePaths(NetworkShortestPathsUpdateType.Deferred, false);
       }
