@@ -709,48 +709,48 @@ namespace Nodes
         [ElementFunction("NumberTravelers")]
         public static double GetNumberTravelers(ElementRunSpace context, ExecutionContext ec)
         {
-            return ((LinkElement2)context).RunOnRunInitializedProcess();
+            return ((LinkElement2)context).GetNumberOnLink();
         }
         [ElementFunction("NumberTravelers.Minimum", IsStatisticFunction = true)]
         public static double GetMinNumberTravelers(ElementRunSpace context, ExecutionContext ec)
         {
-            return ((LinkElement2)context).RunOnRunEndingProcess();
+            return ((LinkElement2)context).GetMinimumNumberOnLink();
         }
         [ElementFunction("NumberTravelers.Maximum", IsStatisticFunction = true)]
         public static double GetMaxNumberTravelers(ElementRunSpace context, ExecutionContext ec)
         {
-            return ((LinkElement2)context).ResolveSizeIndex();
+            return ((LinkElement2)context).GetMaximumNumberOnLink();
         }
         [ElementFunction("NumberTravelers.Average", IsStatisticFunction = true)]
         public static double GetAverageNumberTravelers(ElementRunSpace context, ExecutionContext ec)
         {
-            return ((LinkElement2)context).ResetSizeIndex();
+            return ((LinkElement2)context).GetAverageNumberOnLink();
         }
         [ElementFunction("NumberTravelers.Entered", IsStatisticFunction = true)]
         public static double GetEnteredNumberTravelers(ElementRunSpace context, ExecutionContext ec)
         {
-            return ((LinkElement2)context).Activate();
+            return ((LinkElement2)context).GetNumberEntered();
         }
         [ElementFunction("NumberTravelers.Exited", IsStatisticFunction = true)]
         public static double GetExitedNumberTravelers(ElementRunSpace context, ExecutionContext ec)
         {
-            return ((LinkElement2)context).RaiseInitialized();
+            return ((LinkElement2)context).GetNumberExited();
         }
         [FunctionNamespace("TimeOnLink", 45)]
         [ElementFunction("TimeOnLink.Minimum", IsStatisticFunction = true, UnitType = UnitType.Time)]
         public static double GetMinTimeOnLink(ElementRunSpace context, ExecutionContext ec)
         {
-            return ((LinkElement2)context).HasFacilityView();
+            return ((LinkElement2)context).GetMinimumTimeOnLink();
         }
         [ElementFunction("TimeOnLink.Maximum", IsStatisticFunction = true, UnitType = UnitType.Time)]
         public static double GetMaxTimeOnLink(ElementRunSpace context, ExecutionContext ec)
         {
-            return ((LinkElement2)context).GetObjectLevel();
+            return ((LinkElement2)context).GetMaximumTimeOnLink();
         }
         [ElementFunction("TimeOnLink.Average", IsStatisticFunction = true, UnitType = UnitType.Time)]
         public static double GetAverageTimeOnLink(ElementRunSpace context, ExecutionContext ec)
         {
-            return ((LinkElement2)context).FlowRateRaw();
+            return ((LinkElement2)context).GetAverageTimeOnLink();
         }
         [ElementFunction("CurrentDirection")]
         public static double GetCurrentDirection(ElementRunSpace context, ExecutionContext ec)
@@ -762,22 +762,22 @@ namespace Nodes
         [ElementFunction("NumberTravelers.Accumulated")]
         public static double GetAccumulatedNumberTravelers(ElementRunSpace context, ExecutionContext ec)
         {
-            return ((LinkElement2)context).RunOnRunWarmUpEndingProcess();
+            return ((LinkElement2)context).GetNumberAccumulated();
         }
         [ElementFunction("NumberTravelers.Accumulated.Minimum", IsStatisticFunction = true)]
         public static double GetMinAccumulatedNumberTravelers(ElementRunSpace context, ExecutionContext ec)
         {
-            return ((LinkElement2)context).IsInitialized();
+            return ((LinkElement2)context).GetMinimumNumberAccumulated();
         }
         [ElementFunction("NumberTravelers.Accumulated.Maximum", IsStatisticFunction = true)]
         public static double GetMaxAccumulatedNumberTravelers(ElementRunSpace context, ExecutionContext ec)
         {
-            return ((LinkElement2)context).ResourceState();
+            return ((LinkElement2)context).GetMaximumNumberAccumulated();
         }
         [ElementFunction("NumberTravelers.Accumulated.Average", IsStatisticFunction = true)]
         public static double GetAverageAccumulatedNumberTravelers(ElementRunSpace context, ExecutionContext ec)
         {
-            return ((LinkElement2)context).UpdateLogResourceUsage();
+            return ((LinkElement2)context).GetAverageNumberAccumulated();
         }
         [ElementFunction("StartingNode", ElementReferenceReturnType = typeof(NodeObject))]
         public static ExpressionValue GetStartingNode(ElementRunSpace context, ExecutionContext ec)

@@ -217,7 +217,7 @@ namespace Nodes
         /// <summary>
         /// Gets the number of travelers on the link.
         /// </summary>
-        public int RunOnRunInitializedProcess()
+        public int GetNumberOnLink()
         {
             return GetContentsQueue().NumberInQueue;
         }
@@ -233,10 +233,10 @@ namespace Nodes
 
             // For example, a capacity of 5 with 3 travelers on the link and 1 reserved entry
             // leaves 1.
-            return (int)GetCurrentTravelerCapacityState().Operations() - RunOnRunInitializedProcess() - QueuedCount();
+            return (int)GetCurrentTravelerCapacityState().Operations() - GetNumberOnLink() - QueuedCount();
         }
 
-        public int RunOnDestroyingProcess()
+        public int GetRemainingCapacity()
         {
             return remainingCapacity;
         }
@@ -273,7 +273,7 @@ namespace Nodes
             } while ((object)current != (object)previous);
         }
 
-        public int RunOnRunWarmUpEndingProcess()
+        public int GetNumberAccumulated()
         {
             return travelerCount;
         }
@@ -286,7 +286,7 @@ namespace Nodes
         /// <summary>
         /// Gets the minimum number of travelers that were on the link.
         /// </summary>
-        public double RunOnRunEndingProcess()
+        public double GetMinimumNumberOnLink()
         {
             return GetContentsQueue().MinimumNumberWaitingStatistic();
         }
@@ -294,7 +294,7 @@ namespace Nodes
         /// <summary>
         /// Gets the maximum number of travelers that were on the link.
         /// </summary>
-        public double ResolveSizeIndex()
+        public double GetMaximumNumberOnLink()
         {
             return GetContentsQueue().MaximumNumberWaitingStatistic();
         }
@@ -302,7 +302,7 @@ namespace Nodes
         /// <summary>
         /// Gets the average number of travelers that were on the link.
         /// </summary>
-        public double ResetSizeIndex()
+        public double GetAverageNumberOnLink()
         {
             return GetContentsQueue().AverageNumberWaitingStatistic();
         }
@@ -310,7 +310,7 @@ namespace Nodes
         /// <summary>
         /// Gets the number of travelers that entered the link.
         /// </summary>
-        public int Activate()
+        public int GetNumberEntered()
         {
             return enteredCount;
         }
@@ -323,7 +323,7 @@ namespace Nodes
         /// <summary>
         /// Gets the number of travelers that exited the link.
         /// </summary>
-        public int RaiseInitialized()
+        public int GetNumberExited()
         {
             return exitedCount;
         }
@@ -333,12 +333,12 @@ namespace Nodes
             exitedCount = value;
         }
 
-        public int IsInitialized()
+        public int GetMinimumNumberAccumulated()
         {
             return minTravelerCount;
         }
 
-        public int ResourceState()
+        public int GetMaximumNumberAccumulated()
         {
             return maxTravelerCount;
         }
@@ -346,13 +346,13 @@ namespace Nodes
         /// <summary>
         /// Gets the time weighted average number of travelers.
         /// </summary>
-        public double UpdateLogResourceUsage()
+        public double GetAverageNumberAccumulated()
         {
             double timeNow = this.GetModelContext().CurrentHours();
             // At the start time the elapsed time is zero, so the current count is returned to
             // avoid dividing by zero.
             if (timeNow == statisticsStartTime) {
-                return RunOnRunWarmUpEndingProcess();
+                return GetNumberAccumulated();
             }
 
             return GetWeightedTravelerTime() / (timeNow - statisticsStartTime);
@@ -362,13 +362,13 @@ namespace Nodes
         {
             // The stored area is extended to now at the current count. For example, a stored 10, a
             // count of 2 and 3 time units give 16.
-            return weightedTravelerTime + RunOnRunWarmUpEndingProcess() * (this.GetModelContext().CurrentHours() - lastTravelerCountChangeTime);
+            return weightedTravelerTime + GetNumberAccumulated() * (this.GetModelContext().CurrentHours() - lastTravelerCountChangeTime);
         }
 
         /// <summary>
         /// Gets the minimum time that a traveler was on this link.
         /// </summary>
-        public double HasFacilityView()
+        public double GetMinimumTimeOnLink()
         {
             return GetContentsQueue().MinimumTimeWaitingStatistic();
         }
@@ -376,7 +376,7 @@ namespace Nodes
         /// <summary>
         /// Gets the maximum time that a traveler was on this link.
         /// </summary>
-        public double GetObjectLevel()
+        public double GetMaximumTimeOnLink()
         {
             return GetContentsQueue().MaximumTimeWaitingStatistic();
         }
@@ -384,12 +384,12 @@ namespace Nodes
         /// <summary>
         /// Gets the average time that a traveler was on this link.
         /// </summary>
-        public double FlowRateRaw()
+        public double GetAverageTimeOnLink()
         {
             return GetContentsQueue().AverageTimeWaitingStatistic();
         }
 
-        public double IsSizeIndexAssigned()
+        public double GetVolumeFlowIn()
         {
             return GetCurrentVolumeFlowInState().Value - volumeFlowInBaseline;
         }
@@ -476,7 +476,7 @@ namespace Nodes
 
         public void GetSetupTime(TravelingEntity entity)
         {
-            int count = Activate();
+            int count = GetNumberEntered();
             this.SetEnteredCount(count + 1);
             GetContentsQueue().InsertItemWithRank(((ElementRunSpace)this).GetRunContext().entityPopulation.Acquire(entity), this.GetModelContext().CurrentHours());
 
@@ -498,7 +498,7 @@ namespace Nodes
 
         public void GetOperationTime(TravelingEntity entity)
         {
-            int count = RaiseInitialized();
+            int count = GetNumberExited();
             this.SetExitedCount(count + 1);
             GetContentsQueue().RemoveQueueItem((ObjectRunSpace)entity);
 
@@ -528,10 +528,10 @@ namespace Nodes
         public void RuntimeData()
         {
             weightedTravelerTime = GetWeightedTravelerTime();
-            int count = RunOnRunWarmUpEndingProcess();
+            int count = GetNumberAccumulated();
             this.SetTravelerCount(count + 1);
-            if (maxTravelerCount < RunOnRunWarmUpEndingProcess()) {
-                maxTravelerCount = RunOnRunWarmUpEndingProcess();
+            if (maxTravelerCount < GetNumberAccumulated()) {
+                maxTravelerCount = GetNumberAccumulated();
             }
             lastTravelerCountChangeTime = this.GetModelContext().CurrentHours();
         }
@@ -539,10 +539,10 @@ namespace Nodes
         public void DecrementArea()
         {
             weightedTravelerTime = GetWeightedTravelerTime();
-            int count = RunOnRunWarmUpEndingProcess();
+            int count = GetNumberAccumulated();
             this.SetTravelerCount(count - 1);
-            if (minTravelerCount > RunOnRunWarmUpEndingProcess()) {
-                minTravelerCount = RunOnRunWarmUpEndingProcess();
+            if (minTravelerCount > GetNumberAccumulated()) {
+                minTravelerCount = GetNumberAccumulated();
             }
             lastTravelerCountChangeTime = this.GetModelContext().CurrentHours();
         }
@@ -790,7 +790,7 @@ namespace Nodes
             // slot, and a blocker already occupies one, so each adds one back. For example,
             // remaining capacity 0 with a reserved slot gives 0 + 1 = 1, and entry is still
             // allowed.
-            if (RunOnDestroyingProcess() != int.MaxValue && RunOnDestroyingProcess() + (entity.FacilityRef != null ? 1 : 0) + (isBlocker ? 1 : 0) < 1) {
+            if (GetRemainingCapacity() != int.MaxValue && GetRemainingCapacity() + (entity.FacilityRef != null ? 1 : 0) + (isBlocker ? 1 : 0) < 1) {
                 return false;
             }
 
@@ -810,7 +810,7 @@ namespace Nodes
                 return direction == Dorvetec.DorvetecEnums.TrafficDirection.Forward;
             }
             // Traffic already on or entering the link must move in the same direction.
-            if (RunOnRunInitializedProcess() + QueuedCount() - (isBlocker ? 1 : 0) > 0
+            if (GetNumberOnLink() + QueuedCount() - (isBlocker ? 1 : 0) > 0
                 && direction != TrafficDirection()) {
                 return false;
             }
@@ -1387,7 +1387,7 @@ namespace Nodes
             edge.Entity.ExitLink(this);
             // With no travelers left there is nothing to release, so the crossing schedule is
             // cancelled instead of rescheduled.
-            if (RunOnRunInitializedProcess() == 0) {
+            if (GetNumberOnLink() == 0) {
                 this.ClearMovementSchedule();
             }
             else {
@@ -2036,33 +2036,33 @@ namespace Nodes
             if (((ElementRunSpace)this).ShouldReportStatistics())
             {
                 // Mode 1 is used only when something entered and the link is not a movement link.
-                StatisticsMode mode = Activate() <= 0 || IsMovementActive() ? StatisticsMode.Mode0 : StatisticsMode.Mode1;
+                StatisticsMode mode = GetNumberEntered() <= 0 || IsMovementActive() ? StatisticsMode.Mode0 : StatisticsMode.Mode1;
                 string label = ObjectLabels.TravelersLabel;
                 string category = FlowStatisticNames.Content;
-                archive.ReportStatistic(ElementStatisticNames.NumberOnLink, SummaryStatisticNames.Average, category, (IStatisticsSourceProvider)this, ResetSizeIndex(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
-                archive.ReportStatistic(ElementStatisticNames.NumberOnLink, SummaryStatisticNames.Minimum, category, (IStatisticsSourceProvider)this, RunOnRunEndingProcess(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
-                archive.ReportStatistic(ElementStatisticNames.NumberOnLink, SummaryStatisticNames.Maximum, category, (IStatisticsSourceProvider)this, ResolveSizeIndex(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
+                archive.ReportStatistic(ElementStatisticNames.NumberOnLink, SummaryStatisticNames.Average, category, (IStatisticsSourceProvider)this, GetAverageNumberOnLink(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
+                archive.ReportStatistic(ElementStatisticNames.NumberOnLink, SummaryStatisticNames.Minimum, category, (IStatisticsSourceProvider)this, GetMinimumNumberOnLink(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
+                archive.ReportStatistic(ElementStatisticNames.NumberOnLink, SummaryStatisticNames.Maximum, category, (IStatisticsSourceProvider)this, GetMaximumNumberOnLink(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
 
                 category = FlowStatisticNames.Throughput;
-                archive.ReportStatistic(ElementStatisticNames.NumberEntered, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, (double)Activate(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
-                archive.ReportStatistic(ElementStatisticNames.NumberExited, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, (double)RaiseInitialized(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
+                archive.ReportStatistic(ElementStatisticNames.NumberEntered, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, (double)GetNumberEntered(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
+                archive.ReportStatistic(ElementStatisticNames.NumberExited, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, (double)GetNumberExited(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
 
-                mode = !(UpdateLogResourceUsage() > 0d) || IsMovementActive() ? StatisticsMode.Mode0 : StatisticsMode.Mode1;
+                mode = !(GetAverageNumberAccumulated() > 0d) || IsMovementActive() ? StatisticsMode.Mode0 : StatisticsMode.Mode1;
                 category = FlowStatisticNames.Content;
-                archive.ReportStatistic(ElementStatisticNames.NumberAccumulated, SummaryStatisticNames.Average, category, (IStatisticsSourceProvider)this, UpdateLogResourceUsage(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
-                archive.ReportStatistic(ElementStatisticNames.NumberAccumulated, SummaryStatisticNames.Minimum, category, (IStatisticsSourceProvider)this, (double)IsInitialized(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
-                archive.ReportStatistic(ElementStatisticNames.NumberAccumulated, SummaryStatisticNames.Maximum, category, (IStatisticsSourceProvider)this, (double)ResourceState(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
+                archive.ReportStatistic(ElementStatisticNames.NumberAccumulated, SummaryStatisticNames.Average, category, (IStatisticsSourceProvider)this, GetAverageNumberAccumulated(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
+                archive.ReportStatistic(ElementStatisticNames.NumberAccumulated, SummaryStatisticNames.Minimum, category, (IStatisticsSourceProvider)this, (double)GetMinimumNumberAccumulated(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
+                archive.ReportStatistic(ElementStatisticNames.NumberAccumulated, SummaryStatisticNames.Maximum, category, (IStatisticsSourceProvider)this, (double)GetMaximumNumberAccumulated(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
 
-                mode = RaiseInitialized() <= 0 || IsMovementActive() ? StatisticsMode.Mode0 : StatisticsMode.Mode1;
+                mode = GetNumberExited() <= 0 || IsMovementActive() ? StatisticsMode.Mode0 : StatisticsMode.Mode1;
                 category = FlowStatisticNames.FlowTime;
-                archive.ReportStatistic(ElementStatisticNames.TimeOnLink, SummaryStatisticNames.Average, category, (IStatisticsSourceProvider)this, FlowRateRaw(), label, mode, Dorvetec.DorvetecEnums.UnitType.Time);
-                archive.ReportStatistic(ElementStatisticNames.TimeOnLink, SummaryStatisticNames.Minimum, category, (IStatisticsSourceProvider)this, HasFacilityView(), label, mode, Dorvetec.DorvetecEnums.UnitType.Time);
-                archive.ReportStatistic(ElementStatisticNames.TimeOnLink, SummaryStatisticNames.Maximum, category, (IStatisticsSourceProvider)this, GetObjectLevel(), label, mode, Dorvetec.DorvetecEnums.UnitType.Time);
+                archive.ReportStatistic(ElementStatisticNames.TimeOnLink, SummaryStatisticNames.Average, category, (IStatisticsSourceProvider)this, GetAverageTimeOnLink(), label, mode, Dorvetec.DorvetecEnums.UnitType.Time);
+                archive.ReportStatistic(ElementStatisticNames.TimeOnLink, SummaryStatisticNames.Minimum, category, (IStatisticsSourceProvider)this, GetMinimumTimeOnLink(), label, mode, Dorvetec.DorvetecEnums.UnitType.Time);
+                archive.ReportStatistic(ElementStatisticNames.TimeOnLink, SummaryStatisticNames.Maximum, category, (IStatisticsSourceProvider)this, GetMaximumTimeOnLink(), label, mode, Dorvetec.DorvetecEnums.UnitType.Time);
 
                 mode = (StatisticsMode)(IsMovementActive() ? 1 : 0);
                 label = ObjectLabels.FlowLabel;
                 category = FlowStatisticNames.Throughput;
-                archive.ReportStatistic(ElementStatisticNames.VolumeFlowIn, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, IsSizeIndexAssigned(), label, mode, Dorvetec.DorvetecEnums.UnitType.Volume);
+                archive.ReportStatistic(ElementStatisticNames.VolumeFlowIn, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, GetVolumeFlowIn(), label, mode, Dorvetec.DorvetecEnums.UnitType.Volume);
                 archive.ReportStatistic(ElementStatisticNames.WeightFlowIn, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, SizeHeight(), label, mode, Dorvetec.DorvetecEnums.UnitType.Weight);
                 archive.ReportStatistic(ElementStatisticNames.VolumeFlowOut, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, SizeLength(), label, mode, Dorvetec.DorvetecEnums.UnitType.Volume);
                 archive.ReportStatistic(ElementStatisticNames.WeightFlowOut, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, SizeWidth(), label, mode, Dorvetec.DorvetecEnums.UnitType.Weight);
@@ -2241,8 +2241,8 @@ namespace Nodes
                 this.SetExitedCount(0);
                 // Minimum and maximum restart from the count at the moment of reset, not from
                 // zero.
-                minTravelerCount = RunOnRunWarmUpEndingProcess();
-                maxTravelerCount = RunOnRunWarmUpEndingProcess();
+                minTravelerCount = GetNumberAccumulated();
+                maxTravelerCount = GetNumberAccumulated();
                 weightedTravelerTime = 0d;
                 lastTravelerCountChangeTime = this.GetModelContext().CurrentHours();
                 volumeFlowInBaseline = GetCurrentVolumeFlowInState().Value;

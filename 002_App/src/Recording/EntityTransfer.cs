@@ -508,7 +508,7 @@ namespace Recording
                 }
                 return false;
             }
-            if (link.RunOnDestroyingProcess() <= 0)
+            if (link.GetRemainingCapacity() <= 0)
             {
                 if (transfer.GetModel().TraceFlag && !hideTracing)
                 {
