@@ -87,7 +87,7 @@ namespace Nodes
         private TransferNode startNode;
         private TransferNode endNode;
         private IShapeProfile crossSection;
-        private readonly System.Collections.Generic.List<NetworkRunSpace> activeTravelers = new System.Collections.Generic.List<NetworkRunSpace>();
+        private readonly System.Collections.Generic.List<NetworkRunSpace> networkRunSpaces = new System.Collections.Generic.List<NetworkRunSpace>();
         private readonly NestingCounter movementUpdateCounter = new NestingCounter(null);
         private double speedLimit = double.PositiveInfinity;
 
@@ -195,22 +195,22 @@ namespace Nodes
             return (DoubleState)StateRunSpaces[18];
         }
 
-        internal System.Collections.Generic.List<NetworkRunSpace> IsReportingStatistics()
+        internal System.Collections.Generic.List<NetworkRunSpace> GetNetworkRunSpaces()
         {
-            return activeTravelers;
+            return networkRunSpaces;
         }
 
-        internal void AddActiveTraveler(NetworkRunSpace network)
+        internal void AddNetworkRunSpace(NetworkRunSpace network)
         {
-            if (network != null && !activeTravelers.Contains(network)) {
-                activeTravelers.Add(network);
+            if (network != null && !networkRunSpaces.Contains(network)) {
+                networkRunSpaces.Add(network);
             }
         }
 
-        internal void RemoveActiveTraveler(NetworkRunSpace network)
+        internal void RemoveNetworkRunSpace(NetworkRunSpace network)
         {
-            if (network != null && activeTravelers.Contains(network)) {
-                activeTravelers.Remove(network);
+            if (network != null && networkRunSpaces.Contains(network)) {
+                networkRunSpaces.Remove(network);
             }
         }
 
@@ -463,8 +463,8 @@ namespace Nodes
 
         private void NotifyTrafficDirectionChanged()
         {
-            if (IsReportingStatistics() != null) {
-                foreach (NetworkRunSpace entry in IsReportingStatistics()) {
+            if (GetNetworkRunSpaces() != null) {
+                foreach (NetworkRunSpace entry in GetNetworkRunSpaces()) {
                     entry?.HandleLinkTypeChanged(this);
                 }
             }
@@ -1435,8 +1435,8 @@ namespace Nodes
                 entity.GetHoldingCostRate(),
                 false);
 
-            if (IsReportingStatistics() != null) {
-                foreach (NetworkRunSpace entry in IsReportingStatistics()) {
+            if (GetNetworkRunSpaces() != null) {
+                foreach (NetworkRunSpace entry in GetNetworkRunSpaces()) {
                     entry?.HandleLinkQueueChanged(this);
                 }
             }
@@ -1659,8 +1659,8 @@ namespace Nodes
                                            GetDesiredDirectionState().ReadIntegerValue(), GetDesiredDirectionState().GetHierarchicalName()));
             }
 
-            if (IsReportingStatistics() != null) {
-                foreach (NetworkRunSpace entry in IsReportingStatistics()) {
+            if (GetNetworkRunSpaces() != null) {
+                foreach (NetworkRunSpace entry in GetNetworkRunSpaces()) {
                     entry?.HandleLinkAdded(this);
                 }
             }

@@ -330,7 +330,7 @@ namespace Nodes
 
             if (link != null)
             {
-                return link.IsReportingStatistics().Select(_ => _.MyElementInstance as NetworkElement).ToList();
+                return link.GetNetworkRunSpaces().Select(_ => _.MyElementInstance as NetworkElement).ToList();
             }
 
             // If we don't find the network, just return the elements that reference this link

@@ -76,7 +76,7 @@ namespace App.Inventory
       }
       fromNode.AddLink(link);
       toNode.AddLink(link);
-      link.AddActiveTraveler(this);
+      link.AddNetworkRunSpace(this);
       m_links.Add(link);
       // Listeners hear about the change only after both endpoint nodes and the link list are
       // updated.
@@ -95,7 +95,7 @@ namespace App.Inventory
       }
       fromNode.RemoveLink(link);
       toNode.RemoveLink(link);
-      link.RemoveActiveTraveler(this);
+      link.RemoveNetworkRunSpace(this);
       m_links.Remove(link);
       m_linksChanged?.Invoke(this, EventArgs.Empty);
       // Released only after the link is detached, so a node with no incoming or outgoing links
