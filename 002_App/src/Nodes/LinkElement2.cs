@@ -474,7 +474,7 @@ namespace Nodes
 
         #region Traffic Management
 
-        public void GetSetupTime(TravelingEntity entity)
+        public void NotifyEntered(TravelingEntity entity)
         {
             int count = GetNumberEntered();
             this.SetEnteredCount(count + 1);
@@ -496,7 +496,7 @@ namespace Nodes
             }
         }
 
-        public void GetOperationTime(TravelingEntity entity)
+        public void NotifyExited(TravelingEntity entity)
         {
             int count = GetNumberExited();
             this.SetExitedCount(count + 1);
@@ -525,7 +525,7 @@ namespace Nodes
             this.SetTrafficDirection(TrafficDirection() == Dorvetec.DorvetecEnums.TrafficDirection.Forward ? Dorvetec.DorvetecEnums.TrafficDirection.Reverse : Dorvetec.DorvetecEnums.TrafficDirection.Forward);
         }
 
-        public void RuntimeData()
+        public void IncrementNumberAccumulated()
         {
             weightedTravelerTime = GetWeightedTravelerTime();
             int count = GetNumberAccumulated();
@@ -536,7 +536,7 @@ namespace Nodes
             lastTravelerCountChangeTime = this.GetModelContext().CurrentHours();
         }
 
-        public void DecrementArea()
+        public void DecrementNumberAccumulated()
         {
             weightedTravelerTime = GetWeightedTravelerTime();
             int count = GetNumberAccumulated();
