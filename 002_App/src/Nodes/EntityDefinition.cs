@@ -645,11 +645,11 @@ namespace Nodes
                 if (frontEntry != null)
                 {
                     TravelingEntity frontEntity = frontEntry.GetItem().Entity;
-                    return System.Math.Min(entity.GetTailLink().NextEventTime(), ((Textures.PopulationAgent)frontEntity).ShouldReportStatistics().Speed());
+                    return System.Math.Min(entity.GetTailLink().GetSpeedLimit(), ((Textures.PopulationAgent)frontEntity).ShouldReportStatistics().Speed());
                 }
                 // With no entity ahead, the slip speed is the link's speed limit. Otherwise it is
                 // the lower of the limit and the speed of the entity in front.
-                return entity.GetTailLink().NextEventTime();
+                return entity.GetTailLink().GetSpeedLimit();
             }
             else
             {

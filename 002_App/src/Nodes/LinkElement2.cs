@@ -1963,24 +1963,24 @@ namespace Nodes
             }
         }
 
-        public double NextEventTime()
+        public double GetSpeedLimit()
         {
             return speedLimit;
         }
 
-        public void SetSizeHeight(double value)
+        public void SetSpeedLimit(double value)
         {
             speedLimit = value;
             UpdateMovement();
         }
 
-        public void ClearNextEventTime()
+        public void ClearSpeedLimit()
         {
             speedLimit = double.PositiveInfinity;
             UpdateMovement();
         }
 
-        public bool IsReadyToMove()
+        public bool IsSpeedLimited()
         {
             if (movementSuspensions > 0) {
                 return false;
@@ -2427,7 +2427,7 @@ namespace Nodes
                 return 0d;
             }
 
-            if (IsReadyToMove()) {
+            if (IsSpeedLimited()) {
                 // The flow rate is the speed limit times the area at full height times the
                 // entity's capacity factor. Unit type 9 also multiplies by the entity's br.
                 double rate = speedLimit * this.AreaForHeight2(((ObjectRunSpace)this).GetQualifiedName().Height()) * entity.GetLinkCapacityFactor();

@@ -329,8 +329,8 @@ namespace Nodes
 			LinkElement2 link = GetRateLink() ?? GetTailLink();
 			if (link != null)
 			{
-				// NextEventTime() gives the link's speed limit (infinite when none is set).
-				speed = Math.Min(speed, link.NextEventTime());
+				// GetSpeedLimit() gives the link's speed limit (infinite when none is set).
+				speed = Math.Min(speed, link.GetSpeedLimit());
 			}
 			if (blockingLeader != null)
 			{
