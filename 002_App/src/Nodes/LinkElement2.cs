@@ -602,22 +602,22 @@ namespace Nodes
             flags = (MovementFlags)((int)flags & ~(int)flag);
         }
 
-        public bool IsBlockingEnabled()
+        public bool IsInBlockingCheck()
         {
             return this.IsFlagSet(MovementFlags.BlockingEnabled);
         }
 
-        public void SetUsesDefaultCostCenter(bool value)
+        public void SetInBlockingCheck(bool value)
         {
             this.SetFlag(MovementFlags.BlockingEnabled, value);
         }
 
-        public bool IsOverflowEnabled()
+        public bool IsBelowSpeedLimit()
         {
             return this.IsFlagSet(MovementFlags.OverflowEnabled);
         }
 
-        public void SetRefreshesCostCenter(bool value)
+        public void SetBelowSpeedLimit(bool value)
         {
             this.SetFlag(MovementFlags.OverflowEnabled, value);
         }
@@ -1140,25 +1140,25 @@ namespace Nodes
             // Marks this link as being visited, so the recursion through tail links of type 1
             // skips links already on the path and stops on cycles. The mark is cleared on every
             // return.
-            this.SetUsesDefaultCostCenter(true);
+            this.SetInBlockingCheck(true);
             using (EntryQueue<LinkAvailability>.EntryEnumerator node = GetEntryQueue().GetItemQueue().CreateEnumerator()) {
                 while (node.MoveNext()) {
                     TravelingEntity entity = node.Current.GetItem().GetAssociatedObject();
                     if ((object)entity.GetTailLink() == (object)link) {
-                        this.SetUsesDefaultCostCenter(false);
+                        this.SetInBlockingCheck(false);
                         return true;
                     }
 
                     if (entity.GetTailLink() != null
                         && entity.GetTailLink().LinkType() == Dorvetec.DorvetecEnums.LinkType.Bidirectional
-                        && !entity.GetTailLink().IsBlockingEnabled()
+                        && !entity.GetTailLink().IsInBlockingCheck()
                         && entity.GetTailLink().IsBlockedBy(link)) {
-                        this.SetUsesDefaultCostCenter(false);
+                        this.SetInBlockingCheck(false);
                         return true;
                     }
                 }
             }
-            this.SetUsesDefaultCostCenter(false);
+            this.SetInBlockingCheck(false);
             return false;
         }
 
@@ -1746,7 +1746,7 @@ namespace Nodes
 
         private void VerifyMovementState()
         {
-            this.SetRefreshesCostCenter(false);
+            this.SetBelowSpeedLimit(false);
 
             if (double.IsNaN(GetMovementState().StartValue) || GetMovementState().StartValue < 0d)
             {
@@ -1786,7 +1786,7 @@ namespace Nodes
             // then reports the link as limited.
             if (GetMovementState().StartValue < speedLimit)
             {
-                this.SetRefreshesCostCenter(true);
+                this.SetBelowSpeedLimit(true);
             }
         }
 
