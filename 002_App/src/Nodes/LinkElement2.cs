@@ -2297,7 +2297,7 @@ namespace Nodes
         /// <summary>
         /// Gets the unit vectors of the link segments.
         /// </summary>
-        public Direction3D[] CrossSectionAreas()
+        public Direction3D[] GetSegmentDirections()
         {
             return this.routeLink.unitDirections;
         }
@@ -2347,13 +2347,13 @@ namespace Nodes
         }
 
         /// <inheritdoc />
-        public LocationData SetSizeWidth(double distanceFromOrigin)
+        public LocationData GetLocationAtDistance(double distanceFromOrigin)
         {
             return this.routeLink.GetPosition(distanceFromOrigin, this);
         }
 
         /// <inheritdoc />
-        public Direction3D CrossSectionAtDistance(double distanceFromOrigin)
+        public Direction3D GetDirectionAtDistance(double distanceFromOrigin)
         {
             return this.routeLink.GetDirection(distanceFromOrigin, this);
         }

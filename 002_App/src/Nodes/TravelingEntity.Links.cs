@@ -406,10 +406,10 @@ namespace Nodes
 				double end = index == linksOnSegment.Count - 1 ? Math.Max(start, Math.Min(front - before, length)) : length;
 				if (index == 0)
 				{
-					vertices.Add(link.SetSizeWidth(AlongLink(link, start)) + offset);
+					vertices.Add(link.GetLocationAtDistance(AlongLink(link, start)) + offset);
 				}
 				vertices.AddRange(link.LocationsInRange(AlongLink(link, start), AlongLink(link, end), offset));
-				vertices.Add(link.SetSizeWidth(AlongLink(link, end)) + offset);
+				vertices.Add(link.GetLocationAtDistance(AlongLink(link, end)) + offset);
 				before += length;
 			}
 		}

@@ -495,15 +495,15 @@ namespace Routing
 			}
 			Direction3D fromDirection;
 			if (fromLink.StartNode () == node.GetNode ()) {
-				fromDirection = fromLink.CrossSectionAreas () [0];
+				fromDirection = fromLink.GetSegmentDirections () [0];
 			} else {
-				fromDirection = fromLink.CrossSectionAreas () [fromLink.CrossSectionAreas ().Length - 1];
+				fromDirection = fromLink.GetSegmentDirections () [fromLink.GetSegmentDirections ().Length - 1];
 			}
 			Direction3D toDirection;
 			if (toLink.StartNode () == node.GetNode ()) {
-				toDirection = toLink.CrossSectionAreas () [0];
+				toDirection = toLink.GetSegmentDirections () [0];
 			} else {
-				toDirection = toLink.CrossSectionAreas () [toLink.CrossSectionAreas ().Length - 1];
+				toDirection = toLink.GetSegmentDirections () [toLink.GetSegmentDirections ().Length - 1];
 			}
 			double dot = fromDirection.X * toDirection.X + fromDirection.Y * toDirection.Y + fromDirection.Z * toDirection.Z;
 			if (Math.Abs (1 - Math.Abs (dot)) > 1E-08) {
