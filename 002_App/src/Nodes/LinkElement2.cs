@@ -61,7 +61,7 @@ namespace Nodes
         private TravelingEntity blockingEntity;
         private readonly double? constantCapacity;
         private double previousCapacity;
-        private EntryQueue<TravelerEdgeNode> queueObjects;
+        private EntryQueue<TravelerEdgeNode> flowQueue;
         internal QueueEntry<TravelerEdgeNode> headEntry;
         private CrossingScheduler movementEvent;
         private readonly System.Func<object, int> compareReleaseNode;
@@ -108,7 +108,7 @@ namespace Nodes
             movementHoldEvent.SetActive(false);
             movementHoldEvent.SetCallback(new TableRowHandler(this.OnMovementHoldEvent));
 
-            this.SetQueueObjects(new EntryQueue<TravelerEdgeNode>(((ElementRunSpace)this).GetRunContext().travelerEdgeNodePopulation));
+            this.SetFlowQueue(new EntryQueue<TravelerEdgeNode>(((ElementRunSpace)this).GetRunContext().travelerEdgeNodePopulation));
             compareReleaseNode = new System.Func<object, int>(this.CompareReleaseNode);
             releaseHandler = new TableRowHandler(this.HandleMovementEvent);
 
@@ -979,7 +979,7 @@ namespace Nodes
         private void RemoveFromFlowQueue(TravelingEntity entity)
         {
             TravelingEntity entityBeforeEntityRemoved = entity.GetLeadingEdgeEntry().GetNext()?.GetItem().Entity;
-            QueueObjects().Remove(entity.GetLeadingEdgeEntry());
+            GetFlowQueue().Remove(entity.GetLeadingEdgeEntry());
 
             if ((object)headEntry == (object)entity.GetLeadingEdgeEntry()) {
                 headEntry = entity.GetLeadingEdgeEntry().GetPrevious();
@@ -1022,7 +1022,7 @@ namespace Nodes
 
             // The entity is inserted into the flow queue before the flow totals and the direction
             // are updated, because both read the queue.
-            QueueObjects().Insert(entity.GetLeadingEdgeEntry(), this.GetModelContext().CurrentHours());
+            GetFlowQueue().Insert(entity.GetLeadingEdgeEntry(), this.GetModelContext().CurrentHours());
 
             entity.SetEntering(false);
             entity.SetRefreshesCostCenter(false);
@@ -1291,14 +1291,14 @@ namespace Nodes
             }
         }
 
-        public EntryQueue<TravelerEdgeNode> QueueObjects()
+        public EntryQueue<TravelerEdgeNode> GetFlowQueue()
         {
-            return queueObjects;
+            return flowQueue;
         }
 
-        private void SetQueueObjects(EntryQueue<TravelerEdgeNode> queue)
+        private void SetFlowQueue(EntryQueue<TravelerEdgeNode> queue)
         {
-            queueObjects = queue;
+            flowQueue = queue;
         }
 
         public CrossingScheduler MovementEvent()
@@ -1370,7 +1370,7 @@ namespace Nodes
                 trailingEntity = edge.Entity.GetTrailingEdgeEntry().GetNext().GetItem().Entity;
             }
 
-            QueueObjects().Remove(edge.Entity.GetTrailingEdgeEntry());
+            GetFlowQueue().Remove(edge.Entity.GetTrailingEdgeEntry());
 
             if (trailingEntity != null
                 && (object)trailingEntity.GetTailLink() == (object)edge.Entity.GetHeadLink()) {
@@ -1496,7 +1496,7 @@ namespace Nodes
         /// <returns> False if the entity does not have to wait. </returns>
         private bool TryRedirect(TravelingEntity entity, double travelSpeed)
         {
-            TravelingEntity leadingEntity = QueueObjects().Head()?.GetItem().Entity;
+            TravelingEntity leadingEntity = GetFlowQueue().Head()?.GetItem().Entity;
             if (leadingEntity != null
                 && leadingEntity.HasVolumeSource()
                 && (object)leadingEntity != (object)entity
@@ -1559,7 +1559,7 @@ namespace Nodes
         {
             // The scan resumes after the last scheduled entry, when there is one. Leading edges of
             // entities still entering are skipped, because their movement is scheduled on entry.
-            QueueEntry<TravelerEdgeNode> entry = headEntry ?? QueueObjects().Head();
+            QueueEntry<TravelerEdgeNode> entry = headEntry ?? GetFlowQueue().Head();
             while (entry != null) {
                 TravelerEdgeNode edge = entry.GetItem();
                 if (edge?.Entity == null) {
@@ -1600,7 +1600,7 @@ namespace Nodes
                     headEntry = null;
                 }
 
-                QueueObjects().Remove(entity.GetLeadingEdgeEntry());
+                GetFlowQueue().Remove(entity.GetLeadingEdgeEntry());
                 entity.UpdateLogResourceUsage();
             }
 
@@ -1611,7 +1611,7 @@ namespace Nodes
                     trailingEdge = next.GetItem();
                 }
 
-                QueueObjects().Remove(entity.GetTrailingEdgeEntry());
+                GetFlowQueue().Remove(entity.GetTrailingEdgeEntry());
                 entity.GetObjectLevel();
             }
 
@@ -1808,7 +1808,7 @@ namespace Nodes
             using (NestingCounter.CounterScope scope = movementUpdateCounter.CreateScope())
             {
                 bool previousMoved = false;
-                using (EntryQueue<TravelerEdgeNode>.EntryEnumerator enumerator = QueueObjects().CreateEnumerator())
+                using (EntryQueue<TravelerEdgeNode>.EntryEnumerator enumerator = GetFlowQueue().CreateEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
@@ -2014,7 +2014,7 @@ namespace Nodes
 
         private void RefreshEntityMovement()
         {
-            using (EntryQueue<TravelerEdgeNode>.EntryEnumerator enumerator = QueueObjects().CreateEnumerator()) {
+            using (EntryQueue<TravelerEdgeNode>.EntryEnumerator enumerator = GetFlowQueue().CreateEnumerator()) {
                 while (enumerator.MoveNext()) {
                     TravelerEdgeNode edge = enumerator.Current.GetItem();
                     if ((int)edge.EdgeType == 0 && edge.Entity.IsSuspended() && (object)edge.Entity.GetTailLink() == (object)this) {
@@ -2211,7 +2211,7 @@ namespace Nodes
                     (Dorvetec.DorvetecEnums.QueueRanking)this.routeLink.GetEntryRankingRuleProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace),
                     this.routeLink.GetEntryRankingExpressionProperty(),
                     HandlerCache.CancelHandler ?? (HandlerCache.CancelHandler = new System.Action<ExecutionContext, QueueEntry<LinkAvailability>>(CancelEnteringTraveler)));
-                QueueObjects().Drain(Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut);
+                GetFlowQueue().Drain(Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut);
                 double travelerCapacity = System.Math.Floor((double)this.routeLink.GetInitialTravelerCapacityProperty().Evaluate(this, ParentRunSpace));
                 this.previousCapacity = travelerCapacity;
                 GetCurrentTravelerCapacityState().SetDoubleValue(travelerCapacity);
@@ -2395,7 +2395,7 @@ namespace Nodes
                 weightedUnitTotal = ownerUnits * entity.GetDensity();
             }
             else {
-                using (EntryQueue<TravelerEdgeNode>.EntryEnumerator node = this.QueueObjects().CreateEnumerator())
+                using (EntryQueue<TravelerEdgeNode>.EntryEnumerator node = this.GetFlowQueue().CreateEnumerator())
                 {
                     while (node.MoveNext()) {
                         QueueEntry<TravelerEdgeNode> listNode = node.Current;

@@ -270,14 +270,14 @@ namespace Nodes
             LinkElement2 link = FindRunSpace(runSpace) as LinkElement2;
             link.ClearMovementSchedule();
 
-            QueueEntry<TravelerEdgeNode> entry = link.QueueObjects().Head();
+            QueueEntry<TravelerEdgeNode> entry = link.GetFlowQueue().Head();
             // The loop ends only when Head() yields null, so each call must take the next entry off
             // the queue.
             while (entry != null)
             {
                 TravelingEntity entity = entry.GetItem().Entity;
                 entity.GetDisplayPath().DestroyObject(entity, (TokenRunSpace2) null, true);
-                entry = link.QueueObjects().Head();
+                entry = link.GetFlowQueue().Head();
             }
             base.RemoveExistingRunSpace(runSpace);
         }
@@ -863,7 +863,7 @@ namespace Nodes
 
             if (link.SizeLength() > 0)
             {
-                for (QueueEntry<TravelerEdgeNode> entry = link.QueueObjects().Tail(); entry != null; entry = entry.GetPrevious())
+                for (QueueEntry<TravelerEdgeNode> entry = link.GetFlowQueue().Tail(); entry != null; entry = entry.GetPrevious())
                 {
                     if (entry.GetItem().EdgeType == default(TravelerEdgeType))
                     {
@@ -908,7 +908,7 @@ namespace Nodes
             if (link.SizeLength() > 0)
             {
                 int lastSegment = segmentCount - 1;
-                QueueEntry<TravelerEdgeNode> entry = link.QueueObjects().Tail();
+                QueueEntry<TravelerEdgeNode> entry = link.GetFlowQueue().Tail();
 
                 FacilityNode exitNode;
                 int exitIndex;

@@ -100,7 +100,7 @@ namespace Properties2
         // the caller stops iterating early.
         foreach( LinkElement2 linkRunSpace in runSpace.GetChildLinks() )
         {
-          EntryQueue<TravelerEdgeNode>.EntryEnumerator animationPositions = linkRunSpace.QueueObjects().CreateEnumerator();
+          EntryQueue<TravelerEdgeNode>.EntryEnumerator animationPositions = linkRunSpace.GetFlowQueue().CreateEnumerator();
           try
           {
             while( animationPositions.MoveNext() )
