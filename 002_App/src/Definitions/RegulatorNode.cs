@@ -1089,7 +1089,7 @@ namespace Definitions {
                             }
                             weight = double.NaN;
                             try {
-                                weight = link.ComputeCapacity((TravelingEntity)null, true);
+                                weight = link.ComputeSelectionWeight((TravelingEntity)null, true);
                             } catch (Exception exception) when (!(exception is OperationCanceledException)) {
                                 System.Diagnostics.Trace.TraceError(string.Concat("Exception getting link selection weight. Message: ", exception.Message));
                             }

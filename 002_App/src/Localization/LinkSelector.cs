@@ -60,7 +60,7 @@ namespace Localization
                         double[] weights = new double[links.Count];
                         for (int i = 0; i < links.Count; i++)
                         {
-                            weights[i] = links[i].ComputeCapacity(entity, false);
+                            weights[i] = links[i].ComputeSelectionWeight(entity, false);
                         }
                         LinkElement2 selected = null;
                         double total = 0d;
@@ -154,7 +154,7 @@ namespace Localization
                         double[] weights = new double[links.Count];
                         for (int i = 0; i < links.Count; i++)
                         {
-                            weights[i] = links[i].ComputeCapacity(entity, true);
+                            weights[i] = links[i].ComputeSelectionWeight(entity, true);
                         }
                         LinkElement2 best = null;
                         double bestWeight = double.NegativeInfinity;
@@ -269,7 +269,7 @@ namespace Localization
                     double weight = double.NaN;
                     if (rule != NodeSplitAllocationRule.SplitEvenly)
                     {
-                        weight = link.ComputeCapacity(entity, true);
+                        weight = link.ComputeSelectionWeight(entity, true);
                         if (rule == NodeSplitAllocationRule.ProportionalBasedOnLinkWeights || rule == NodeSplitAllocationRule.PreferredOrderBasedOnLinkWeights)
                         {
                             // An infinite weight is reported only outside experiment runs, and the

@@ -59,7 +59,7 @@ namespace Nodes
         private MovementFlags flags;
         private Dorvetec.DorvetecEnums.TrafficDirectionRule trafficRule;
         private TravelingEntity blockingEntity;
-        private readonly double? constantCapacity;
+        private readonly double? constantSelectionWeight;
         private double previousCapacity;
         private EntryQueue<TravelerEdgeNode> flowQueue;
         internal QueueEntry<TravelerEdgeNode> headEntry;
@@ -118,7 +118,7 @@ namespace Nodes
             GetDesiredDirectionState().AddSubscription(new RuleVisitor(this.OnDirectionChanged), default(StateInstance.NotificationScope?));
             GetCurrentTravelerCapacityState().AddSubscription(new RuleVisitor(this.OnCapacityChanged), default(StateInstance.NotificationScope?));
 
-            constantCapacity = GetConstantCapacity(routeLink);
+            constantSelectionWeight = GetConstantSelectionWeight(routeLink);
         }
 
         #endregion
@@ -645,10 +645,10 @@ namespace Nodes
             blockingEntity = entity;
         }
 
-        public double ComputeCapacity(TravelingEntity entity, bool allowInfinite = true)
+        public double ComputeSelectionWeight(TravelingEntity entity, bool allowInfinite = true)
         {
-            if (constantCapacity.HasValue) {
-                return constantCapacity.Value;
+            if (constantSelectionWeight.HasValue) {
+                return constantSelectionWeight.Value;
             }
 
             // The capacity expression is evaluated in a pooled context for this entity and is
@@ -669,7 +669,7 @@ namespace Nodes
             }
         }
 
-        private static double? GetConstantCapacity(RouteLink link)
+        private static double? GetConstantSelectionWeight(RouteLink link)
         {
             double linkCapacity = link.GetSelectionWeightProperty().GetStoredDouble();
             if (double.IsNaN(linkCapacity)) {
