@@ -198,7 +198,7 @@ namespace Localization
             {
                 return entity.CanReverseOnTailLink();
             }
-            return link.CanAcceptTraveler(entity);
+            return link.CanEnter(entity);
         }
 
         public static SelectionCriteria CreateCriteria(SelectionReason reason, TravelingEntity entity, TransferNode node, TransferNode linkRule)

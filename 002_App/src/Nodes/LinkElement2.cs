@@ -703,7 +703,7 @@ namespace Nodes
                         while (enumerator.MoveNext()) {
                             QueueEntry<LinkAvailability> queueNode = enumerator.Current;
                             if (queueNode.GetItem().GetAssociatedObject().IsRidden()) {
-                                if (this.CanAcceptPacket(queueNode.GetItem())) {
+                                if (this.CanEnterFromQueue(queueNode.GetItem())) {
                                     node = queueNode;
                                 }
                                 break;
@@ -716,7 +716,7 @@ namespace Nodes
                     using (EntryQueue<LinkAvailability>.EntryEnumerator enumerator = GetEntryQueue().GetItemQueue().CreateEnumerator()) {
                         while (enumerator.MoveNext()) {
                             QueueEntry<LinkAvailability> candidate = enumerator.Current;
-                            if (this.CanAcceptPacket(candidate.GetItem())) {
+                            if (this.CanEnterFromQueue(candidate.GetItem())) {
                                 node = candidate;
                                 break;
                             }
@@ -743,7 +743,7 @@ namespace Nodes
             }
 
             // The blocking-state cell is cleared only when no entity blocks the link.
-            // ExitLinkTransfer and EnterFromQueue set it back to 1.
+            // ExitLinkTransfer and TurnAround set it back to 1.
             if (BlockingEntity() == null) {
                 GetTransferInState().SetIntegerValue(0);
             }
@@ -752,7 +752,7 @@ namespace Nodes
         /// <summary>
         /// Determines whether the traveler would be able to enter the link.
         /// </summary>
-        public bool CanAcceptTraveler(TravelingEntity entity)
+        public bool CanEnter(TravelingEntity entity)
         {
             Dorvetec.DorvetecEnums.TrafficDirection requestedDirection = Dorvetec.DorvetecEnums.TrafficDirection.Both;
             if ((object)entity.CurrentNode == (object)StartNode()) {
@@ -772,7 +772,7 @@ namespace Nodes
         /// <summary>
         /// Determines whether the waiting traveler would be able to enter the link.
         /// </summary>
-        public bool CanAcceptPacket(LinkAvailability traveler)
+        public bool CanEnterFromQueue(LinkAvailability traveler)
         {
             return this.CanEnter(traveler.GetAssociatedObject(), traveler.GetDirection(), false);
         }
@@ -896,7 +896,7 @@ namespace Nodes
             // reverse on its tail link. Every other entity is blocked when the link rejects it.
             bool stillBlocked = entity.IsRidden() && entity.GetDisplayPath().TurnaroundMethod() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.ExitAndReenter
                                 ? !entity.CanReverseOnTailLink()
-                                : !this.CanAcceptTraveler(entity);
+                                : !this.CanEnter(entity);
 
             if (entity.IsRidden()) {
                 if (runSpace.TraceFlag) {
@@ -1166,7 +1166,7 @@ namespace Nodes
         /// Turns the entity around on the link and places it back on the link.
         /// </summary>
         /// <param name="entity"> The entity that turns around. </param>
-        public void EnterFromQueue(TravelingEntity entity)
+        public void TurnAround(TravelingEntity entity)
         {
             // Turning around makes the old exit schedule and the scan position invalid. Both are
             // reset before the direction is reversed.
@@ -1350,7 +1350,7 @@ namespace Nodes
             // handed on. Any other edge is a trailing edge leaving the link.
             if ((int)edge.EdgeType == 0) {
                 headEntry = entry;
-                this.AcceptTraveler(edge.Entity);
+                this.HandleReachedEnd(edge.Entity);
                 return;
             }
             if (edge.Entity.HasVolumeSource()
@@ -1408,7 +1408,7 @@ namespace Nodes
             TryAdvanceQueue();
         }
 
-        public void AcceptTraveler(TravelingEntity entity)
+        public void HandleReachedEnd(TravelingEntity entity)
         {
             // An entity waiting on a redirect event reaches the end again only through that event,
             // so a repeated arrival is ignored.
@@ -1512,7 +1512,7 @@ namespace Nodes
                     redirectEvent.SetCallback(new TableRowHandler(this.OnRedirectEvent));
                     this.GetModelContext().Schedule(redirectEvent);
                     // The entity is recorded after its event is scheduled, and ContinueOnLink
-                    // clears the record, so AcceptTraveler ignores it in between.
+                    // clears the record, so HandleReachedEnd ignores it in between.
                     this.AddRedirectedEntity(entity);
                     return true;
                 }

@@ -1212,7 +1212,7 @@ namespace Steps2
                 // A ridden entity whose turnaround method is not ExitAndReenter is tested with
                 // CanReverseOnTailLink(). Every other entity is tested by whether the link accepts it as a
                 // traveler.
-                if (entity.IsRidden() && entity.GetDisplayPath().TurnaroundMethod() != DorvetecEnums.NetworkTurnaroundMethod.ExitAndReenter ? !entity.CanReverseOnTailLink() : !link.CanAcceptTraveler(entity))
+                if (entity.IsRidden() && entity.GetDisplayPath().TurnaroundMethod() != DorvetecEnums.NetworkTurnaroundMethod.ExitAndReenter ? !entity.CanReverseOnTailLink() : !link.CanEnter(entity))
                 {
                     if (token.TraceFlag)
                     {
