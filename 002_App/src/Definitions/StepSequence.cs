@@ -638,8 +638,8 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
 
     public void ReleaseToken(TokenRunSpace2 token)
     {
-        // Called for its effect before the token is unlinked and returned to the pool.
-        token.GetDisplayPath();
+        // Completed is raised before the token is unlinked and returned to the pool.
+        token.RaiseCompleted();
         this.RemoveFromList(token);
         this.GetRunContext().DecrementTokenCount();
         this.tokenPool.Release(token);

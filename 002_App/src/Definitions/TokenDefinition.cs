@@ -163,7 +163,7 @@ namespace Definitions
         [ElementFunction("SeizedResources.NumberItems")]
         public static double GetSeizedResourceCount(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
-            var items = ((TokenRunSpace2)element).GetRunContext();
+            var items = ((TokenRunSpace2)element).GetSeizures();
             // A null seize list counts as zero items rather than an error.
             return items != null ? items.Count : 0;
         }
@@ -171,7 +171,7 @@ namespace Definitions
         [ElementFunction("SeizedResources.FirstItem", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
         public static ExpressionValue GetFirstSeizedResource(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
-            var items = ((TokenRunSpace2)element).GetRunContext();
+            var items = ((TokenRunSpace2)element).GetSeizures();
             // First and last item return null for an empty or missing list, so expressions receive
             // no element rather than failing.
             return items != null && items.Count > 0 ? items[0].GetOrigin() : null;
@@ -180,7 +180,7 @@ namespace Definitions
         [ElementFunction("SeizedResources.LastItem", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
         public static ExpressionValue GetLastSeizedResource(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
-            var items = ((TokenRunSpace2)element).GetRunContext();
+            var items = ((TokenRunSpace2)element).GetSeizures();
             return items != null && items.Count > 0 ? items[items.Count - 1].GetOrigin() : null;
         }
 
@@ -194,7 +194,7 @@ namespace Definitions
             // The index is one-based and the cast to int truncates toward zero, so 2.9 reads item
             // 2 and 0.5 becomes 0, which is out of range.
             int index = (int)arguments[0].GetNumber();
-            var resources = token.GetRunContext();
+            var resources = token.GetSeizures();
             // With three resources, indexes 1 to 3 are valid; 0, negatives and 4 all take the
             // out-of-range path.
             if (resources == null || resources.Count < index || index < 1)
@@ -227,7 +227,7 @@ namespace Definitions
                 // FindOriginIndex is zero-based; adding 1 gives a one-based position, so a miss
                 // (assumed -1) becomes 0 and matches the "not found" result used for a non-object
                 // argument.
-                result = (double)(SeizeRecordQueries.FindOriginIndex(resource, token.GetRunContext()) + 1);
+                result = (double)(SeizeRecordQueries.FindOriginIndex(resource, token.GetSeizures()) + 1);
             }
             else
             {
@@ -245,7 +245,7 @@ namespace Definitions
             TokenRunSpace2 token = (TokenRunSpace2)element;
             ObjectRunSpace resource = arguments[0].GetElement() as ObjectRunSpace;
             // Returns 1 or 0 rather than a bool because element functions produce numbers.
-            return (resource != null && SeizeRecordQueries.FindOriginIndex(resource, token.GetRunContext()) >= 0) ? 1 : 0;
+            return (resource != null && SeizeRecordQueries.FindOriginIndex(resource, token.GetSeizures()) >= 0) ? 1 : 0;
         }
 
         [ElementFunction("SeizedResources.CapacitySeizedOf", new string[]
@@ -265,7 +265,7 @@ namespace Definitions
             {
                 // Capacity is summed over all seize records whose origin is this resource, so a
                 // resource seized twice counts both amounts.
-                result = SeizeRecordQueries.SumSequences(resource, token.GetRunContext());
+                result = SeizeRecordQueries.SumSequences(resource, token.GetSeizures());
             }
             return result;
         }
@@ -280,7 +280,7 @@ namespace Definitions
             // The numeric argument is truncated and cast straight to the enum; a value outside its
             // members is passed on unchecked.
             AggregateEfficiencyType efficiencyType = (AggregateEfficiencyType)(int)arguments[0].GetNumber();
-            return SeizeRecordQueries.Aggregate(token.GetRunContext(), efficiencyType);
+            return SeizeRecordQueries.Aggregate(token.GetSeizures(), efficiencyType);
         }
 
         [ElementFunction("Task", ExpressionResultTypeHint = Dorvetec.ExpressionResultType.TaskReference)]

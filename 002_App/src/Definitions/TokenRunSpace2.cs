@@ -50,7 +50,7 @@ namespace Definitions
         public readonly ReadOnlyListView<RunSpaceSlot> Waiters;
         private readonly EventHandler<RunSpaceEventArgs> waiterCompletedHandler;
         /// <summary>
-        /// Cached so each call to GetRunContext does not allocate a new filter delegate.
+        /// Cached so each call to GetSeizures does not allocate a new filter delegate.
         /// </summary>
         private readonly Func<SeizeRecord, bool> seizedByThisFilter;
         public int Priority;
@@ -332,12 +332,12 @@ namespace Definitions
         /// True if any waited-for token has waiters of its own, is owned by the root sequence, or
         /// reports true itself; the check recurses through the waiter chain.
         /// </summary>
-        public new Boolean ShouldReportStatistics()
+        public Boolean IsWaitingForSuspendedToken()
         {
             foreach (RunSpaceSlot slot in waiterSlots)
             {
                 TokenRunSpace2 waiter = slot.RunSpace;
-                if (waiter.HasWaiters() || waiter.GetOwner().IsRoot() || waiter.ShouldReportStatistics())
+                if (waiter.HasWaiters() || waiter.GetOwner().IsRoot() || waiter.IsWaitingForSuspendedToken())
                 {
                     return true;
                 }
@@ -346,7 +346,7 @@ namespace Definitions
         }
 
         /// <summary>Gets the seizures of the associated object that were made by this token.</summary>
-        public new List<SeizeRecord> GetRunContext()
+        public List<SeizeRecord> GetSeizures()
         {
             if (associatedObject == null)
             {
@@ -437,7 +437,7 @@ namespace Definitions
             while (System.Threading.Interlocked.CompareExchange(ref completed, updated, current) != current);
         }
 
-        internal new void GetDisplayPath()
+        internal void RaiseCompleted()
         {
             // Copying to a local through ?. means a handler list emptied at the same moment does
             // not raise a null reference.
@@ -448,7 +448,7 @@ namespace Definitions
         /// Returns the token to an empty state for reuse, detaching every subscription that links
         /// it to other tokens.
         /// </summary>
-        internal new void GetNameWithDisplay()
+        internal void ResetForReuse()
         {
             if (ParentTokenRunSpace != null)
             {
@@ -481,7 +481,7 @@ namespace Definitions
             SetWaitCount(0);
             completed = null;
             SetSuccessor(null);
-            GetElementData();
+            ClearFlags();
             // State 0 is kept across base.Clear and put back afterwards, so its value survives the
             // reset.
             double rowReferences = RowReferences().GetValue();
@@ -530,7 +530,7 @@ namespace Definitions
             }
         }
 
-        protected new void GetElementData()
+        protected void ClearFlags()
         {
             flags = ElementFlags.None;
         }

@@ -36,7 +36,7 @@ namespace ReplicationRunner {
         }
 
         public void Release(TokenRunSpace2 runSpace) {
-            runSpace.GetNameWithDisplay();
+            runSpace.ResetForReuse();
             // Pushes the run space onto the front of the free list.
             runSpace.SetPredecessor(_freeRunSpaces);
             _freeRunSpaces = runSpace;
