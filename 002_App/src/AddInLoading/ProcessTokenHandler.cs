@@ -9,7 +9,7 @@ using TokenRunSpace2 = Definitions.TokenRunSpace2;
 namespace AddInLoading
 {
     /// <summary>
-    /// Step that starts a suspended process: a token whose owner is the root waits on a scheduled
+    /// Step that starts a suspended process: a token whose owner is suspended waits on a scheduled
     /// event before the process starts, and any other token goes straight on.
     /// </summary>
     internal class ProcessTokenHandler : Definitions.SeededDefinitionBase<BeginStep>
@@ -23,9 +23,9 @@ namespace AddInLoading
 
         public override void Execute(Definitions.TokenRunSpace2 token)
         {
-            // Only a root-owned token is held back, and it returns early here. For any other token
+            // Only a token with a suspended owner is held back, and it returns early here. For any other token
             // the process starts at once, in this same call.
-            if (token.GetOwner().IsRoot())
+            if (token.GetOwner().IsSuspended())
             {
                 CalendarEvent startEvent;
                 if (token.TraceFlag)

@@ -785,7 +785,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                 // Executing is the fallback.
                 if (this.Token != null)
                 {
-                    if (this.Token.HasWaiters() || this.Token.GetOwner().IsRoot() || this.Token.IsWaitingForSuspendedToken())
+                    if (this.Token.HasWaiters() || this.Token.GetOwner().IsSuspended() || this.Token.IsWaitingForSuspendedToken())
                     {
                         State = Dorvetec.Engine.TaskSequences.TaskState.Suspended;
                         return;

@@ -646,9 +646,9 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
     }
 
     /// <summary>
-    /// Despite the name, this returns the suspend nesting depth.
+    /// The suspend nesting depth.
     /// </summary>
-    public int GetQualifiedName()
+    public int GetSuspendCount()
     {
         return this.suspendCount;
     }
@@ -658,20 +658,20 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         this.suspendCount = value;
     }
 
-    public bool IsRoot()
+    public bool IsSuspended()
     {
-        return this.GetQualifiedName() > 0;
+        return this.GetSuspendCount() > 0;
     }
 
     /// <summary>
     /// Begins a suspension. Calls nest, and only the first one suspends pending events and pending
     /// transfers of tokens without waiters.
     /// </summary>
-    public void GetElementData()
+    public void BeginSuspend()
     {
-        int count = this.GetQualifiedName();
+        int count = this.GetSuspendCount();
         this.SetSuspendCount(count + 1);
-        if (this.GetQualifiedName() == 1)
+        if (this.GetSuspendCount() == 1)
         {
             TokenEnumerator tokens = this.GetTokenEnumerator();
             try
@@ -713,14 +713,14 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
     /// </summary>
     public void EndSuspend()
     {
-        if (this.GetQualifiedName() <= 0)
+        if (this.GetSuspendCount() <= 0)
         {
             return;
         }
 
-        int count = this.GetQualifiedName();
+        int count = this.GetSuspendCount();
         this.SetSuspendCount(count - 1);
-        if (this.GetQualifiedName() == 0)
+        if (this.GetSuspendCount() == 0)
         {
             TokenEnumerator tokens = this.GetTokenEnumerator();
             try

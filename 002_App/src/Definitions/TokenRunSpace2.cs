@@ -223,14 +223,14 @@ namespace Definitions
         }
 
         /// <summary>
-        /// Only the transition from 0 to 1 suspends this token's calendar events; a token owned by
-        /// the root sequence never suspends them.
+        /// Only the transition from 0 to 1 suspends this token's calendar events; a token whose owner
+        /// sequence is suspended never suspends them.
         /// </summary>
         public void IncrementWaitCount()
         {
             int count = GetWaitCount();
             SetWaitCount(count + 1);
-            if ((GetWaitCount() == 1) && !GetOwner().IsRoot())
+            if ((GetWaitCount() == 1) && !GetOwner().IsSuspended())
             {
                 foreach (CalendarEvent calendarEvent in calendarEvents)
                 {
@@ -250,7 +250,7 @@ namespace Definitions
                 int count = GetWaitCount();
                 SetWaitCount(count - 1);
                 // Only the transition back to 0 resumes the events, mirroring IncrementWaitCount.
-                if ((GetWaitCount() == 0) && !GetOwner().IsRoot())
+                if ((GetWaitCount() == 0) && !GetOwner().IsSuspended())
                 {
                     foreach (CalendarEvent calendarEvent in calendarEvents)
                     {
@@ -329,7 +329,7 @@ namespace Definitions
         }
 
         /// <summary>
-        /// True if any waited-for token has waiters of its own, is owned by the root sequence, or
+        /// True if any waited-for token has waiters of its own, has a suspended owner sequence, or
         /// reports true itself; the check recurses through the waiter chain.
         /// </summary>
         public Boolean IsWaitingForSuspendedToken()
@@ -337,7 +337,7 @@ namespace Definitions
             foreach (RunSpaceSlot slot in waiterSlots)
             {
                 TokenRunSpace2 waiter = slot.RunSpace;
-                if (waiter.HasWaiters() || waiter.GetOwner().IsRoot() || waiter.IsWaitingForSuspendedToken())
+                if (waiter.HasWaiters() || waiter.GetOwner().IsSuspended() || waiter.IsWaitingForSuspendedToken())
                 {
                     return true;
                 }

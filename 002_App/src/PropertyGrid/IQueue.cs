@@ -185,10 +185,10 @@ namespace PropertyGrid
       process.SetCancelled( true );
 
       double beforeInterruptDelayRemaining;
-      // For waiting or root-owned processes the stored priority already holds the remaining delay;
+      // For waiting processes or processes with a suspended owner the stored priority already holds the remaining delay;
       // otherwise it holds an absolute time, so the current time is subtracted. Example: priority
       // 15, now 12, remaining 3.
-      if( process.HasWaiters() || process.GetOwner().IsRoot() )
+      if( process.HasWaiters() || process.GetOwner().IsSuspended() )
         beforeInterruptDelayRemaining = candidateContext.GetObjectInstance().Priority();
       else
         beforeInterruptDelayRemaining = candidateContext.GetObjectInstance().Priority() - this.GetProcessRunSpace().GetModelContext().CurrentHours();

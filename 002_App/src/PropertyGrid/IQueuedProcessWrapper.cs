@@ -87,9 +87,9 @@ namespace PropertyGrid
           // Calculate delay time remaining in state
           double waitingTime = this.action == InterruptedProcessAction.WaitingInStateAfterCurrentDelay ? this.delay : 0d;
 
-          // Waiting or root-owned processes keep a relative priority, matching how the delay was
+          // Waiting processes or processes with a suspended owner keep a relative priority, matching how the delay was
           // measured when interrupted.
-          if( this.GetProcessRunSpace().HasWaiters() || this.GetProcessRunSpace().GetOwner().IsRoot() )
+          if( this.GetProcessRunSpace().HasWaiters() || this.GetProcessRunSpace().GetOwner().IsSuspended() )
             this.GetEntry().SetPriority( waitingTime );
           else
           {

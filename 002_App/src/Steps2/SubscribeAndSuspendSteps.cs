@@ -580,10 +580,10 @@ namespace Steps2
 					{
 						// The trace adds one to the current value so the message shows the state
 						// after this suspension.
-						string message = string.Format(ResourceStrings.TraceSuspendStepSuspendingProcess(), process.HierarchicalName, (process.GetQualifiedName() + 1).ToString());
+						string message = string.Format(ResourceStrings.TraceSuspendStepSuspendingProcess(), process.HierarchicalName, (process.GetSuspendCount() + 1).ToString());
 						token.traceMethod(token, ScopeKind.Scope0, message);
 					}
-					process.GetElementData();
+					process.BeginSuspend();
 					break;
 				}
 				// This count is used only for the trace summary once the loop ends.

@@ -214,9 +214,9 @@ namespace Storage
 							{
 								TokenRunSpace2 token = tokens.CurrentItem;
 								// A token counts as suspended when it has waiters, or when its
-								// owner is the root and the run context does not allow root
-								// processing. One such token is enough for the whole owner.
-								if (token.HasWaiters() || (token.GetOwner().IsRoot() && !runSpace.GetRunContext().TokenIsSuspendedFunctionConsidersOnlySuspensionsAppliedExplicitlyToTheToken()))
+								// owner is suspended and the run context does not consider only
+								// suspensions applied explicitly to the token. One such token is enough for the whole owner.
+								if (token.HasWaiters() || (token.GetOwner().IsSuspended() && !runSpace.GetRunContext().TokenIsSuspendedFunctionConsidersOnlySuspensionsAppliedExplicitlyToTheToken()))
 								{
 									suspended = true;
 									break;

@@ -157,7 +157,7 @@ namespace App.Reservations {
 							if (token.TraceFlag) {
 								// The count shown is the number left after this resume. It is
 								// clamped at zero, so a process with 0 or 1 suspensions shows 0.
-								string text = string.Format(ResourceStrings.ResumeStepResumingProcess(), process.HierarchicalName, Math.Max(process.GetQualifiedName() - 1, 0).ToString());
+								string text = string.Format(ResourceStrings.ResumeStepResumingProcess(), process.HierarchicalName, Math.Max(process.GetSuspendCount() - 1, 0).ToString());
 								token.traceMethod(token, ScopeKind.Scope0, text);
 							}
 							process.EndSuspend();
