@@ -1030,7 +1030,7 @@ namespace Experimentation
                 status = ExperimentationStatus.Cancelled;
             }
 
-            scenario.GetNameError();
+            scenario.IncrementReplicationsCompleted();
 
             if (status == ExperimentationStatus.Failed)
             {

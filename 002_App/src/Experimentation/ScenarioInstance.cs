@@ -528,7 +528,7 @@ namespace Experimentation
         }
     }
 
-    public void GetNameError()
+    public void IncrementReplicationsCompleted()
     {
       // Interlocked keeps the completed count correct when several replications finish at once.
       // This is the only increment of the counter.
