@@ -229,7 +229,7 @@ namespace Constraints
             agent.Ordinal(-1);
             if (((global::LogExpressions.ElementRunSpace)this.owner).GetRunContext() != null)
                 ((global::LogExpressions.ElementRunSpace)this.owner).GetRunContext().ExitNesting();
-            agent.GetQualifiedName();
+            agent.NotifyDestroyed();
             this.objectDefinition.RaiseNotified(agent);
             // The agent must be fully torn down before it is pooled, because AcquireObject can
             // hand it out again immediately.

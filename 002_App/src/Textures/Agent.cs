@@ -274,7 +274,7 @@ namespace Textures
         /// Fires the details-changed handlers once. Each registered callback is then run, and all
         /// callbacks are discarded afterwards.
         /// </summary>
-        internal void GetQualifiedName()
+        internal void NotifyDestroyed()
         {
             if (null != objectDetailsChanged)
             {
