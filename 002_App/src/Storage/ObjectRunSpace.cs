@@ -370,7 +370,7 @@ namespace Storage
             // and handlers, and marks the object uninitialized.
             if (y != DisplayMode.Mode3)
             {
-                this.GetExpressionHolder();
+                this.ClearStateFlags();
                 this.seizeRecords.Clear();
                 this.pendingTransfers = null;
                 this.CachedParentCostCenter = null;
@@ -521,7 +521,7 @@ namespace Storage
         /// <summary>
         /// Resets all state flags.
         /// </summary>
-        protected void GetExpressionHolder() => this.stateFlags = StateFlags.None;
+        protected void ClearStateFlags() => this.stateFlags = StateFlags.None;
         StateFlags stateFlags;
         bool HasFlag(StateFlags y) => (this.stateFlags & y) == y;
         void SetFlag(StateFlags y, bool aa) { if (aa) this.stateFlags |= y; else this.stateFlags &= ~y; }
