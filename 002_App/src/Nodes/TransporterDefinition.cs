@@ -137,7 +137,7 @@ namespace Nodes
         /// <summary>
         /// Ride Station
         /// </summary>
-        public new StationElement GetQualifiedName()
+        public StationElement GetRideStation()
         {
             // Relies on the ride station being the second element definition; a change in element
             // order breaks this cast.
@@ -247,7 +247,7 @@ namespace Nodes
         }
 
         [ElementFunction("RideStationLoad")]
-        public static new double GetEntityType(ElementRunSpace runSpace, ExecutionContext context)
+        public static double GetRideStationLoad(ElementRunSpace runSpace, ExecutionContext context)
         {
             var transporter = runSpace as TransporterRunSpace;
             // Load is riders in the queue plus totalRiders; for example 3 queued and 2 riders give
@@ -256,7 +256,7 @@ namespace Nodes
         }
 
         [ElementFunction("RideStationOverload")]
-        public static new double GetCurrentNode(ElementRunSpace runSpace, ExecutionContext context)
+        public static double GetRideStationOverload(ElementRunSpace runSpace, ExecutionContext context)
         {
             var transporter = runSpace as TransporterRunSpace;
             // Load minus current ride capacity; with load 5 and capacity 4 this gives 1, and a
@@ -265,31 +265,31 @@ namespace Nodes
         }
 
         [ElementFunction("NumberRiders")]
-        public static new double GetPreviousNode(ElementRunSpace runSpace, ExecutionContext context)
+        public static double GetNumberRiders(ElementRunSpace runSpace, ExecutionContext context)
         {
             return (runSpace as TransporterRunSpace).ShouldReportStatistics().WaitingQueue().NumberInQueue;
         }
 
         [ElementFunction("NumberRiders.Loading")]
-        public static new double GetDestinationNode(ElementRunSpace runSpace, ExecutionContext context)
+        public static double GetNumberRidersLoading(ElementRunSpace runSpace, ExecutionContext context)
         {
             return (runSpace as TransporterRunSpace).GetRunContext();
         }
 
         [ElementFunction("NumberRiders.Unloading")]
-        public static new double GetCurrentRoutingGroup(ElementRunSpace runSpace, ExecutionContext context)
+        public static double GetNumberRidersUnloading(ElementRunSpace runSpace, ExecutionContext context)
         {
             return (runSpace as TransporterRunSpace).GetNameWithDisplay();
         }
 
         [DeprecatedElementFunction("RideCapacityRemaining")]
-        public static new double GetCurrentLink(ElementRunSpace runSpace, ExecutionContext context)
+        public static double GetRideCapacityRemaining(ElementRunSpace runSpace, ExecutionContext context)
         {
             return (runSpace as TransporterRunSpace).ShouldReportStatistics().AvailableCapacity();
         }
 
         [DeprecatedElementFunction("NumberRiders.CanDropoff")]
-        public static new double GetTrailingLink(ElementRunSpace runSpace, ExecutionContext context)
+        public static double GetNumberRidersCanDropoff(ElementRunSpace runSpace, ExecutionContext context)
         {
             var transporter = runSpace as TransporterRunSpace;
             // Zero when the transporter is at no node or has no riders.
@@ -316,7 +316,7 @@ namespace Nodes
         }
 
         [DeprecatedElementFunction("NumberRiders.CanPickup")]
-        public static new double GetCurrentConnectorLink(ElementRunSpace runSpace, ExecutionContext context)
+        public static double GetNumberRidersCanPickup(ElementRunSpace runSpace, ExecutionContext context)
         {
             var transporter = runSpace as TransporterRunSpace;
             // Zero when the transporter is at no node or has less than one unit of remaining
@@ -344,22 +344,22 @@ namespace Nodes
         }
 
         [DeprecatedElementFunction("RemainingRideCapacity")]
-        public static new double GetLastLinkUsed(ElementRunSpace runSpace, ExecutionContext context)
+        public static double GetRemainingRideCapacity(ElementRunSpace runSpace, ExecutionContext context)
         {
             // Old function name that returns the same value as RideCapacityRemaining.
-            return GetCurrentLink(runSpace, context);
+            return GetRideCapacityRemaining(runSpace, context);
         }
 
         [DeprecatedElementFunction("NumberRidersCanDropoff")]
-        public static new double GetNextEntityAheadOnLink(ElementRunSpace runSpace, ExecutionContext context)
+        public static double DeprecatedNumberRidersCanDropoff(ElementRunSpace runSpace, ExecutionContext context)
         {
-            return GetTrailingLink(runSpace, context);
+            return GetNumberRidersCanDropoff(runSpace, context);
         }
 
         [DeprecatedElementFunction("NumberRidersCanPickup")]
-        public static new double GetNextEntityBehindOnLink(ElementRunSpace runSpace, ExecutionContext context)
+        public static double DeprecatedNumberRidersCanPickup(ElementRunSpace runSpace, ExecutionContext context)
         {
-            return GetCurrentConnectorLink(runSpace, context);
+            return GetNumberRidersCanPickup(runSpace, context);
         }
 
         public static readonly Guid TransporterClassId = new Guid("{34DBE61D-0AD3-4041-A98C-BFE214625925}");
