@@ -38,18 +38,18 @@ namespace Bindings {
             this.m_regulator.RegisterOutflow(request, this);
         }
 
-        internal new TravelingEntity SetConstrainingVolumeUnlimited() {
+        internal TravelingEntity GetEntity() {
             return this.m_entity;
         }
 
-        internal new RegulatorNode GetConstrainingVolumeLimit() {
+        internal RegulatorNode GetRegulator() {
             return this.m_regulator;
         }
 
         /// <summary>
         /// Notifies the regulator only when MovementState().j() is exactly 0.0.
         /// </summary>
-        public new void SetConstrainingWeightUnlimited() {
+        public void NotifyOutflowCompletedIfStopped() {
             if (this.m_entity != null && ((Textures.PopulationAgent)this.m_entity).ShouldReportStatistics().Speed() == 0.0) {
                 this.m_regulator.OnOutflowCompleted(this);
             }
@@ -176,7 +176,7 @@ namespace Bindings {
         /// </summary>
         public FlowLinkConstraint(RegulatorNode regulator, TravelingEntity entity) {
             this.m_regulator = regulator;
-            this.GetEntityName(entity);
+            this.BindEntity(entity);
             this.m_regulator.AddAllocation(this);
         }
 
@@ -184,7 +184,7 @@ namespace Bindings {
         /// Subscribes to removal, scheduled and link-entered events, and records the current tail
         /// link as the baseline for OnLinkEntered. A null entity subscribes to nothing.
         /// </summary>
-        internal new void GetEntityName(TravelingEntity entity) {
+        internal void BindEntity(TravelingEntity entity) {
             this.m_entity = entity;
             if (this.m_entity != null) {
                 this.m_entity.RegisterCallback(this, s_unbindCallback);
@@ -195,11 +195,11 @@ namespace Bindings {
             }
         }
 
-        public new RegulatorNode SetConstrainingVolumeUnlimited() {
+        public RegulatorNode GetRegulator() {
             return m_regulator;
         }
 
-        public new TravelingEntity GetConstrainingVolumeLimit() {
+        public TravelingEntity GetEntity() {
             return m_entity;
         }
 
@@ -286,7 +286,7 @@ namespace Bindings {
             }
         }
 
-        public new bool HasConstraint() {
+        public bool IsActive() {
             return this.m_isActive;
         }
 
@@ -296,7 +296,7 @@ namespace Bindings {
 
         /// <summary>
         /// Does nothing once unbound. ResetFlows runs before the handlers are removed, so the
-        /// zero-rate updates still reach the entity. isActive is stored as the final HasConstraint
+        /// zero-rate updates still reach the entity. isActive is stored as the final IsActive
         /// result.
         /// </summary>
         internal void Unbind(bool isActive = false) {
@@ -335,7 +335,7 @@ namespace Bindings {
             }
         }
 
-        public new TravelingEntity BeginStarvationScope() {
+        public TravelingEntity GetSoleOutflowTarget() {
             return this.m_regulator.SoleOutflowTarget();
         }
 

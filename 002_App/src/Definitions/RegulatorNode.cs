@@ -1144,7 +1144,7 @@ namespace Definitions {
                 // It is restarted only when the removed allocation had no constraint.
                 if (outflow.Entity() == null || outflow.Entity() != null && !outflow.Entity().HasPrimaryInlet()) {
                     outflow.Clear();
-                    if (!allocation.HasConstraint()) {
+                    if (!allocation.IsActive()) {
                         restartable.Add(outflow);
                     }
                 }
@@ -1177,7 +1177,7 @@ namespace Definitions {
         private bool HasMultipleIdleAllocations() {
             if (allocations.Count > 1) {
                 foreach (FlowLinkConstraint allocation in allocations) {
-                    if (allocation.GetConstrainingVolumeLimit()?.HasPendingInput() ?? false) {
+                    if (allocation.GetEntity()?.HasPendingInput() ?? false) {
                         return false;
                     }
                 }
@@ -1188,7 +1188,7 @@ namespace Definitions {
 
         internal void OnAllocationChanged(FlowLinkConstraint allocation) {
             ScheduleRetryOutflows();
-            if (allocation.GetConstrainingVolumeLimit() != null && allocation.GetConstrainingVolumeLimit().GetTailLink() != null) {
+            if (allocation.GetEntity() != null && allocation.GetEntity().GetTailLink() != null) {
                 UpdateFlowRates(DispatchFlags.Dispatch);
                 // The outflow update is deferred when several allocations are all idle, or when
                 // one is already scheduled at full yield. Otherwise outflows are redistributed at
@@ -2346,7 +2346,7 @@ namespace Definitions {
                 entity = value;
                 if (entity != null) {
                     if (Allocation() != null) {
-                        Allocation().GetEntityName(entity);
+                        Allocation().BindEntity(entity);
                     }
                     if (link != null) {
                         if (link.IsEnding()) {

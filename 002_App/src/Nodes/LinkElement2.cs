@@ -2020,7 +2020,7 @@ namespace Nodes
                     if ((int)edge.EdgeType == 0 && edge.Entity.IsSuspended() && (object)edge.Entity.GetTailLink() == (object)this) {
                         edge.Entity.UpdateMaxRate();
                         if (edge.Entity.HasPrimaryInlet()) {
-                            edge.Entity.GetPrimaryInlet().SetConstrainingVolumeUnlimited().OnAllocationChanged(edge.Entity.GetPrimaryInlet());
+                            edge.Entity.GetPrimaryInlet().GetRegulator().OnAllocationChanged(edge.Entity.GetPrimaryInlet());
                         }
                     }
                 }

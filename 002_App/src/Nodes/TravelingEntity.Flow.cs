@@ -163,7 +163,7 @@ namespace Nodes
 		/// </summary>
 		public bool HasPrimaryInlet()
 		{
-			return inlets.Count > 0 && inlets[0].HasConstraint();
+			return inlets.Count > 0 && inlets[0].IsActive();
 		}
 
 		/// <summary>The first inlet (through which a regulator fills the entity), or null.</summary>
@@ -272,7 +272,7 @@ namespace Nodes
 			{
 				if (volumeLimit == null)
 				{
-					inlet.SetConstrainingVolumeUnlimited();
+					inlet.GetRegulator();
 				}
 				else
 				{
