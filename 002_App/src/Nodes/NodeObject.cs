@@ -329,7 +329,7 @@ namespace Nodes
 		/// Get the color used to display this type of node.
 		/// </summary>
 		/// <returns>The display color for this node.</returns>
-		public new Color GetOwnInstance()
+		public Color GetNodeColor()
 		{
 			return color;
 		}
@@ -416,8 +416,8 @@ namespace Nodes
 
 			// The grid reads and writes color through the same getter and setter, so edits there
 			// also trigger instance redraws.
-			properties.Add(new TreeItem(ResourceStrings.NodeNodeColorDisplayName(), displayCategory, GetOwnInstance(), DefaultColor, Dorvetec.PropertyGridFeel.color, ResourceStrings.NodeNodeColorDescription(),
-				new DelegatedProperty<Color>(() => GetOwnInstance(), value => SetNodeColor(value), null, null, null, null, null, null, null)));
+			properties.Add(new TreeItem(ResourceStrings.NodeNodeColorDisplayName(), displayCategory, GetNodeColor(), DefaultColor, Dorvetec.PropertyGridFeel.color, ResourceStrings.NodeNodeColorDescription(),
+				new DelegatedProperty<Color>(() => GetNodeColor(), value => SetNodeColor(value), null, null, null, null, null, null, null)));
 			properties.Add(new TreeItem(ResourceStrings.NodeNodeShapeDisplayName(), displayCategory, ShapeType(), DefaultShapeType, Dorvetec.PropertyGridFeel.none, ResourceStrings.NodeNodeShapeDescription(),
 				new DelegatedProperty<Dorvetec.Containers.NodeShapeType>(() => ShapeType(), value => SetShapeType(value), null, null, null, null, null, null, null)));
 		}
@@ -470,7 +470,7 @@ namespace Nodes
 			// Color is written every time, while shape is written only when it differs from the
 			// default. A shape that is absent on load therefore keeps the default the field starts
 			// with.
-			XmlFormatter.WriteColorAttribute(writer, "Color", GetOwnInstance());
+			XmlFormatter.WriteColorAttribute(writer, "Color", GetNodeColor());
 			if (ShapeType() != DefaultShapeType)
 				XmlFormatter.WriteEnumAttribute<Dorvetec.Containers.NodeShapeType>(writer, "ShapeType", ShapeType());
 		}
@@ -605,7 +605,7 @@ namespace Nodes
 		/// <returns>Returns 1 if the associated station has space for the entity, otherwise 0.</returns>
 		/// <remarks>Use function "AssociatedStationHasSpaceFor" to access this function.</remarks>
 		[Dorvetec.Containers.ElementFunction("AssociatedStationHasSpaceFor", new string[] { "entity" })]
-		public static new double ExpectedSetupTimeFor(ElementRunSpace context, ExecutionContext thisElement, ExpressionValue[] parameters)
+		public static double AssociatedStationHasSpaceFor(ElementRunSpace context, ExecutionContext thisElement, ExpressionValue[] parameters)
 		{
 			TravelingEntity entity = parameters[0].GetElement() as TravelingEntity;
 			// Only traveling entities can be tested; anything else falls through to 0.
@@ -784,7 +784,7 @@ namespace Nodes
 		/// <returns>Returns the inbound link at the one-based index.</returns>
 		/// <remarks>Use function "InboundLinks.ItemAtIndex" to access this function.</remarks>
 		[Dorvetec.Containers.ElementFunction("InboundLinks.ItemAtIndex", new string[] { "index" }, ElementReferenceReturnType = typeof(LinkElement))]
-		public static new ExpressionValue ExpectedOperationTimeFor(ElementRunSpace context, ExecutionContext thisElement, ExpressionValue[] parameters)
+		public static ExpressionValue InboundLinksItemAtIndex(ElementRunSpace context, ExecutionContext thisElement, ExpressionValue[] parameters)
 		{
 			TransferNode rt = (TransferNode)context;
 			// The number is truncated toward zero, so an index of 2.7 is read as 2. Indexes are
@@ -813,7 +813,7 @@ namespace Nodes
 		/// <returns>Returns the one-based index of the link, or 0 if not found.</returns>
 		/// <remarks>Use function "InboundLinks.IndexOfItem" to access this function.</remarks>
 		[Dorvetec.Containers.ElementFunction("InboundLinks.IndexOfItem", new string[] { "link" })]
-		public static new double Inventory(ElementRunSpace context, ExecutionContext thisElement, ExpressionValue[] parameters)
+		public static double InboundLinksIndexOfItem(ElementRunSpace context, ExecutionContext thisElement, ExpressionValue[] parameters)
 		{
 			TransferNode rt = (TransferNode)context;
 			LinkElement2 qu = parameters[0].GetElement() as LinkElement2;

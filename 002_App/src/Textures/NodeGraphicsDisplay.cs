@@ -190,7 +190,7 @@ namespace Textures
                 }
                 // Colour comes from the node definition, with its alpha replaced by the value
                 // above.
-                this.shapeGraphic.SetColor(System.Drawing.Color.FromArgb(alpha, ((NodeObject)node.Definition).GetOwnInstance()));
+                this.shapeGraphic.SetColor(System.Drawing.Color.FromArgb(alpha, ((NodeObject)node.Definition).GetNodeColor()));
             }
 
             // create and destroy the label, if necessary

@@ -306,7 +306,7 @@ namespace Visuals
                 }
                 if (this.owner.GetNodeObject().NodeReference != null)
                 {
-                    this.shape.SetColor(this.owner.GetNodeObject().NodeReference.GetOwnInstance());
+                    this.shape.SetColor(this.owner.GetNodeObject().NodeReference.GetNodeColor());
                 }
                 else
                 {

@@ -744,7 +744,7 @@ namespace App.Inventory
 				{
 					ExpressionValue[] arguments = new ExpressionValue[1];
 					arguments[0] = (ExpressionValue)(ElementRunSpace)entity;
-					return NodeObject.ExpectedSetupTimeFor(node, null, arguments) <= 0d;
+					return NodeObject.AssociatedStationHasSpaceFor(node, null, arguments) <= 0d;
 				}
 				return false;
 			}

@@ -579,7 +579,7 @@ namespace App.Tools
             {
                 vMarker = vContext.Display.GetOutline();
                 // The marker is created on the first cursor move and takes the node's color.
-                vMarker.SetColor(vNode.GetOwnInstance());
+                vMarker.SetColor(vNode.GetNodeColor());
             }
             ((IVisualTransform)vMarker).MoveTo(point);
         }

@@ -47,7 +47,7 @@ namespace App.Tools
 				preview = provider.Display.GetOutline();
 				if (element != null && element.NodeReference != null)
 				{
-					preview.SetColor(element.NodeReference.GetOwnInstance());
+					preview.SetColor(element.NodeReference.GetNodeColor());
 				}
 				else
 				{
