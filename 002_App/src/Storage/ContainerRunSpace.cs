@@ -300,8 +300,8 @@ namespace Storage {
             if (entity.GetVolume() <= 0) {
                 return true;
             }
-            if (entity.GetWeight() <= this.GetRunContext()) {
-                if (entity.GetVolume() <= this.ShouldReportStatistics()) {
+            if (entity.GetWeight() <= this.GetRemainingWeightCapacity()) {
+                if (entity.GetVolume() <= this.GetRemainingVolumeCapacity()) {
                     return true;
                 }
             }
@@ -789,19 +789,16 @@ namespace Storage {
         }
 
         /// <summary>
-        /// Remaining volume room, which hides the base member with the same name. Callers inside
-        /// this class that want the base behaviour must use base. explicitly, as
-        /// GetReportedStatistics does.
+        /// Remaining volume room.
         /// </summary>
-        public new double ShouldReportStatistics() {
+        public double GetRemainingVolumeCapacity() {
             return this.levelOneCapacity - this.EntityQueue().Volume;
         }
 
         /// <summary>
-        /// Remaining weight room, which also hides a base member; the base one is reached through
-        /// base.GetRunContext().
+        /// Remaining weight room.
         /// </summary>
-        public new double GetRunContext() {
+        public double GetRemainingWeightCapacity() {
             return this.levelTwoCapacity - this.EntityQueue().Weight;
         }
 
