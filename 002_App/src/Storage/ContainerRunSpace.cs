@@ -930,27 +930,27 @@ namespace Storage {
         private Properties2.PropertyInstance category;
         private Properties2.PropertyInstance dataItem;
 
-        public LogExpressions.ElementPropertyInstance LevelOneCapacity() {
+        public LogExpressions.ElementPropertyInstance GetParentCostCenterProperty() {
             return this.parentCostCenter;
         }
 
-        public NumericExpression LevelTwoCapacity() {
+        public NumericExpression GetInitialCostProperty() {
             return this.initialCost;
         }
 
-        public NumericExpression LevelOneFullWorkflow() {
+        public NumericExpression GetInitialCostRateProperty() {
             return this.initialCostRate;
         }
 
-        public Properties2.PropertyInstance LevelOneEmptyWorkflow() {
+        public Properties2.PropertyInstance GetDataSourceProperty() {
             return this.dataSource;
         }
 
-        public Properties2.PropertyInstance QueueRankingExpression() {
+        public Properties2.PropertyInstance GetCategoryProperty() {
             return this.category;
         }
 
-        public Properties2.PropertyInstance QueueRankingMode() {
+        public Properties2.PropertyInstance GetDataItemProperty() {
             return this.dataItem;
         }
 

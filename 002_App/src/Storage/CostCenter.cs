@@ -103,7 +103,7 @@ namespace Storage
 				// again.
 				if (this.parentCostCenter == null)
 				{
-					this.parentCostCenter = ElementResolver.ResolveCostCenter(this, this.definition.LevelOneCapacity());
+					this.parentCostCenter = ElementResolver.ResolveCostCenter(this, this.definition.GetParentCostCenterProperty());
 					if (this.parentCostCenter == null)
 					{
 						// Falls back to the owning run space when no parent cost center is
@@ -139,8 +139,8 @@ namespace Storage
 				// The cycle check runs before any initial amounts are pushed up the chain.
 				this.CheckForParentCycle();
 				this.Cost.SetCostAndRate(cost, costRate);
-				double initialCost = (double)this.definition.LevelTwoCapacity().Evaluate(this, this.ParentRunSpace);
-				double initialCostRate = (double)this.definition.LevelOneFullWorkflow().Evaluate(this, this.ParentRunSpace);
+				double initialCost = (double)this.definition.GetInitialCostProperty().Evaluate(this, this.ParentRunSpace);
+				double initialCostRate = (double)this.definition.GetInitialCostRateProperty().Evaluate(this, this.ParentRunSpace);
 				// When both initial values are zero, nothing is added or pushed.
 				if (initialCost != 0.0 || initialCostRate != 0.0)
 				{
@@ -161,7 +161,7 @@ namespace Storage
 		{
 			if (this.ShouldReportStatistics())
 			{
-				string objectName = this.definition.LevelOneEmptyWorkflow().GetExpressionText(this, this.ParentRunSpace);
+				string objectName = this.definition.GetDataSourceProperty().GetExpressionText(this, this.ParentRunSpace);
 				// Surrounding quotes, spaces and tabs are trimmed, so "\"Line A\" " becomes Line
 				// A. An empty result falls back to Name.
 				objectName = (string.IsNullOrEmpty(objectName) ? this.Name : objectName.Trim(new char[]
@@ -170,14 +170,14 @@ namespace Storage
 					' ',
 					'\t'
 				}));
-				string categoryName = this.definition.QueueRankingExpression().GetExpressionText(this, this.ParentRunSpace);
+				string categoryName = this.definition.GetCategoryProperty().GetExpressionText(this, this.ParentRunSpace);
 				categoryName = (string.IsNullOrEmpty(categoryName) ? FlowStatisticNames.Costs : categoryName.Trim(new char[]
 				{
 					'"',
 					' ',
 					'\t'
 				}));
-				string dataItemName = this.definition.QueueRankingMode().GetExpressionText(this, this.ParentRunSpace);
+				string dataItemName = this.definition.GetDataItemProperty().GetExpressionText(this, this.ParentRunSpace);
 				dataItemName = (string.IsNullOrEmpty(dataItemName) ? ElementStatisticNames.TotalCost : dataItemName.Trim(new char[]
 				{
 					'"',
