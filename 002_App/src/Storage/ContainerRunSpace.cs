@@ -699,11 +699,11 @@ namespace Storage {
         /// The earliest of the two scheduled full crossings, so the result reflects whichever limit
         /// is reached first.
         /// </summary>
-        public double ForwardCapacity() {
+        public double GetNextFullTime() {
             return System.Math.Min(this.levelOneFullCrossing.EventTime, this.levelTwoFullCrossing.EventTime);
         }
 
-        public double ForwardRemaining() {
+        public double GetTimeUntilFull() {
             return System.Math.Min(this.levelOneFullCrossing.RemainingTime, this.levelTwoFullCrossing.RemainingTime);
         }
 
