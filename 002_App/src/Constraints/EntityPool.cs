@@ -279,7 +279,7 @@ namespace Constraints
                 // live.
                 agent.ParentAgent = null;
                 agent.Clear(global::Localization.DisplayMode.Mode3);
-                ((global::Storage.ObjectRunSpace)agent).Ordinal(((global::LogExpressions.ElementRunSpace)this.owner).GetRunContext().FirstIdSequence().Next());
+                ((global::Storage.ObjectRunSpace)agent).SetOrdinal(((global::LogExpressions.ElementRunSpace)this.owner).GetRunContext().FirstIdSequence().Next());
             }
             return agent;
         }

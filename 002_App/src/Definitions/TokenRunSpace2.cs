@@ -126,7 +126,7 @@ namespace Definitions
             ParentOverride = associatedObjectRunSpace;
             contextObject = contextObjectRunSpace;
             // Null context object gives -1.
-            contextOrdinal = contextObject?.ShouldReportStatistics() ?? -1;
+            contextOrdinal = contextObject?.GetOrdinal() ?? -1;
             pendingTask = task;
             // Without a task the id is -1, which GetPendingTransfer never treats as a match
             // because pendingTask is null.
@@ -619,7 +619,7 @@ namespace Definitions
                 {
                     // A changed ordinal or a free-listed agent means the agent was recycled after
                     // activation, so null is returned rather than an unrelated agent.
-                    if ((contextObject.ShouldReportStatistics() != contextOrdinal) || agent.IsAgentPopulationMemberOnFreeList)
+                    if ((contextObject.GetOrdinal() != contextOrdinal) || agent.IsAgentPopulationMemberOnFreeList)
                     {
                         return null;
                     }

@@ -729,7 +729,7 @@ namespace Nodes
                 App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.GetLeadingEdgeEntry().GetPrevious();
                 if (frontEntry != null)
                 {
-                    return ((Storage.ObjectRunSpace)frontEntry.GetItem().Entity).ShouldReportStatistics();
+                    return ((Storage.ObjectRunSpace)frontEntry.GetItem().Entity).GetOrdinal();
                 }
                 return 0;
             }
@@ -750,11 +750,11 @@ namespace Nodes
             // when choosing which ID to report.
             if (entity.GetOccupiedSegment() != null)
             {
-                return ((Storage.ObjectRunSpace)entity.GetOccupiedSegment()).ShouldReportStatistics();
+                return ((Storage.ObjectRunSpace)entity.GetOccupiedSegment()).GetOrdinal();
             }
             if (entity.GetRidingTransporter() != null)
             {
-                return ((Storage.ObjectRunSpace)entity.GetRidingTransporter()).ShouldReportStatistics();
+                return ((Storage.ObjectRunSpace)entity.GetRidingTransporter()).GetOrdinal();
             }
             return 0;
         }
@@ -764,7 +764,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.BatchMembersQueue)
             {
-                return entity.CurrentParentObjectRunSpace!.ShouldReportStatistics();
+                return entity.CurrentParentObjectRunSpace!.GetOrdinal();
             }
             return 0;
         }
@@ -774,7 +774,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.DestinationNode != null)
             {
-                return ((Storage.ObjectRunSpace)entity.DestinationNode).ShouldReportStatistics();
+                return ((Storage.ObjectRunSpace)entity.DestinationNode).GetOrdinal();
             }
             return 0;
         }
@@ -784,7 +784,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.CurrentNode != null)
             {
-                return ((Storage.ObjectRunSpace)entity.CurrentNode).ShouldReportStatistics();
+                return ((Storage.ObjectRunSpace)entity.CurrentNode).GetOrdinal();
             }
             return 0;
         }
@@ -794,7 +794,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.GetTailLink() != null)
             {
-                return ((Storage.ObjectRunSpace)entity.GetTailLink()).ShouldReportStatistics();
+                return ((Storage.ObjectRunSpace)entity.GetTailLink()).GetOrdinal();
             }
             return 0;
         }

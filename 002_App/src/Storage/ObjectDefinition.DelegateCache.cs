@@ -903,7 +903,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
                 IExportContext2 owner = tokenRunSpace.GetOwner()?.ParentRunSpace?.ElementDefinition as IExportContext2;
                 string entityNumber = null;
                 if (entity != null) {
-                    entityNumber = ((ObjectRunSpace)entity).ShouldReportStatistics().ToString();
+                    entityNumber = ((ObjectRunSpace)entity).GetOrdinal().ToString();
                 }
                 // Without a traveling entity on the token, the line says "No Entity" in place of a
                 // number.

@@ -335,7 +335,7 @@ namespace Storage
 		public static double ElementId(ElementRunSpace element, ExecutionContext context)
 		{
 			ObjectRunSpace runSpace = (ObjectRunSpace)element;
-			return runSpace.ShouldReportStatistics();
+			return runSpace.GetOrdinal();
 		}
 
 		/// <summary>
@@ -797,7 +797,7 @@ namespace Storage
 			// whose ID value is 0.
 			if (runSpace.ActiveSeizures != null && runSpace.ActiveSeizures.Count > 0)
 			{
-				return runSpace.ActiveSeizures[runSpace.ActiveSeizures.Count - 1].GetOrigin().ShouldReportStatistics();
+				return runSpace.ActiveSeizures[runSpace.ActiveSeizures.Count - 1].GetOrigin().GetOrdinal();
 			}
 			return 0.0;
 		}
@@ -808,7 +808,7 @@ namespace Storage
 			ObjectRunSpace runSpace = element as ObjectRunSpace;
 			if (runSpace.ActiveSeizures != null && runSpace.ActiveSeizures.Count > 0)
 			{
-				return runSpace.ActiveSeizures[0].GetOrigin().ShouldReportStatistics();
+				return runSpace.ActiveSeizures[0].GetOrigin().GetOrdinal();
 			}
 			return 0.0;
 		}
@@ -838,7 +838,7 @@ namespace Storage
 				{
 					foreach (ObjectRunSpace item in facility.ChildObjects)
 					{
-						if (item.ShouldReportStatistics() == id)
+						if (item.GetOrdinal() == id)
 						{
 							found = item;
 							break;
@@ -853,7 +853,7 @@ namespace Storage
 				}
 				foreach (TransferNode node in facility.NodeRunSpaces)
 				{
-					if (((ObjectRunSpace)node).ShouldReportStatistics() == id)
+					if (((ObjectRunSpace)node).GetOrdinal() == id)
 					{
 						found = (ObjectRunSpace)node;
 						break;
@@ -883,7 +883,7 @@ namespace Storage
 			// A top-level object with no parent reports 0.
 			if (runSpace.CurrentParentObjectRunSpace != null)
 			{
-				return runSpace.CurrentParentObjectRunSpace.ShouldReportStatistics();
+				return runSpace.CurrentParentObjectRunSpace.GetOrdinal();
 			}
 			return 0.0;
 		}

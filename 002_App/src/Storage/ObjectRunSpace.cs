@@ -56,7 +56,7 @@ namespace Storage
         {
             // The ordinal also seeds the hash code, so it must be set before this object is placed
             // in any hash-based collection.
-            this.Ordinal(base.GetRunContext().FirstIdSequence().Next());
+            this.SetOrdinal(base.GetRunContext().FirstIdSequence().Next());
             this.Tokens = ReadOnlyListExtensions.AsReadOnly(this.tokenList);
             this.QueueItems = ReadOnlyListExtensions.AsReadOnly(this.QueueItemList);
             this.ActiveSeizures = ReadOnlyListExtensions.AsReadOnly(this.seizeRecords);
@@ -128,10 +128,10 @@ namespace Storage
 
         int ordinal;
         [System.Runtime.CompilerServices.SpecialName]
-        public int ShouldReportStatistics()
+        public int GetOrdinal()
         { return this.ordinal; }
         [System.Runtime.CompilerServices.SpecialName]
-        public void Ordinal(int y)
+        public void SetOrdinal(int y)
         {
             // hashSeed is taken from the first nonzero ordinal only, so the hash code stays stable
             // if the ordinal is reassigned later while the object sits in a hash set.

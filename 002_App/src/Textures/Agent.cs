@@ -93,7 +93,7 @@ namespace Textures
                     {
                         // With the facility view enabled, a member is named after its ID and not
                         // after its position in the pool.
-                        return $"{base.ElementDefinition.InstanceName}.{base.ShouldReportStatistics()}";
+                        return $"{base.ElementDefinition.InstanceName}.{base.GetOrdinal()}";
                     }
                     // populationIndex is zero-based and the display name is one-based. Index 0
                     // gives "Name[1]". An agent on the free list has index -1 and would show as

@@ -290,7 +290,7 @@ namespace Visuals
 						this.currentSymbol = snapshot.Element;
 						this.RebuildSymbolDisplay( host, context );
 					}
-					this.symbolVersion = objectRunSpace.ShouldReportStatistics();
+					this.symbolVersion = objectRunSpace.GetOrdinal();
 				}
 				if (objectRunSpace is FixedObjectRunSpace fixedRunSpace)
 				{

@@ -237,7 +237,7 @@ namespace App.Reservations
 					foreach (TransferNode node in facility.NodeRunSpaces)
 					{
 						if (!filter ||
-							(nodeId.HasValue && ((ObjectRunSpace)node).ShouldReportStatistics() == nodeId.Value) ||
+							(nodeId.HasValue && ((ObjectRunSpace)node).GetOrdinal() == nodeId.Value) ||
 							(!nodeId.HasValue && step.GetMatchCondition().Evaluate(ExecutionContext, ExecutionContext.ParentRunSpace, (ElementRunSpace)null, node).GetNumber() > 0d))
 						{
 							return node;
