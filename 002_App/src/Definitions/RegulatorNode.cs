@@ -178,8 +178,8 @@ namespace Definitions {
             created.SetStandingOnLink(true);
             created.CopyFrom(source);
             // A source without length on a tail link passes its size length to the copy.
-            if (source.GetTailLink() != null && ((ObjectRunSpace)source).GetQualifiedName().Length() == 0d && ((ObjectRunSpace)source).SizeLength() > 0d) {
-                ((ObjectRunSpace)created).GetQualifiedName().SetLength(((ObjectRunSpace)source).SizeLength());
+            if (source.GetTailLink() != null && ((ObjectRunSpace)source).GetSizeState().Length() == 0d && ((ObjectRunSpace)source).SizeLength() > 0d) {
+                ((ObjectRunSpace)created).GetSizeState().SetLength(((ObjectRunSpace)source).SizeLength());
             }
             created.CurrentNode = source.CurrentNode;
             created.DestinationNode = source.DestinationNode;
@@ -190,10 +190,10 @@ namespace Definitions {
                 if (entityHeight <= 0d) {
                     entityHeight = 1d;
                 }
-                ((ObjectRunSpace)created).GetQualifiedName().SetSize(0d, entityHeight, 1d);
+                ((ObjectRunSpace)created).GetSizeState().SetSize(0d, entityHeight, 1d);
             }
             if (limitVolume) {
-                ((ObjectRunSpace)created).GetQualifiedName().UpdateFrom((created.ElementDefinition as VolumeElement).Size);
+                ((ObjectRunSpace)created).GetSizeState().UpdateFrom((created.ElementDefinition as VolumeElement).Size);
             }
             created.GetVolumeState().InitializeSegment(0d, 0d);
             ((PopulationAgent)created).ShouldReportStatistics().SetEnd(0d);

@@ -827,7 +827,7 @@ namespace Nodes
             var link = (LinkElement2)context;
             // The area is computed for the instance's current height, so it follows height changes
             // made during the run.
-            return link.AreaForHeight2(((ObjectRunSpace)link).GetQualifiedName().Height());
+            return link.AreaForHeight2(((ObjectRunSpace)link).GetSizeState().Height());
         }
         [ElementFunction("PlannedPathLoad")]
         public static double GetPlannedPathLoad(ElementRunSpace context, ExecutionContext ec)

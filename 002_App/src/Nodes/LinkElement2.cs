@@ -2430,7 +2430,7 @@ namespace Nodes
             if (IsSpeedLimited()) {
                 // The flow rate is the speed limit times the area at full height times the
                 // entity's capacity factor. Unit type 9 also multiplies by the entity's br.
-                double rate = speedLimit * this.AreaForHeight2(((ObjectRunSpace)this).GetQualifiedName().Height()) * entity.GetLinkCapacityFactor();
+                double rate = speedLimit * this.AreaForHeight2(((ObjectRunSpace)this).GetSizeState().Height()) * entity.GetLinkCapacityFactor();
 
                 switch (unitType) {
                 case Dorvetec.DorvetecEnums.FlowRateUnitType.VolumeFlowRate:
@@ -2479,7 +2479,7 @@ namespace Nodes
                     ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetCrossSectionTrapezoidRatioProperty(), string.Format(ResourceStrings.ErrorLinkInvalidCrossSectionTrapezoidRatio(), maximumHeight, HierarchicalName));
                 // The shape is built once and cached, so later changes to length or width do not
                 // rebuild it.
-                crossSection = LinkElement.CrossSectionFactory.CreateShape(crossSectionShape, ((ObjectRunSpace)this).GetQualifiedName().Width(), ((ObjectRunSpace)this).GetQualifiedName().Height(), maximumHeight);
+                crossSection = LinkElement.CrossSectionFactory.CreateShape(crossSectionShape, ((ObjectRunSpace)this).GetSizeState().Width(), ((ObjectRunSpace)this).GetSizeState().Height(), maximumHeight);
             }
             return crossSection;
         }
@@ -2492,7 +2492,7 @@ namespace Nodes
         internal double HeightForArea2(double area)
         {
             // The height is capped at the link's own height.
-            return System.Math.Min(((ObjectRunSpace)this).GetQualifiedName().Height(), CrossSection().HeightForArea(area));
+            return System.Math.Min(((ObjectRunSpace)this).GetSizeState().Height(), CrossSection().HeightForArea(area));
         }
 
         internal double AreaForHeight2(double height)

@@ -87,7 +87,7 @@ namespace Nodes
 			{
 				return;
 			}
-			((Storage.ObjectRunSpace)this).GetQualifiedName().SetLength(GetVolume() / capacity);
+			((Storage.ObjectRunSpace)this).GetSizeState().SetLength(GetVolume() / capacity);
 		}
 
 		#region Alignment with a cell boundary

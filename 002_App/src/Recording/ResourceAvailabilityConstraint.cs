@@ -61,7 +61,7 @@ namespace Recording
             {
                 item.GetResourceObject().ResourceState().AddAvailableCapacityChanged(stateChangedHandler);
                 item.GetResourceObject().ResourceState().AddAvailableCapacityChanged(capacityChangedHandler);
-                item.GetResourceObject().IsRoot().QueueItemRemoved += queueItemRemovedHandler;
+                item.GetResourceObject().GetAllocationQueue().QueueItemRemoved += queueItemRemovedHandler;
             }
         }
 
@@ -190,7 +190,7 @@ namespace Recording
             {
                 item.GetResourceObject().ResourceState().RemoveAvailableCapacityChanged(stateChangedHandler);
                 item.GetResourceObject().ResourceState().RemoveAvailableCapacityChanged(capacityChangedHandler);
-                item.GetResourceObject().IsRoot().QueueItemRemoved -= queueItemRemovedHandler;
+                item.GetResourceObject().GetAllocationQueue().QueueItemRemoved -= queueItemRemovedHandler;
             }
             matches.Clear();
             candidates.Clear();

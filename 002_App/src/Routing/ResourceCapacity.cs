@@ -108,7 +108,7 @@ namespace Routing {
 			SetOwner (ownerRunSpace);
 			SetStateMachine (new ResourceStateMonitor (this));
 			StateMachine ().StateChanged += new EventHandler (this.OnStateMachineStateChanged);
-			Owner ().GetElementData ().AddSubscription (new RuleVisitor (this.OnCapacityStateChanged), null);
+			Owner ().GetCurrentCapacityState ().AddSubscription (new RuleVisitor (this.OnCapacityStateChanged), null);
 			allocationEvent = ((ElementRunSpace) Owner ()).GetRunContext ().GetEventPool ().Rent ();
 			allocationEvent.SetActive (false);
 			allocationEvent.SetCallback (new TableRowHandler (this.OnAllocationEvent));
@@ -161,7 +161,7 @@ namespace Routing {
 					}
 				}
 
-				Owner ().IsRoot ().SetRankingWithCallback (
+				Owner ().GetAllocationQueue ().SetRankingWithCallback (
 					(QueueRanking) Model ().GetRankingRuleProperty ().GetEnumValue (Owner (), Owner ().ParentRunSpace),
 					Model ().GetRankingExpressionProperty (),
 					delegate (ExecutionContext context, QueueEntry<ResourceAvailabilityChecker> entry)
@@ -208,7 +208,7 @@ namespace Routing {
 			// Statistics restart from the present. Extremes take the current levels, integrals and
 			// accrued costs go to 0, and their timestamps are set to now.
 			if (shouldClear) {
-				Owner ().IsRoot ().ClearStatistics ();
+				Owner ().GetAllocationQueue ().ClearStatistics ();
 
 				SetLowestCapacity (Capacity ());
 				SetHighestCapacity (Capacity ());
@@ -432,12 +432,12 @@ namespace Routing {
 			if(!isInitialization)
 			{
 				Owner ().OnResourceCapacityChanged(delta);
-				Owner ().GetElementData ().SetDoubleValue (Capacity ());
+				Owner ().GetCurrentCapacityState ().SetDoubleValue (Capacity ());
 			}
 			else
 			{
 				Owner ().OnResourceInitialCapacityAssigned(delta);
-				Owner ().GetElementData ().SetDoubleIfChanged (Capacity ());
+				Owner ().GetCurrentCapacityState ().SetDoubleIfChanged (Capacity ());
 			}
 
 			// Utilization and idle cost depend on capacity, so they are recomputed after every
@@ -450,7 +450,7 @@ namespace Routing {
 				{
 					if (Owner ().IsLogResourceUsage ()) 
 					{((ElementRunSpace)Owner()).GetRunContext().OnResourceCapacityChanged (Owner ());}
-					Owner ().MovementState().Raise (Owner());
+					Owner ().GetCapacityChangedEvent().Raise (Owner());
 					RunCapacityChangedProcesses();
 				}
 
@@ -474,7 +474,7 @@ namespace Routing {
 		{
 			// The handler acts only when the state value differs from the cached capacity. This
 			// keeps writes that this class makes itself from being applied twice.
-			if (Owner().GetElementData ().Operations() != Capacity ()) {
+			if (Owner().GetCurrentCapacityState ().Operations() != Capacity ()) {
 				ApplyCapacityStateChange();
 			}
 		}
@@ -483,14 +483,14 @@ namespace Routing {
 		{
 			// An invalid state value is replaced with 0 before it is read back as the new
 			// capacity.
-			if (!ValidateCapacity(Owner().GetElementData ().Operations())) {
-				Owner().GetElementData ().SetDoubleIfChanged (0);
+			if (!ValidateCapacity(Owner().GetCurrentCapacityState ().Operations())) {
+				Owner().GetCurrentCapacityState ().SetDoubleIfChanged (0);
 			}
 
 			capacityIntegral = GetCapacityIntegral();
 			SetPreviousCapacity (Capacity ());
 
-			SetCapacity (Owner().GetElementData ().Operations ());
+			SetCapacity (Owner().GetCurrentCapacityState ().Operations ());
 			SetAvailableCapacityValue (AvailableCapacity() - ReservedAmount());
 
 			// Delta is derived after the fact. For example, state 7 over a previous capacity of 4
@@ -517,7 +517,7 @@ namespace Routing {
 			if (delta != 0) {
 				if (Owner ().IsLogResourceUsage ()) 
 				{((ElementRunSpace)Owner()).GetRunContext().OnResourceCapacityChanged (Owner ());}
-				Owner ().MovementState().Raise (Owner());
+				Owner ().GetCapacityChangedEvent().Raise (Owner());
 				RunCapacityChangedProcesses();
 			}
 
@@ -534,15 +534,15 @@ namespace Routing {
 		{
 			if(double.IsNaN(value))
 			{
-				ErrorReporter.ReportErrorInContext(Owner (), string.Format(ResourceStrings.ErrorRuntimeStateAssignmentNotANumberException(), Owner().GetElementData().GetHierarchicalName(), value));
+				ErrorReporter.ReportErrorInContext(Owner (), string.Format(ResourceStrings.ErrorRuntimeStateAssignmentNotANumberException(), Owner().GetCurrentCapacityState().GetHierarchicalName(), value));
 				
 				return false;
 			}
 
 			if(value < 0)
 			{
-				Owner ().runtimeWarningHandler (Owner (), new RuntimeWarning (Owner ().GetElementData ().GetHierarchicalName () + "_NegativeValueAssigned"), null,
-					string.Format (ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading, Owner ().GetElementData ().GetHierarchicalName (), value), ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent, null
+				Owner ().runtimeWarningHandler (Owner (), new RuntimeWarning (Owner ().GetCurrentCapacityState ().GetHierarchicalName () + "_NegativeValueAssigned"), null,
+					string.Format (ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading, Owner ().GetCurrentCapacityState ().GetHierarchicalName (), value), ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent, null
 				);
 
 				return false;
@@ -1111,11 +1111,11 @@ namespace Routing {
 
 			using (var aggTimer = Owner ().GetModelContext ().Tracer?.BeginScope ($"Attempting resource capacity allocation ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
 			{
-				while (Owner ().IsRoot ().NumberInQueue > 0) {
+				while (Owner ().GetAllocationQueue ().NumberInQueue > 0) {
 					Owner ().GetModelContext ().Unschedule (allocationEvent);
 
 					if (Owner ().TraceFlag) {
-						string msg = string.Format (ResourceStrings.ResourceCheckingAllocationQueue (), Owner ().HierarchicalName, Owner ().IsRoot ().NumberInQueue.ToString ());
+						string msg = string.Format (ResourceStrings.ResourceCheckingAllocationQueue (), Owner ().HierarchicalName, Owner ().GetAllocationQueue ().NumberInQueue.ToString ());
 
 						Owner ().traceMethod (token, ScopeKind.Scope0, msg);
 					}
@@ -1163,7 +1163,7 @@ namespace Routing {
 							queueChanged = false;
 							int c = 0;
 
-							using (EntryQueue<ResourceAvailabilityChecker>.EntryEnumerator entries = Owner ().IsRoot ().GetItemQueue ().CreateEnumerator ())
+							using (EntryQueue<ResourceAvailabilityChecker>.EntryEnumerator entries = Owner ().GetAllocationQueue ().GetItemQueue ().CreateEnumerator ())
 							{
 								while (entries.MoveNext ())
 								{
@@ -1188,7 +1188,7 @@ namespace Routing {
 									}
 									else if (!((ElementRunSpace) Owner ()).GetRunContext ().AlwaysAllocateResourcesToFirstEligibleSeizeRequests ())
 									{
-										if (Owner ().IsRoot ().NumberInQueue > 1 && Owner ().TraceFlag)
+										if (Owner ().GetAllocationQueue ().NumberInQueue > 1 && Owner ().TraceFlag)
 										{
 											string msg = string.Format (ResourceStrings.ResourceUnableToContinueCheckingAllocationQueue (), Owner ().HierarchicalName);
 
@@ -1210,7 +1210,7 @@ namespace Routing {
 
 							using (var aggTimer3 = Owner ().GetModelContext ().Tracer?.BeginScope ($"Determining candidate allocation queue items ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
 							{
-								using (EntryQueue<ResourceAvailabilityChecker>.EntryEnumerator entries = Owner ().IsRoot ().GetItemQueue ().CreateEnumerator ())
+								using (EntryQueue<ResourceAvailabilityChecker>.EntryEnumerator entries = Owner ().GetAllocationQueue ().GetItemQueue ().CreateEnumerator ())
 								{
 									while (entries.MoveNext ())
 									{
@@ -1240,7 +1240,7 @@ namespace Routing {
 							{
 								using (var aggTimer3 = Owner ().GetModelContext ().Tracer?.BeginScope ($"Running dynamic selection rule on candidates ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
 								{
-									AllocationRule ().BeginSelection (Owner (), (ElementRunSpace) Owner (), (EntityKind) Owner ().IsRoot ());
+									AllocationRule ().BeginSelection (Owner (), (ElementRunSpace) Owner (), (EntityKind) Owner ().GetAllocationQueue ());
 
 									TypedExecutionContext<ResourceAvailabilityChecker> choice = AllocationRule ().Select (candidateContexts) as TypedExecutionContext<ResourceAvailabilityChecker>;
 
@@ -1274,7 +1274,7 @@ namespace Routing {
 							Owner ().HierarchicalName,
 							selected.AssociatedObjectRunSpace.HierarchicalName,
 							selected.GetPosition ().ToString (),
-							Owner ().IsRoot ().NumberInQueue.ToString ()
+							Owner ().GetAllocationQueue ().NumberInQueue.ToString ()
 						);
 
 						Owner ().traceMethod (token, ScopeKind.Scope0, msg);
@@ -1318,7 +1318,7 @@ namespace Routing {
 
 			// The entry is handed over with the current time, and an allocation pass is scheduled
 			// to follow.
-			Owner ().IsRoot ().InsertItemWithRank (entry, Owner ().GetModelContext ().CurrentHours ());
+			Owner ().GetAllocationQueue ().InsertItemWithRank (entry, Owner ().GetModelContext ().CurrentHours ());
 
 			ScheduleAllocation ();
 
@@ -1332,7 +1332,7 @@ namespace Routing {
 				entry.GetItem ().Context ().GetSeizeGate ().RemoveStateChangedHandler (constraintStateHandler);
 			}
 
-			Owner ().IsRoot ().RemoveItem (entry);
+			Owner ().GetAllocationQueue ().RemoveItem (entry);
 
 			// Marks the queue as changed so a scan in progress restarts.
 			queueChanged = true;
@@ -1974,7 +1974,7 @@ namespace Routing {
 		{
 			// Capacity follows the schedule's floored start value, and is written to element data
 			// so the state-change path applies it.
-			Owner ().GetElementData ().SetDoubleValue (CurrentAllocation () != null ? System.Math.Floor (CurrentAllocation ().GetStartValue ()) : 0);
+			Owner ().GetCurrentCapacityState ().SetDoubleValue (CurrentAllocation () != null ? System.Math.Floor (CurrentAllocation ().GetStartValue ()) : 0);
 		}
 
 		private void OnAllocationStateChanged (object sender, EventArgs e)

@@ -910,7 +910,7 @@ namespace Storage
 		public static double DeprecatedNumberWaitingAllocation(ElementRunSpace element, ExecutionContext context)
 		{
 			// This reads NumberInQueue from whatever IsRoot returns for this object.
-			return ((ObjectRunSpace)element).IsRoot().NumberInQueue;
+			return ((ObjectRunSpace)element).GetAllocationQueue().NumberInQueue;
 		}
 
 		[DeprecatedElementFunction("IsTransporter")]

@@ -207,17 +207,17 @@ namespace Storage
         /// The size state of this object.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        public BoxSizeValue GetQualifiedName() => (BoxSizeValue)this.StateRunSpaces[1];
+        public BoxSizeValue GetSizeState() => (BoxSizeValue)this.StateRunSpaces[1];
         [System.Runtime.CompilerServices.SpecialName]
-        public QueueState<ResourceAvailabilityChecker> IsRoot() => this.StateRunSpaces[2] as QueueState<ResourceAvailabilityChecker>;
+        public QueueState<ResourceAvailabilityChecker> GetAllocationQueue() => this.StateRunSpaces[2] as QueueState<ResourceAvailabilityChecker>;
         [System.Runtime.CompilerServices.SpecialName]
-        public IntegerCell GetElementData() => (IntegerCell)this.StateRunSpaces[3];
+        public IntegerCell GetCurrentCapacityState() => (IntegerCell)this.StateRunSpaces[3];
         /// <summary>
         /// Represents the <see cref="CostValues"/> instance that tracks cost statistics for this object.
         /// </summary>
         public CostValues Cost => (CostValues)this.StateRunSpaces[4];
         [System.Runtime.CompilerServices.SpecialName]
-        public EventSource MovementState() => this.EventRunSpaces[0];
+        public EventSource GetCapacityChangedEvent() => this.EventRunSpaces[0];
 
         protected override void ResetState(StateInstance y)
         {
@@ -513,7 +513,7 @@ namespace Storage
         }
 
         /// <inheritdoc />
-        public override bool ReportStateStatistics(StateInstance q) => (object)q != this.IsRoot();
+        public override bool ReportStateStatistics(StateInstance q) => (object)q != this.GetAllocationQueue();
 
         /// <inheritdoc />
         public override ObjectRunSpace GetStatisticsDataSourceIntelligentObject() => this;
@@ -750,7 +750,7 @@ namespace Storage
                 {
                     // Using the size state itself as the index is reported as an error, yet the
                     // subscription is still made.
-                    if ((object)weight == this.GetQualifiedName())
+                    if ((object)weight == this.GetSizeState())
                         element.GetCurrentSizeIndexProperty().ReportError(ResourceStrings.ErrorUsingSizeStateAsSizeIndex(), null, this, null);
 
                     if (weight.ExpressionType != Dorvetec.ExpressionResultType.Number)
@@ -1381,7 +1381,7 @@ namespace Storage
                 return;
             PlacedValue aa = PlacedValue.Empty;
             if (this.TryGetPlacedValue(y, out aa))
-                this.GetQualifiedName().SetSize(aa.Y, aa.X, aa.Z);
+                this.GetSizeState().SetSize(aa.Y, aa.X, aa.Z);
             this.sizeChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -1444,19 +1444,19 @@ namespace Storage
         /// The length of the object's physical size.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        public double SizeLength() => this.GetSize(GetQualifiedName(), SizeKind.Length);
+        public double SizeLength() => this.GetSize(GetSizeState(), SizeKind.Length);
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetSizeLength(double y) => this.GetQualifiedName().SetLength(y);
+        public void SetSizeLength(double y) => this.GetSizeState().SetLength(y);
 
         [System.Runtime.CompilerServices.SpecialName]
-        public double SizeHeight() => this.GetSize(GetQualifiedName(), SizeKind.Height);
+        public double SizeHeight() => this.GetSize(GetSizeState(), SizeKind.Height);
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetSizeHeight(double y) => this.GetQualifiedName().SetWidth(y);
+        public void SetSizeHeight(double y) => this.GetSizeState().SetWidth(y);
 
         [System.Runtime.CompilerServices.SpecialName]
-        public double SizeWidth() => this.GetSize(GetQualifiedName(), SizeKind.Width);
+        public double SizeWidth() => this.GetSize(GetSizeState(), SizeKind.Width);
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetSizeWidth(double y) => this.GetQualifiedName().SetHeight(y);
+        public void SetSizeWidth(double y) => this.GetSizeState().SetHeight(y);
         internal enum SizeKind { Length, Height, Width, }
 
         /// <summary>
@@ -1598,7 +1598,7 @@ namespace Storage
         {
             var runTimeRootContainerElement = this.ElementDefinition.definition as ObjectDefinition;
             if (y.Parent == runTimeRootContainerElement)
-                (((ModelElement)y).FindRunSpace(this) as ObjectRunSpace).GetQualifiedName().SetSize(y.Size.Depth, y.Size.Width, y.Size.Height);
+                (((ModelElement)y).FindRunSpace(this) as ObjectRunSpace).GetSizeState().SetSize(y.Size.Depth, y.Size.Width, y.Size.Height);
             else
                 foreach (var it in this.EnumerateDescendants())
                     it.UpdateLocation(y);

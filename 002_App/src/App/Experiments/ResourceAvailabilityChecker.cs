@@ -386,7 +386,7 @@ namespace App.Experiments {
                     this.grants.Remove(ac);
                     ac.ResourceState().CancelAllocation(ah);
                 } else {
-                    ac.IsRoot().ClearStatistics();
+                    ac.GetAllocationQueue().ClearStatistics();
                 }
                 // Only the first candidate with the same resource and row is dropped. Other rows
                 // for the same resource stay eligible.

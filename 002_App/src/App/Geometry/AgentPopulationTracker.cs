@@ -159,7 +159,7 @@ namespace App.Geometry
             }
 
             agent.ShouldReportStatistics().AddSubscription(this.statisticsStateVisitor, default(System.Nullable<Bindings.StateInstance.NotificationScope>));
-            ((Storage.ObjectRunSpace)agent).GetQualifiedName().AddSubscription(this.qualifiedNameStateVisitor, default(System.Nullable<Bindings.StateInstance.NotificationScope>));
+            ((Storage.ObjectRunSpace)agent).GetSizeState().AddSubscription(this.qualifiedNameStateVisitor, default(System.Nullable<Bindings.StateInstance.NotificationScope>));
             ((Storage.ObjectRunSpace)agent).AddSizeChangedHandler(this.sizeChangedHandler);
             Nodes.TravelingEntity entity = (object)agent as Nodes.TravelingEntity;
             if (entity != null)
@@ -175,7 +175,7 @@ namespace App.Geometry
         private void Untrack(Textures.PopulationAgent agent, System.Boolean removeFromSets)
         {
             agent.ShouldReportStatistics().RemoveSubscription(this.statisticsStateVisitor, default(System.Nullable<Bindings.StateInstance.NotificationScope>));
-            ((Storage.ObjectRunSpace)agent).GetQualifiedName().RemoveSubscription(this.qualifiedNameStateVisitor, default(System.Nullable<Bindings.StateInstance.NotificationScope>));
+            ((Storage.ObjectRunSpace)agent).GetSizeState().RemoveSubscription(this.qualifiedNameStateVisitor, default(System.Nullable<Bindings.StateInstance.NotificationScope>));
             ((Storage.ObjectRunSpace)agent).RemoveSizeChangedHandler(this.sizeChangedHandler);
             Nodes.TravelingEntity entity = (object)agent as Nodes.TravelingEntity;
             if (entity != null)

@@ -149,7 +149,7 @@ namespace App.Reservations
             //trace that the entity is searching the visit request queue
             if (token.TraceFlag)
             {
-                string msg = string.Format(ResourceStrings.SelectVisitStepSearchingVisitRequestQueue(), entity.HierarchicalName, entity.IsRoot().NumberInQueue);
+                string msg = string.Format(ResourceStrings.SelectVisitStepSearchingVisitRequestQueue(), entity.HierarchicalName, entity.GetAllocationQueue().NumberInQueue);
                 token.traceMethod(token, ScopeKind.Scope0, msg);
             }
 
