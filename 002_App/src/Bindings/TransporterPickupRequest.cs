@@ -394,7 +394,7 @@ namespace Bindings
             // Only the queue entry is kept, so an accepted request can be taken out of this
             // model-level queue again.
             queueEntry = entity.GetRunContext().visitRequestPopulation.Acquire(this);
-            ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.InsertItemWithRank(queueEntry, entity.GetModelContext().CurrentHours());
+            ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetGlobalNetwork().VisitQueue.InsertItemWithRank(queueEntry, entity.GetModelContext().CurrentHours());
         }
 
         /// <summary>
@@ -420,11 +420,11 @@ namespace Bindings
             // With no entry there is nothing to remove, so the queue is invalidated instead.
             if (queueEntry == null)
             {
-                ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.ClearStatistics();
+                ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetGlobalNetwork().VisitQueue.ClearStatistics();
             }
             else
             {
-                ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.RemoveItem(queueEntry);
+                ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetGlobalNetwork().VisitQueue.RemoveItem(queueEntry);
             }
             // A fresh entry is taken because the old one was removed from the model-level queue.
             queueEntry = this.entity.GetRunContext().visitRequestPopulation.Acquire(this);

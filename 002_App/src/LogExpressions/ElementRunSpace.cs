@@ -229,7 +229,7 @@ namespace LogExpressions
 		{
 			if (ParentRunSpace != null && !((ElementRunSpace)ParentRunSpace).IsRoot())
 			{
-				return ParentRunSpace.GetDisplayPath() + "." + DisplayName;
+				return ParentRunSpace.GetGlobalNetwork() + "." + DisplayName;
 			}
 			return DisplayName;
 		}

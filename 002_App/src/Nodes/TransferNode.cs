@@ -133,7 +133,7 @@ internal class TransferNode : FixedObjectRunSpace
 
 	internal ShortestPathNode GetGlobalNetworkPathNode()
 	{
-		return FindPathNode(CurrentFacilityRunSpace.GetDisplayPath());
+		return FindPathNode(CurrentFacilityRunSpace.GetGlobalNetwork());
 	}
 
 	public void AcceptEntity(TravelingEntity entity, TokenRunSpace2 token)

@@ -84,11 +84,11 @@ namespace Properties2
     {
       get
       {
-        // Null display path yields a null network, so callers must handle null.
-        if( runSpace.GetDisplayPath() == null )
+        // No global network yields null, so callers must handle null.
+        if( runSpace.GetGlobalNetwork() == null )
           return null;
 
-        return runSpace.GetDisplayPath().RuntimeData;
+        return runSpace.GetGlobalNetwork().RuntimeData;
       }
     }
 

@@ -79,7 +79,7 @@ namespace Recording
             SetCurrentNode(sourceObject.CurrentNode);
             NextNode = sourceObject.DestinationNode;
             // With no path between the nodes the request fails at once and is never enqueued.
-            if (!sourceObject.CurrentFacilityRunSpace.GetDisplayPath().HasPath(GetCurrentNode(), NextNode))
+            if (!sourceObject.CurrentFacilityRunSpace.GetGlobalNetwork().HasPath(GetCurrentNode(), NextNode))
             {
                 Fail();
                 return;
@@ -399,7 +399,7 @@ namespace Recording
                 ScheduleRelease();
                 return;
             }
-            if (!Entity.CurrentFacilityRunSpace.GetDisplayPath().HasPath(GetCurrentNode(), NextNode))
+            if (!Entity.CurrentFacilityRunSpace.GetGlobalNetwork().HasPath(GetCurrentNode(), NextNode))
             {
                 Fail();
                 return;

@@ -137,7 +137,7 @@ namespace Steps
             {
                 // The queue belongs to the run's site objects (the model-level network), not to
                 // the entity, so every entity planning sees the same requests.
-                QueueState<IVisitRequest> visitRequests = ((ObjectRunSpace)((LogExpressions.ElementRunSpace)token).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue;
+                QueueState<IVisitRequest> visitRequests = ((ObjectRunSpace)((LogExpressions.ElementRunSpace)token).GetRunContext().SiteObjectsRunSpace()).GetGlobalNetwork().VisitQueue;
 
                 TripSelectionGoal selectionGoal = (TripSelectionGoal)GetSelectionGoalProperty().GetEnumValue(token, token.ParentRunSpace);
                 if (token.TraceFlag) token.traceMethod(token, ScopeKind.Scope0, string.Format(PlanVisitStepSearchingGlobalVisitRequestQueue(), entityObject.HierarchicalName, entityObject.CurrentFacilityRunSpace.HierarchicalName, visitRequests.NumberInQueue));

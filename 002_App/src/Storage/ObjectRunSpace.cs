@@ -194,7 +194,7 @@ namespace Storage
         bool resettingCost;
         protected ICostCenter CachedParentCostCenter;
         [System.Runtime.CompilerServices.SpecialName]
-        public NetworkRunSpace GetDisplayPath() => this.FindNetworkRunSpace();
+        public NetworkRunSpace GetGlobalNetwork() => this.FindNetworkRunSpace();
         [System.Runtime.CompilerServices.SpecialName]
         NetworkRunSpace FindNetworkRunSpace()
         {

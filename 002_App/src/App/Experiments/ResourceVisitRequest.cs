@@ -85,7 +85,7 @@ namespace App.Experiments
             // A waiting request is queued ranked by the current time. The accepted callback
             // later removes this same entry.
             this.m_queueEntry = ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().visitRequestPopulation.Acquire((IVisitRequest)this);
-            ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.InsertItemWithRank(this.m_queueEntry, this.GetAssociatedObject().GetModelContext().CurrentHours());
+            ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetGlobalNetwork().VisitQueue.InsertItemWithRank(this.m_queueEntry, this.GetAssociatedObject().GetModelContext().CurrentHours());
         }
 
         public TravelingEntity GetAssociatedObject()
@@ -230,11 +230,11 @@ namespace App.Experiments
             // This is the case for the immediate-accept path.
             if (this.m_queueEntry == null)
             {
-                ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.ClearStatistics();
+                ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetGlobalNetwork().VisitQueue.ClearStatistics();
             }
             else
             {
-                ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.RemoveItem(this.m_queueEntry);
+                ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetGlobalNetwork().VisitQueue.RemoveItem(this.m_queueEntry);
             }
             // Once the request is accepted, a new pooled entry stands for it in the resource's own
             // queue. The completed and cancelled callbacks remove this entry.

@@ -331,7 +331,7 @@ namespace App.Reservations
 				}
 				// A node with no path node in its facility gives an empty link list, not a
 				// failure.
-				ShortestPathNode pathNode = transferNode.FindPathNode(transferNode.CurrentFacilityRunSpace.GetDisplayPath());
+				ShortestPathNode pathNode = transferNode.FindPathNode(transferNode.CurrentFacilityRunSpace.GetGlobalNetwork());
 				if (pathNode != null)
 				{
 					if (this.collectionType == SearchCollectionType.NodeInboundLinks)
