@@ -548,7 +548,7 @@ namespace Storage
         /// Event that occurs when an agent is attached to this object.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        public void AddSeizedHandler(EventHandler<TokenEventArgs> y)
+        public void AddAgentAttachedHandler(EventHandler<TokenEventArgs> y)
         {
             // Handlers are added lock-free: the combined delegate is written only if no other
             // thread changed the field in the meantime, otherwise the step is retried.
@@ -563,7 +563,7 @@ namespace Storage
             while (aa != ab);
         }
         [System.Runtime.CompilerServices.SpecialName]
-        public void RemoveSeizedHandler(EventHandler<TokenEventArgs> y)
+        public void RemoveAgentAttachedHandler(EventHandler<TokenEventArgs> y)
         {
             var aa = this.agentAttached;
             EventHandler<TokenEventArgs> ab;
@@ -593,7 +593,7 @@ namespace Storage
         /// Event that occurs when an agent is detached from this object.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        public void AddInitializedHandler(EventHandler<TokenEventArgs> y)
+        public void AddAgentDetachedHandler(EventHandler<TokenEventArgs> y)
         {
             var aa = this.agentDetached;
             EventHandler<TokenEventArgs> ab;
@@ -606,7 +606,7 @@ namespace Storage
             while (aa != ab);
         }
         [System.Runtime.CompilerServices.SpecialName]
-        public void RemoveInitializedHandler(EventHandler<TokenEventArgs> y)
+        public void RemoveAgentDetachedHandler(EventHandler<TokenEventArgs> y)
         {
             var aa = this.agentDetached;
             EventHandler<TokenEventArgs> ab;

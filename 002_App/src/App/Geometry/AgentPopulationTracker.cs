@@ -46,10 +46,9 @@ namespace App.Geometry
                 }
             }
 
-            // The seized event is used as "agent added" and the initialized event as "agent
-            // removed"; OnAgentAdded skips agents already tracked and non-members.
-            this.owner.AddSeizedHandler(new System.EventHandler<Storage.ObjectRunSpace.TokenEventArgs>(this.OnAgentAdded));
-            this.owner.AddInitializedHandler(new System.EventHandler<Storage.ObjectRunSpace.TokenEventArgs>(this.OnAgentRemoved));
+            // OnAgentAdded skips agents already tracked and non-members.
+            this.owner.AddAgentAttachedHandler(new System.EventHandler<Storage.ObjectRunSpace.TokenEventArgs>(this.OnAgentAdded));
+            this.owner.AddAgentDetachedHandler(new System.EventHandler<Storage.ObjectRunSpace.TokenEventArgs>(this.OnAgentRemoved));
         }
 
         /// <summary>
@@ -324,8 +323,8 @@ namespace App.Geometry
             this.agentsToForget.Clear();
             // New delegates are built for removal; they match the ones added because they wrap the
             // same instance methods.
-            this.owner.RemoveSeizedHandler(new System.EventHandler<Storage.ObjectRunSpace.TokenEventArgs>(this.OnAgentAdded));
-            this.owner.RemoveInitializedHandler(new System.EventHandler<Storage.ObjectRunSpace.TokenEventArgs>(this.OnAgentRemoved));
+            this.owner.RemoveAgentAttachedHandler(new System.EventHandler<Storage.ObjectRunSpace.TokenEventArgs>(this.OnAgentAdded));
+            this.owner.RemoveAgentDetachedHandler(new System.EventHandler<Storage.ObjectRunSpace.TokenEventArgs>(this.OnAgentRemoved));
         }
 
         private System.Boolean IsChildOfOwner(Textures.PopulationAgent agent)
