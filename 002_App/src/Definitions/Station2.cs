@@ -745,7 +745,7 @@ namespace Definitions
                                     {
                                         if (seizures[seizureIndex].GetOrigin() == ParentRunSpace)
                                         {
-                                            ((Storage.ObjectRunSpace) waiting.Entity).SeizeUnits(seizures[seizureIndex].GetOrigin(), seizures[seizureIndex].GetSequence(), seizures[seizureIndex].GetCostRule());
+                                            ((Storage.ObjectRunSpace) waiting.Entity).ReleaseUnits(seizures[seizureIndex].GetOrigin(), seizures[seizureIndex].GetSequence(), seizures[seizureIndex].GetCostRule());
                                         }
                                         else
                                         {

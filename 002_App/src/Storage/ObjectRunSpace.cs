@@ -1043,7 +1043,7 @@ namespace Storage
         /// </summary>
         /// <param name="y">The resource to release.</param>
         /// <param name="ab">The number of units to release.</param>
-        public void SeizeUnits(ObjectRunSpace y, int ab, ListReference2 ac) => this.ReleaseUnits(null, y, ab, null, default(Dorvetec.DorvetecEnums.ObjectReleaseOrder), null, ac, false, double.NaN, true);
+        public void ReleaseUnits(ObjectRunSpace y, int ab, ListReference2 ac) => this.ReleaseUnits(null, y, ab, null, default(Dorvetec.DorvetecEnums.ObjectReleaseOrder), null, ac, false, double.NaN, true);
 
         /// <summary>
         /// Releases the specified number of units of a resource held by this object and returns the number released.

@@ -195,7 +195,7 @@ namespace Textures
                 // A warning is logged once before any seizure is released.
                 while (ActiveSeizures.Count > 0)
                 {
-                    SeizeUnits(ActiveSeizures[0].GetOrigin(), ActiveSeizures[0].GetSlotIndex(), ActiveSeizures[0].GetCostRule());
+                    ReleaseUnits(ActiveSeizures[0].GetOrigin(), ActiveSeizures[0].GetSlotIndex(), ActiveSeizures[0].GetCostRule());
                 }
             }
 
