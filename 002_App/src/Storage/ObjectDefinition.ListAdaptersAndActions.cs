@@ -1156,7 +1156,7 @@ namespace Storage
 
             internal void Apply(ObjectRunSpace runSpace)
             {
-                runSpace.AddNode(Value);
+                runSpace.AddLink(Value);
             }
         }
 
@@ -1187,7 +1187,7 @@ namespace Storage
 
             internal void Apply(ObjectRunSpace runSpace)
             {
-                runSpace.UpdateLocation(Unit);
+                runSpace.AssignSize(Unit);
             }
         }
 

@@ -1550,14 +1550,14 @@ namespace Storage
         /// <summary>
         /// Called when a link was added within the component runtime structure.
         /// </summary>
-        public void AddNode(RouteLink y)
+        public void AddLink(RouteLink y)
         {
             var runTimeRootContainerElement = this.ElementDefinition.definition as ObjectDefinition;
             if (y.Parent == runTimeRootContainerElement)
                 ((((ModelElement)y).FindRunSpace(this) as LinkElement2)).Initialize(true, true);
             else
                 foreach (var it in this.EnumerateDescendants())
-                    it.AddNode(y);
+                    it.AddLink(y);
         }
 
         /// <summary>
@@ -1594,14 +1594,14 @@ namespace Storage
         /// <summary>
         /// Called when an object was added within the component runtime structure; assigns its size.
         /// </summary>
-        public void UpdateLocation(IExportContext2 y)
+        public void AssignSize(IExportContext2 y)
         {
             var runTimeRootContainerElement = this.ElementDefinition.definition as ObjectDefinition;
             if (y.Parent == runTimeRootContainerElement)
                 (((ModelElement)y).FindRunSpace(this) as ObjectRunSpace).GetSizeState().SetSize(y.Size.Depth, y.Size.Width, y.Size.Height);
             else
                 foreach (var it in this.EnumerateDescendants())
-                    it.UpdateLocation(y);
+                    it.AssignSize(y);
         }
 
         /// <summary>
