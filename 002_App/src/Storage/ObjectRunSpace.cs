@@ -921,7 +921,7 @@ namespace Storage
                         it.ForEachRunSpace(y);
         }
 
-        public void SeizeToken(TokenRunSpace2 y, ObjectRunSpace aa, int ab, double ac, TokenRunSpace2 ad, TaskNode ae, StepSequence af, bool ag, Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod ah, ListReference2 ai, TransferNode aj, StepSequence ak)
+        public void SeizeUnits(TokenRunSpace2 y, ObjectRunSpace aa, int ab, double ac, TokenRunSpace2 ad, TaskNode ae, StepSequence af, bool ag, Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod ah, ListReference2 ai, TransferNode aj, StepSequence ak)
         {
             // When a separate token is supplied it is the one recorded on the seizure; otherwise
             // the acting token is used.
@@ -1075,7 +1075,7 @@ namespace Storage
 
                         // Per-use cost is charged here only for held seizures whose accrual method
                         // is OnRelease. OnSeize and OnEntityTransfer costs were already handled in
-                        // SeizeToken.
+                        // SeizeUnits.
                         if (processConsumptionMetaData.IsHeld() && processConsumptionMetaData.GetAccrualMethod() == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.OnRelease)
                         {
                             double assignedRate = releaseLocation.ResourceState().GetPerUseCost(processConsumptionMetaData.GetRequestTag());
@@ -1127,7 +1127,7 @@ namespace Storage
 
             // The run setting decides whether the resource's reservation-cancelled process runs
             // before or after the caller's process. The same choice of order is made in
-            // SeizeToken.
+            // SeizeUnits.
             if (!base.GetRunContext().RunResourceOnCapacityReleasedProcessAfterReleaseStepOnReleasedProcess())
             {
                 releaseLocation.ResourceState().OnReservationCancelledProcess()?.ExecuteEntity(this, releaseLocation, aa?.GetPendingTransfer(), aa?.Allocation, aa?.GetTableRowReferences(), default(ColumnValue), false, false);

@@ -398,7 +398,7 @@ namespace App.Experiments {
                         }
                     }
                 }
-                this.Context().GetResourceKey().SeizeToken(this.Context().GetEntity(), ac, ae, this.CurrentRequirement().ComputeResourceEfficiency(ac, ad), this.Context().GetRequestedResource(), this.Context().GetDemand(), this.CurrentRequirement().OnSeizedProcess, this.CurrentRequirement().RecordResourceCost, this.CurrentRequirement().PerUseCostMethod, this.CurrentRequirement().ResourceList, this.CurrentRequirement().DestinationNode, this.CurrentRequirement().OnCapacityChangedProcess);
+                this.Context().GetResourceKey().SeizeUnits(this.Context().GetEntity(), ac, ae, this.CurrentRequirement().ComputeResourceEfficiency(ac, ad), this.Context().GetRequestedResource(), this.Context().GetDemand(), this.CurrentRequirement().OnSeizedProcess, this.CurrentRequirement().RecordResourceCost, this.CurrentRequirement().PerUseCostMethod, this.CurrentRequirement().ResourceList, this.CurrentRequirement().DestinationNode, this.CurrentRequirement().OnCapacityChangedProcess);
                 // The gate is told about every seize when one is present, even if it has no
                 // constraints.
                 if (this.Context().GetSeizeGate() != null) {
