@@ -53,11 +53,7 @@ namespace Textures
         {
         }
 
-        /// <summary>
-        /// Despite the name, this returns the fill color and hides the base GetCenter; call through
-        /// RectangleBase to get the center.
-        /// </summary>
-        public new uint GetCenter() => this.fillColor;
+        public uint GetFillColor() => this.fillColor;
 
         public void SetFillColor(uint value)
         {
@@ -65,10 +61,7 @@ namespace Textures
             this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Appearance, true);
         }
 
-        /// <summary>
-        /// Returns the line color and hides the base GetWidth.
-        /// </summary>
-        public new uint GetWidth() => this.lineColor;
+        public uint GetLineColor() => this.lineColor;
 
         public void SetLineColor(uint value)
         {
@@ -96,10 +89,7 @@ namespace Textures
             }
         }
 
-        /// <summary>
-        /// Returns the height and hides the base GetLength, which is the footprint length.
-        /// </summary>
-        public new double GetLength() => this.height;
+        public double GetHeight() => this.height;
 
         public void SetHeight(double value)
         {
@@ -121,14 +111,14 @@ namespace Textures
 
         double IHasHeight.Height {
             get {
-                return this.GetLength();
+                return this.GetHeight();
             }
             set {
                 this.SetHeight(value);
             }
         }
 
-        protected override double HandleHeight => this.GetLength();
+        protected override double HandleHeight => this.GetHeight();
 
         /// <summary>
         /// The border width is added to the reported width and length so resize handles sit on the
@@ -143,14 +133,14 @@ namespace Textures
             base.WriteAttributesToXml(writer, exporter);
             // Defaults are not written, so a saved file only holds colors that differ from the
             // defaults.
-            if (this.GetCenter() != DefaultFillColor)
+            if (this.GetFillColor() != DefaultFillColor)
             {
-                XmlFormatter.WriteColorAttribute(writer, "Color", Color.FromArgb((int)this.GetCenter()));
+                XmlFormatter.WriteColorAttribute(writer, "Color", Color.FromArgb((int)this.GetFillColor()));
             }
 
-            if (this.GetWidth() != DefaultLineColor)
+            if (this.GetLineColor() != DefaultLineColor)
             {
-                XmlFormatter.WriteColorAttribute(writer, "LineColor", Color.FromArgb((int)this.GetWidth()));
+                XmlFormatter.WriteColorAttribute(writer, "LineColor", Color.FromArgb((int)this.GetLineColor()));
             }
 
             XmlFormatter.WriteDoubleAttribute(writer, "LineWidth", this.LineWidth, 0.0);
@@ -160,7 +150,7 @@ namespace Textures
                 XmlFormatter.WriteAttribute(writer, "LineStyle", this.LineStyle.ToString());
             }
 
-            XmlFormatter.WriteDoubleAttribute(writer, "YHeight", this.GetLength(), 0.0);
+            XmlFormatter.WriteDoubleAttribute(writer, "YHeight", this.GetHeight(), 0.0);
             // Only the non-default false value is written; a missing attribute keeps tiling on.
             if (this.TileTexture is false)
             {
@@ -248,9 +238,7 @@ namespace Textures
             public void UpdateGraphics(UpdateReason reason, IDisplayNode node, ChangeTracker tracker, Vector3 scale, DisplayGroup group, ObjectRunSpace runSpace, ContextStack contextStack)
             {
                 ((IVisualTransform)this.graphic).MoveTo(((RectangleBase)this.owner).GetCenter() + this.Offset);
-                // The casts pick the real center, width and length from RectangleBase; the uncast
-                // calls on the owner give fill color, line color and height.
-                this.graphic.SetShape(((RectangleBase)this.owner).GetWidth(), ((RectangleBase)this.owner).GetLength(), this.owner.GetCenter(), this.owner.Rotation, this.owner.LineWidth, this.owner.LineStyle, this.owner.GetWidth(), this.owner.GetLength(), this.owner.TileTexture);
+                this.graphic.SetShape(this.owner.GetWidth(), this.owner.GetLength(), this.owner.GetFillColor(), this.owner.Rotation, this.owner.LineWidth, this.owner.LineStyle, this.owner.GetLineColor(), this.owner.GetHeight(), this.owner.TileTexture);
                 // Materials are applied last so they sit on top of the freshly set shape.
                 this.owner.ApplyDecorations((IVisualTransform)this.graphic, node);
             }
