@@ -319,15 +319,15 @@ namespace Tables
 			{
 				// Output statistic columns are matched by the statistic name plus each part's
 				// suffix, and a new part object is returned on each call.
-				if (outputStat.Name + ImportPart.GetBinding() == name)
+				if (outputStat.Name + ImportPart.ValueSuffix() == name)
 				{
 					return new ImportPart(outputStat);
 				}
-				if (outputStat.Name + ExportPart.GetBinding() == name)
+				if (outputStat.Name + ExportPart.StatusSuffix() == name)
 				{
 					return new ExportPart(outputStat);
 				}
-				if (outputStat.Name + ProviderPart.GetBinding() == name)
+				if (outputStat.Name + ProviderPart.ExpectedSuffix() == name)
 				{
 					return new ProviderPart(outputStat);
 				}

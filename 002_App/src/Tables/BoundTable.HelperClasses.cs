@@ -260,15 +260,11 @@ namespace Tables
             {
                 get
                 {
-                    return GetBinding();
+                    return ValueSuffix();
                 }
             }
 
-            /// <summary>
-            /// The new static GetBinding hides the base instance method. Inside this class an
-            /// unqualified GetBinding() returns the suffix string, not the target.
-            /// </summary>
-            public new static string GetBinding()
+            public static string ValueSuffix()
             {
                 return ConfigurationColumnNames.GetValueColumnName();
             }
@@ -285,11 +281,11 @@ namespace Tables
             {
                 get
                 {
-                    return GetBinding();
+                    return StatusSuffix();
                 }
             }
 
-            public new static string GetBinding()
+            public static string StatusSuffix()
             {
                 return ConfigurationColumnNames.GetStatusColumnName();
             }
@@ -306,11 +302,11 @@ namespace Tables
             {
                 get
                 {
-                    return GetBinding();
+                    return ExpectedSuffix();
                 }
             }
 
-            public new static string GetBinding()
+            public static string ExpectedSuffix()
             {
                 return ConfigurationColumnNames.GetExpectedColumnName();
             }
@@ -631,11 +627,11 @@ namespace Tables
                         dataType = typeof(int);
                         break;
                 }
-                yield return new ExportColumnInfo(target.Name + ImportPart.GetBinding(), target.Name + ImportPart.GetBinding(), dataType, GridDataExporter.ShouldExportData(ExportReason) ? (GridDataExportColumnType)7 : (GridDataExportColumnType)5, false, 0, "0");
-                yield return new ExportColumnInfo(target.Name + ExportPart.GetBinding(), target.Name + ExportPart.GetBinding(), typeof(string), GridDataExporter.ShouldExportData(ExportReason) ? (GridDataExportColumnType)8 : (GridDataExportColumnType)6, false, string.Empty, string.Empty);
+                yield return new ExportColumnInfo(target.Name + ImportPart.ValueSuffix(), target.Name + ImportPart.ValueSuffix(), dataType, GridDataExporter.ShouldExportData(ExportReason) ? (GridDataExportColumnType)7 : (GridDataExportColumnType)5, false, 0, "0");
+                yield return new ExportColumnInfo(target.Name + ExportPart.StatusSuffix(), target.Name + ExportPart.StatusSuffix(), typeof(string), GridDataExporter.ShouldExportData(ExportReason) ? (GridDataExportColumnType)8 : (GridDataExportColumnType)6, false, string.Empty, string.Empty);
                 if (GridDataExporter.ShouldExportData(ExportReason))
                 {
-                    yield return new ExportColumnInfo(target.Name + ProviderPart.GetBinding(), target.Name + ProviderPart.GetBinding(), dataType, (GridDataExportColumnType)9, false, 0, "0");
+                    yield return new ExportColumnInfo(target.Name + ProviderPart.ExpectedSuffix(), target.Name + ProviderPart.ExpectedSuffix(), dataType, (GridDataExportColumnType)9, false, 0, "0");
                     yield return new ExportColumnInfo(target.Name + KeyColumn.WithinBoundsSuffix(target), target.Name + KeyColumn.WithinBoundsSuffix(target), typeof(double), (GridDataExportColumnType)10, false, 0, "0");
                 }
             }
