@@ -125,7 +125,7 @@ namespace Localization
             writer.WriteEndElement();
         }
 
-        public string GetControl()
+        public string GetDisplayName()
         {
             return this._displayName;
         }
@@ -195,11 +195,7 @@ namespace App.Experiments
             this._experiment = experiment;
         }
 
-        /// <summary>
-        /// This hides the base GetControl, so which one runs depends on the static type of the
-        /// reference.
-        /// </summary>
-        internal new Experiment2 GetControl()
+        internal Experiment2 GetControl()
         {
             return this._experiment;
         }

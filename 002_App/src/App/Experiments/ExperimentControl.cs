@@ -368,9 +368,9 @@ namespace App.Experiments
                         feel = PropertyGridFeel.list;
                     ExperimentParameter2 prop = parameter as ExperimentParameter2;
                     TreeItem categoryItem = parametersItem;
-                    // A parameter's own control string, if not empty, nests it under "global
-                    // category/control" instead of the shared parameters category.
-                    string categoryName = ((ExperimentParameterBase)prop).GetControl();
+                    // A parameter's own display name, if not empty, nests it under "global
+                    // category/display name" instead of the shared parameters category.
+                    string categoryName = prop.GetDisplayName();
                     if (!string.IsNullOrEmpty(categoryName))
                         categoryItem = list.FindOrAdd(globalCategoryName + "/" + categoryName);
 

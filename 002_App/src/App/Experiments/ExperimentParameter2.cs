@@ -26,7 +26,7 @@ namespace App.Experiments
             m_control = control;
         }
 
-        internal new ExperimentControl GetControl()
+        internal ExperimentControl GetControl()
         {
             return m_control;
         }

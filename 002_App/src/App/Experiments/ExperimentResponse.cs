@@ -514,8 +514,8 @@ namespace App.Experiments
                     if (param is ResponseParameter parameter)
                     {
                         PropertyGridFeel pgf = (parameter.Type == GalteZa.ExperimentParameterType.EnumerationList) ? PropertyGridFeel.list : PropertyGridFeel.edit;
-                        string category = ((ExperimentParameterBase)parameter).GetControl();
-                        // Parameters with a control name are grouped in a sub-category under the
+                        string category = parameter.GetDisplayName();
+                        // Parameters with a display name are grouped in a sub-category under the
                         // references category; others sit directly in it.
                         TreeItem cat = string.IsNullOrEmpty(category) ? References : list.FindOrAdd(References.Name + "/" + category);
                         list.Add(new TreeItem(parameter.Name, cat, parameter.Value, null, pgf, parameter.GetDescription(),
