@@ -108,7 +108,7 @@ namespace Experimentation
                 parameter.Value = value as string;
                 // The add-in is told after the value is stored, so it reads the new value from the
                 // parameter.
-                addIn.ExperimentParameterValueChanged((IExperiment)parameter.GetControl(), parameter);
+                addIn.ExperimentParameterValueChanged((IExperiment)parameter.GetExperiment(), parameter);
             }
 
             public object GetProperty()
@@ -120,7 +120,7 @@ namespace Experimentation
             {
                 // The add-in decides validity before the value is set; it gets the value's text,
                 // or null for a null value, and may fill in the error.
-                return addIn.ExperimentParameterValueChanging((IExperiment)parameter.GetControl(), parameter, value != null ? value.ToString() : null, ref error);
+                return addIn.ExperimentParameterValueChanging((IExperiment)parameter.GetExperiment(), parameter, value != null ? value.ToString() : null, ref error);
             }
 
             public bool HasValidator()
@@ -163,7 +163,7 @@ namespace Experimentation
                 // array so the grid does not hold the add-in's enumerable.
                 if (addIn == null)
                     return null;
-                return new List<string>(addIn.GetExperimentParameterListValues((IExperiment)parameter.GetControl(), parameter)).ToArray();
+                return new List<string>(addIn.GetExperimentParameterListValues((IExperiment)parameter.GetExperiment(), parameter)).ToArray();
             }
 
             public string ErrorText

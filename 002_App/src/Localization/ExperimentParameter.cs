@@ -195,7 +195,7 @@ namespace App.Experiments
             this._experiment = experiment;
         }
 
-        internal Experiment2 GetControl()
+        internal Experiment2 GetExperiment()
         {
             return this._experiment;
         }
