@@ -562,7 +562,7 @@ namespace App.Experiments
             public void SetProperty(object val)
             {
                 parameter.Value = val as string;
-                addIn.ResponseParameterValueChanged((IExperimentResponse)parameter.GetControl(), parameter);
+                addIn.ResponseParameterValueChanged((IExperimentResponse)parameter.GetResponse(), parameter);
             }
 
             public object GetProperty()
@@ -574,7 +574,7 @@ namespace App.Experiments
             {
                 // The add-in decides whether the new text is accepted and may fill in the error
                 // text.
-                return addIn.ResponseParameterValueChanging((IExperimentResponse)parameter.GetControl(), parameter, val.ToString(), ref err);
+                return addIn.ResponseParameterValueChanging((IExperimentResponse)parameter.GetResponse(), parameter, val.ToString(), ref err);
             }
 
             public bool HasValidator()
@@ -613,7 +613,7 @@ namespace App.Experiments
 
             public string[] DisplayedValuesNeeded()
             {
-                return addIn == null ? null : (new List<string>(addIn.GetResponseParameterListValues((IExperimentResponse)parameter.GetControl(), parameter))).ToArray();
+                return addIn == null ? null : (new List<string>(addIn.GetResponseParameterListValues((IExperimentResponse)parameter.GetResponse(), parameter))).ToArray();
             }
 
             public string ErrorText { get { return null; } }

@@ -23,7 +23,7 @@ namespace App.Experiments
             this.response = response;
 		}
 
-		internal ExperimentResponse GetControl()
+		internal ExperimentResponse GetResponse()
 		{
 			return this.response;
 		}
