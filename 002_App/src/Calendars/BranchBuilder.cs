@@ -20,7 +20,7 @@ namespace Calendars {
         /// <summary>
         /// True only once GoTo (or End) has run, so a branch that never jumped reports false here.
         /// </summary>
-        public new bool AddEndTransfer { get { return _hasGoTo; } }
+        public bool HasGoTo { get { return _hasGoTo; } }
 
         /// <summary>
         /// The resolver and seize mode are kept so GoTo can build this branch's steps against the

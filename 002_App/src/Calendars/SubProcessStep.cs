@@ -24,8 +24,8 @@ namespace Calendars
         {
             BranchBuilder branch = new BranchBuilder(resolver, _mode);
             _subProcess(branch);
-            // AddEndTransfer reporting false means the branch was not closed with MergeTo().
-            if (!branch.AddEndTransfer)
+            // HasGoTo reporting false means the branch was not closed with MergeTo().
+            if (!branch.HasGoTo)
                 throw new Exception("Sub process did not end with a MergeTo()");
             return branch.Outcome;
         }
