@@ -691,10 +691,7 @@ namespace Bindings
 			this.indexProperty = indexProperty;
 		}
 
-		/// <summary>
-		/// Hides the base GetSuffix and returns the index property instead of the text suffix.
-		/// </summary>
-		public new TableIndexProperty GetSuffix()
+		public TableIndexProperty GetIndexProperty()
 		{
 			return indexProperty;
 		}

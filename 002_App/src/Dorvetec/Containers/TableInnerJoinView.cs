@@ -302,7 +302,7 @@ namespace Dorvetec.Containers
 					if (result[i] is PlanSuffixedViewDescriptor suffixedDesc)
 					{
 						result.RemoveAt(i);
-						result.Insert(i, new PlanViewDescriptor(suffixedDesc.GetSuffix()));
+						result.Insert(i, new PlanViewDescriptor(suffixedDesc.GetIndexProperty()));
 					}
 					if (result[i] is ChildListDescriptor fkDesc)
 					{
