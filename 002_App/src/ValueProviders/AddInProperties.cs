@@ -61,11 +61,7 @@ namespace ValueProviders
 			_listItems = listItems;
 		}
 
-		/// <summary>
-		/// This hides the base GetValueType and returns the list items, not a Type. The base still
-		/// reports string as the value type.
-		/// </summary>
-		public new string[] GetValueType()
+		public string[] GetListItems()
 		{
 			return _listItems;
 		}
@@ -105,7 +101,7 @@ namespace ValueProviders
 		internal string[] ResolveValues(GalteZa.INamedDorvetecCollection<GalteZa.Extensions.IAddInPropertyValue> namedPropertyValues, GalteZa.INamedDorvetecCollection<GalteZa.Extensions.IAddInPropertyValue>[] hierarchicalProperties, GalteZa.Extensions.IAddInDataCache dataCache, GalteZa.IFileServices fileServices)
 		{
 			GalteZa.Extensions.ListAddInPropertyGetValuesEventArgs listAddInPropertyGetValuesEventArgs = new GalteZa.Extensions.ListAddInPropertyGetValuesEventArgs(namedPropertyValues, hierarchicalProperties, dataCache, fileServices);
-			listAddInPropertyGetValuesEventArgs.Values = this.GetValueType();
+			listAddInPropertyGetValuesEventArgs.Values = this.GetListItems();
 			// The delegate is copied first, so a concurrent unsubscribe cannot null it between the
 			// check and the call.
 			EventHandler<GalteZa.Extensions.ListAddInPropertyGetValuesEventArgs> onGetValues = this._onGetValues;
