@@ -14,7 +14,7 @@ namespace ValueProviders
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]
-		public new string[] GetValueType()
+		public string[] GetColumnNames()
 		{
 			return _columnNames;
 		}

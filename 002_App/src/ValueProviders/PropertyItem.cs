@@ -106,7 +106,7 @@ namespace ValueProviders
 
 		string[] GetNameChoices()
 		{
-			return this.parent.Definition.GetValueType();
+			return this.parent.Definition.GetColumnNames();
 		}
 
 		string GetValueForEdit()
