@@ -57,7 +57,7 @@ internal class DifferenceColumn : DoubleColumnBase
                 case Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Number:
                     // Number differences are converted out of base units using the target's units
                     // and currency settings.
-                    return ComponentExtensions.UnitConversions.FromBaseUnits(this.target.GetUnitType(), this.target.valueExpression.GetUnitCode(), (ComponentExtensions.ICurrencyAware)GetTarget(), num2);
+                    return ComponentExtensions.UnitConversions.FromBaseUnits(this.target.GetUnitType(), this.target.valueExpression.GetUnitCode(), (ComponentExtensions.ICurrencyAware)GetStatisticsSettings(), num2);
                 case Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Integer:
                     {
                         if (double.IsNaN(num2))
@@ -66,7 +66,7 @@ internal class DifferenceColumn : DoubleColumnBase
                             return int.MinValue;
                         }
 
-                        return (int)ComponentExtensions.UnitConversions.FromBaseUnits(this.target.GetUnitType(), this.target.valueExpression.GetUnitCode(), (ComponentExtensions.ICurrencyAware)GetTarget(), num2);
+                        return (int)ComponentExtensions.UnitConversions.FromBaseUnits(this.target.GetUnitType(), this.target.valueExpression.GetUnitCode(), (ComponentExtensions.ICurrencyAware)GetStatisticsSettings(), num2);
                     }
                 case Dorvetec.DorvetecEnums.TargetExpressionDataFormat.DateTime:
                     {

@@ -55,7 +55,7 @@ internal class RiskDeltaColumn : DoubleColumnBase
                 case Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Number:
                     // Number differences are converted out of base units with the target's unit
                     // and currency settings.
-                    return ComponentExtensions.UnitConversions.FromBaseUnits(this.target.GetUnitType(), this.target.valueExpression.GetUnitCode(), (ComponentExtensions.ICurrencyAware)GetTarget(), num2);
+                    return ComponentExtensions.UnitConversions.FromBaseUnits(this.target.GetUnitType(), this.target.valueExpression.GetUnitCode(), (ComponentExtensions.ICurrencyAware)GetStatisticsSettings(), num2);
                 case Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Integer:
                     {
                         if (double.IsNaN(num2))
@@ -64,7 +64,7 @@ internal class RiskDeltaColumn : DoubleColumnBase
                             return int.MinValue;
                         }
 
-                        return (int)ComponentExtensions.UnitConversions.FromBaseUnits(this.target.GetUnitType(), this.target.valueExpression.GetUnitCode(), (ComponentExtensions.ICurrencyAware)GetTarget(), num2);
+                        return (int)ComponentExtensions.UnitConversions.FromBaseUnits(this.target.GetUnitType(), this.target.valueExpression.GetUnitCode(), (ComponentExtensions.ICurrencyAware)GetStatisticsSettings(), num2);
                     }
                 case Dorvetec.DorvetecEnums.TargetExpressionDataFormat.DateTime:
                     {

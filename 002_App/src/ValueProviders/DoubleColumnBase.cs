@@ -44,10 +44,10 @@ internal abstract class DoubleColumnBase : ColumnDescriptorBase
         }
     }
     /// <summary>
-    /// Hides the base GetTarget inside this hierarchy and returns the target's statistics settings,
-    /// which DifferenceColumn and RiskDeltaColumn cast to ICurrencyAware for unit conversion.
+    /// The target's statistics settings, which DifferenceColumn and RiskDeltaColumn cast to
+    /// ICurrencyAware for unit conversion.
     /// </summary>
-    protected new Calendars.UnitConversions GetTarget() {
+    protected Calendars.UnitConversions GetStatisticsSettings() {
         return this.target?.GetStatisticsSettings();
     }
 
