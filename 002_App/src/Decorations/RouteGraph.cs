@@ -271,13 +271,13 @@ namespace Decorations
 						highlighted.Highlighted = true;
 					}
 					host.MainExit.ApplyLayoutSlot(layoutNode.MainSlot);
-					highlighted.Kind.ApplyLayoutSlot(layoutNode.AlternateSlot);
+					highlighted.AlternateExit.ApplyLayoutSlot(layoutNode.AlternateSlot);
 					highlighted.SecondAlternateExit.ApplyLayoutSlot(layoutNode.SecondSlot);
 					highlighted.Selected = layoutNode.IsBreakpoint;
 					highlighted.Visible = layoutNode.IsMarked;
 					highlighted.Enabled = layoutNode.IsSelected;
 					highlighted.Tint = layoutNode.Tint;
-					highlighted.Name = layoutNode.Caption;
+					highlighted.Caption = layoutNode.Caption;
 					if (layoutNode.Node.Element == null)
 					{
 						highlighted.Visible = layoutNode.Node.IsMarked;
@@ -778,7 +778,7 @@ namespace Decorations
 					StepExitHost host = this.FindHost(this.selection.GetSingleSelectedStep());
 					if (host != null)
 					{
-						if (host is App.Tools.HighlightedExitHost && (this.TrySelectExit(row, column, host, ((App.Tools.HighlightedExitHost)host).Kind, global::Dorvetec.Containers.StepExitType.Alternate) || this.TrySelectExit(row, column, host, ((App.Tools.HighlightedExitHost)host).SecondAlternateExit, global::Dorvetec.Containers.StepExitType.SecondAlternate)))
+						if (host is App.Tools.HighlightedExitHost && (this.TrySelectExit(row, column, host, ((App.Tools.HighlightedExitHost)host).AlternateExit, global::Dorvetec.Containers.StepExitType.Alternate) || this.TrySelectExit(row, column, host, ((App.Tools.HighlightedExitHost)host).SecondAlternateExit, global::Dorvetec.Containers.StepExitType.SecondAlternate)))
 						{
 							return true;
 						}

@@ -47,14 +47,10 @@ namespace App.Tools
             set { this.tint = value; }
         }
 
-        /// <summary>
-        /// Hides the base Name with a separate field, so the value read depends on the static type
-        /// of the reference.
-        /// </summary>
-        public new string Name
+        public string Caption
         {
-            get { return this.name; }
-            set { this.name = value; }
+            get { return this.caption; }
+            set { this.caption = value; }
         }
 
         private bool highlighted;
@@ -62,14 +58,11 @@ namespace App.Tools
         private bool visible;
         private bool enabled;
         private Color tint;
-        private string name;
+        private string caption;
         private readonly ExitTracker alternateExit;
         private readonly ExitTracker secondAlternateExit;
 
-        /// <summary>
-        /// Hides the base Kind and returns the alternate exit tracker, not an alignment mode.
-        /// </summary>
-        public new ExitTracker Kind
+        public ExitTracker AlternateExit
         {
             get { return this.alternateExit; }
         }
