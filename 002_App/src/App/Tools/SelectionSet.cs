@@ -6,7 +6,7 @@ using Decorations;
 namespace App.Tools
 {
    /// <summary>
-   /// Selection variant whose members hide the base ones with different behaviour.
+   /// Selection that adds an item only when absent and can be emptied.
    /// </summary>
    internal class SelectionSet : ItemSet
    {
@@ -36,17 +36,17 @@ namespace App.Tools
       /// <summary>
       /// Runs the action over the items the selection held before it is emptied.
       /// </summary>
-      public new void ForEachItem (Action<IPositionable> action)
+      public void ClearAndForEach (Action<IPositionable> action)
       {
          List<IPositionable> list = new List<IPositionable>(base.Items());
-         Items();
+         Clear();
          list.ForEach(action);
       }
 
       /// <summary>
-      /// Empties the selection, unlike the base Items which returns the list.
+      /// Empties the selection.
       /// </summary>
-      public new void Items ()
+      public void Clear ()
       {
          base.Items().Clear();
       }
