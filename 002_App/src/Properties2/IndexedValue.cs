@@ -15,7 +15,7 @@ namespace Properties2
         {
         }
 
-        public new TableSortKey Operations()
+        public TableSortKey GetTableReference()
         {
             // A negative stored index means no row, giving TableSortKey.Empty.
             int index = StoredValue.Integer;
