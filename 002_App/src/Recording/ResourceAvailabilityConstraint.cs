@@ -56,7 +56,7 @@ namespace Recording
             SetDescriptionLabel(requirement.ResourceName);
             // Matches are collected once here. Every matched resource gets all three handlers
             // until Clear.
-            GetOwner().CollectMatches(ref matches);
+            GetResourceRequirement().CollectMatches(ref matches);
             foreach (ResourceCandidate item in matches)
             {
                 item.GetResourceObject().ResourceState().AddAvailableCapacityChanged(stateChangedHandler);
@@ -65,7 +65,7 @@ namespace Recording
             }
         }
 
-        public new ResourceRequirement GetOwner()
+        public ResourceRequirement GetResourceRequirement()
         {
             return resourceRequirement;
         }
@@ -77,12 +77,12 @@ namespace Recording
 
         protected override bool CheckConstraintCore()
         {
-            GetOwner().Reset();
-            int requiredCount = GetOwner().ComputeNumberOfResources();
+            GetResourceRequirement().Reset();
+            int requiredCount = GetResourceRequirement().ComputeNumberOfResources();
             if (TokenRunSpace.TraceFlag)
             {
                 string format = ResourceStrings.ResourceAvailabilityCheckTrace();
-                string text = string.Format(format, OwnerObjectRunSpace.HierarchicalName, requiredCount, GetOwner().ObjectSeizeType, GetOwner().HierarchicalName);
+                string text = string.Format(format, OwnerObjectRunSpace.HierarchicalName, requiredCount, GetResourceRequirement().ObjectSeizeType, GetResourceRequirement().HierarchicalName);
                 TokenRunSpace.traceMethod(TokenRunSpace, ScopeKind.Scope0, text);
             }
             // Zero or a negative count is met at once, and the candidates from an earlier check
@@ -108,9 +108,9 @@ namespace Recording
                     // NaN and false.
                     if (matches.Count > 1)
                     {
-                        score = GetOwner().ComputeSelectionScore(item.GetResourceObject(), item.GetResourceList());
+                        score = GetResourceRequirement().ComputeSelectionScore(item.GetResourceObject(), item.GetResourceList());
                         hasHold = item.GetResourceObject().ResourceState().FindReservation(OwnerObjectRunSpace, out var hold) >= 0;
-                        holdMatches = hasHold && !GetOwner().ResourceList.IsEmpty() && (hold.GetTimeUnit()).Equals(GetOwner().ResourceList);
+                        holdMatches = hasHold && !GetResourceRequirement().ResourceList.IsEmpty() && (hold.GetTimeUnit()).Equals(GetResourceRequirement().ResourceList);
                     }
                     candidates.Add(new ResourceCandidate(item.GetResourceObject(), item.GetResourceList(), score, hasHold, holdMatches, item.GetListIndex(), units));
                     AddPendingUnits(item.GetResourceObject(), units);
@@ -121,17 +121,17 @@ namespace Recording
             if (TokenRunSpace.TraceFlag)
             {
                 string format2 = ResourceStrings.ResourceAvailabilityFoundTrace();
-                string text2 = string.Format(format2, OwnerObjectRunSpace.HierarchicalName, candidates.Count, GetOwner().ObjectSeizeType, GetOwner().HierarchicalName);
+                string text2 = string.Format(format2, OwnerObjectRunSpace.HierarchicalName, candidates.Count, GetResourceRequirement().ObjectSeizeType, GetResourceRequirement().HierarchicalName);
                 TokenRunSpace.traceMethod(TokenRunSpace, ScopeKind.Scope0, text2);
                 if (!satisfied)
                 {
-                    text2 = string.Format(ResourceStrings.ResourceAvailabilityInsufficientTrace(), requiredCount, GetOwner().ObjectSeizeType, GetOwner().HierarchicalName);
+                    text2 = string.Format(ResourceStrings.ResourceAvailabilityInsufficientTrace(), requiredCount, GetResourceRequirement().ObjectSeizeType, GetResourceRequirement().HierarchicalName);
                     TokenRunSpace.traceMethod(TokenRunSpace, ScopeKind.Scope0, text2);
                 }
             }
             if (satisfied)
             {
-                if (GetOwner().SelectionGoal != SeizeSelectionGoal.Random)
+                if (GetResourceRequirement().SelectionGoal != SeizeSelectionGoal.Random)
                 {
                     candidates.Sort(ResourceCandidate.GetComparer());
                 }
@@ -147,7 +147,7 @@ namespace Recording
 
         protected override void ReserveConstraintCore()
         {
-            int requiredCount = GetOwner().ComputeNumberOfResources();
+            int requiredCount = GetResourceRequirement().ComputeNumberOfResources();
             // This relies on the candidates left by the last CheckConstraintCore, in their sorted
             // order. The required count is computed again, so a different value takes a different
             // number of them.
@@ -165,7 +165,7 @@ namespace Recording
                 double val = Math.Max(item.GetUnitsPerResource() + (double)scopeCount - item.GetResourceObject().ResourceState().GetReservedAmount(OwnerObjectRunSpace), 0.0);
                 if (val > 0.0)
                 {
-                    item.GetResourceObject().ResourceState().AddReservation(val, double.PositiveInfinity, OwnerObjectRunSpace, TokenRunSpace, GetOwner().ResourceList);
+                    item.GetResourceObject().ResourceState().AddReservation(val, double.PositiveInfinity, OwnerObjectRunSpace, TokenRunSpace, GetResourceRequirement().ResourceList);
                 }
                 // The scope count grows after each reservation, so a later candidate for the same
                 // resource includes these units in its shortfall.
@@ -202,7 +202,7 @@ namespace Recording
         {
             // Units are computed per resource and row, so each candidate can need a different
             // amount.
-            units = GetOwner().ComputeUnitsPerResource(resource, row);
+            units = GetResourceRequirement().ComputeUnitsPerResource(resource, row);
             if (TokenRunSpace.TraceFlag)
             {
                 string format = string.Format(ResourceStrings.ResourceAvailabilityUnitsRequiredTrace(), OwnerObjectRunSpace.HierarchicalName, units, resource.HierarchicalName);
@@ -216,7 +216,7 @@ namespace Recording
             }
             // Units promised earlier in this pass count as used.
             usedCount += GetPendingUnits(resource);
-            bool conditionMet = GetOwner().IsSelectionConditionMet(resource, row);
+            bool conditionMet = GetResourceRequirement().IsSelectionConditionMet(resource, row);
             // When the resource is the owner itself, remaining capacity alone decides. Location,
             // transition and eligibility checks are skipped in that case.
             if (resource == OwnerObjectRunSpace && resource.ResourceState().AvailableCapacity() - usedCount >= units && conditionMet)
@@ -249,7 +249,7 @@ namespace Recording
             }
             // The location check uses the resource list path when the list is not empty, otherwise
             // the resource's own path. When there is no location parent it passes an empty string.
-            if (base.GetOwner().GetContext().HasSeizeRuleSetCreated() && !base.GetOwner().GetContext().IsSeizeAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), ((!GetOwner().ResourceList.IsEmpty()) ? GetOwner().ResourceList.GetInstanceName() : ((ElementRunSpace)resource).GetDisplayPath()), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
+            if (base.GetOwner().GetContext().HasSeizeRuleSetCreated() && !base.GetOwner().GetContext().IsSeizeAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), ((!GetResourceRequirement().ResourceList.IsEmpty()) ? GetResourceRequirement().ResourceList.GetInstanceName() : ((ElementRunSpace)resource).GetDisplayPath()), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
             {
                 if (TokenRunSpace.TraceFlag)
                 {
@@ -259,7 +259,7 @@ namespace Recording
                 return false;
             }
             // The transition check applies only when a resource list is set.
-            if (base.GetOwner().GetContext().HasSeizeRuleSet() && !GetOwner().ResourceList.IsEmpty() && !base.GetOwner().GetContext().IsResourceListAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), GetOwner().ResourceList.GetInstanceName(), ((ElementRunSpace)resource).GetDisplayPath(), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
+            if (base.GetOwner().GetContext().HasSeizeRuleSet() && !GetResourceRequirement().ResourceList.IsEmpty() && !base.GetOwner().GetContext().IsResourceListAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), GetResourceRequirement().ResourceList.GetInstanceName(), ((ElementRunSpace)resource).GetDisplayPath(), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
             {
                 if (TokenRunSpace.TraceFlag)
                 {
