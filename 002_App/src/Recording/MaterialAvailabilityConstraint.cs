@@ -71,14 +71,14 @@ namespace Recording
         {
             get
             {
-                return this.GetOwner().MaterialSpace;
+                return this.GetInventory().MaterialSpace;
             }
         }
         public FixedObjectRunSpace OwnerObject
         {
             get
             {
-                return this.GetOwner().ObjectSpace;
+                return this.GetInventory().ObjectSpace;
             }
         }
         public BillOfMaterialsGroupRunSpace ComponentItem
@@ -243,16 +243,16 @@ namespace Recording
             // Usage already recorded for this key, plus the lot-filtered scope when that scope
             // applies, is added to this allocation. Only the part above stock on hand is pulled
             // in. For example, with 5 allocated, 3 used and 6 on hand, 2 units are requested.
-            double num = GetOwner().GetConstraintUsage(ConstraintScope.Overall, _stockKey);
+            double num = GetInventory().GetConstraintUsage(ConstraintScope.Overall, _stockKey);
             if (ConstraintScope == ConstraintScope.ObjectControlFilteredLotID)
             {
-                num += GetOwner().GetConstraintUsage(ConstraintScope.ObjectControlFilteredLotID, _stockKey);
+                num += GetInventory().GetConstraintUsage(ConstraintScope.ObjectControlFilteredLotID, _stockKey);
             }
 
-            double num2 = Math.Max(ProjectedStockAllocation.GetAllocated() + num - GetOwner().GetQuantityByItem(_stockKey), 0.0);
+            double num2 = Math.Max(ProjectedStockAllocation.GetAllocated() + num - GetInventory().GetQuantityByItem(_stockKey), 0.0);
             if (num2 > 0.0)
             {
-                base.GetOwner().GetContext().GetStockReservationPool().Rent(GetOwner(),
+                base.GetOwner().GetContext().GetStockReservationPool().Rent(GetInventory(),
                                                     TokenRunSpace,
                                                     OwnerObjectRunSpace,
                                                     ComponentItem,
@@ -266,7 +266,7 @@ namespace Recording
                 SetQuantityAllocated(QuantityAllocated + num2);
                 if (IsBackordered && !DoubleExtensions.IsApproximatelyEqual(QuantityRemaining, QuantityBackordered, 1E-09, 0.000000000001))
                 {
-                    GetOwner().RecordBackorder(this,
+                    GetInventory().RecordBackorder(this,
                         OwnerObjectRunSpace,
                         QuantityRemaining - QuantityBackordered);
                 }
@@ -278,13 +278,13 @@ namespace Recording
 
             if (NotifiedNewDemandOrder)
             {
-                GetOwner().ResolveOrder(this);
-                GetOwner().RecordFilledCost(this, num2);
+                GetInventory().ResolveOrder(this);
+                GetInventory().RecordFilledCost(this, num2);
             }
 
             // Usage is recorded after the backorder and order updates, so later reservations on
             // the same key see this allocation.
-            GetOwner().AddConstraintUsage(ConstraintScope, _stockKey, ProjectedStockAllocation.GetAllocated());
+            GetInventory().AddConstraintUsage(ConstraintScope, _stockKey, ProjectedStockAllocation.GetAllocated());
         }
 
         /// <summary>
@@ -298,11 +298,11 @@ namespace Recording
                 IsBackordered = false;
                 if (!CheckedAllowBackorderPolicy)
                 {
-                    GetOwner().CancelOrderAllocation(this);
+                    GetInventory().CancelOrderAllocation(this);
                 }
                 else
                 {
-                    GetOwner().ProcessBackorder(this);
+                    GetInventory().ProcessBackorder(this);
                 }
             }
         }
@@ -335,7 +335,7 @@ namespace Recording
         /// </summary>
         internal override void Clear()
         {
-            SetOwner(null);
+            SetInventory(null);
             AlternativeBom = null;
             BomComponent = null;
             _stockKey = default;
@@ -364,7 +364,7 @@ namespace Recording
               loggingConstraintDescriptionPropertyInstance, constraintScopePropertyInstance,
               requestedItemConditionPropertyInstance,
               rowIndex);
-            SetOwner(inventory);
+            SetInventory(inventory);
             AlternativeBom = alternativeBom;
             BomComponent = bomComponent;
             SetLotID(lotID);
@@ -384,7 +384,7 @@ namespace Recording
             _stockKey = new ReservationKey(OwnerObjectRunSpace, _owner, ComponentItem, BomComponentItem, ComponentID, LotID);
             if ((AlternativeBom?.IsValid(TokenRunSpace, OwnerObjectRunSpace) ?? true) && (BomComponent?.IsValid(TokenRunSpace, OwnerObjectRunSpace, LotID, ComponentItem) ?? true) && base.GetOwner().GetContext().TreatStockConstraintReservationRequestsAsDemand())
             {
-                GetOwner().NotifyNewDemandOrder(this);
+                GetInventory().NotifyNewDemandOrder(this);
             }
         }
 
@@ -393,7 +393,7 @@ namespace Recording
             get { return _stockKey; }
         }
 
-        public new InventoryTracker GetOwner()
+        public InventoryTracker GetInventory()
         {
             return _owner;
         }
@@ -402,7 +402,7 @@ namespace Recording
         /// The stock-change handler follows the owner, so a constraint never receives events from
         /// an owner it has left.
         /// </summary>
-        private void SetOwner(InventoryTracker owner)
+        private void SetInventory(InventoryTracker owner)
         {
             if (owner != _owner)
             {
@@ -414,7 +414,7 @@ namespace Recording
 
         public bool StockReservationExists()
         {
-            return GetOwner().GetCountByItem(_stockKey) > 0;
+            return GetInventory().GetCountByItem(_stockKey) > 0;
         }
 
         public double Quantity
@@ -468,7 +468,7 @@ namespace Recording
                 _quantityRemainingMultiplier = value;
                 if (IsBackordered && !DoubleExtensions.IsApproximatelyEqual(QuantityRemaining, QuantityBackordered, 1E-09, 0.000000000001))
                 {
-                    GetOwner().RecordBackorder(this, OwnerObjectRunSpace, QuantityRemaining - QuantityBackordered);
+                    GetInventory().RecordBackorder(this, OwnerObjectRunSpace, QuantityRemaining - QuantityBackordered);
                 }
             }
         }
@@ -513,7 +513,7 @@ namespace Recording
                                                       ScopeKind.Scope0,
                                                       traceEntry);
                         }
-                        GetOwner().RecordBackorder(this, OwnerObjectRunSpace, 0.0 - QuantityRemaining);
+                        GetInventory().RecordBackorder(this, OwnerObjectRunSpace, 0.0 - QuantityRemaining);
                     }
                     _isBackordered = value;
                     if (_isBackordered)
@@ -534,7 +534,7 @@ namespace Recording
                                                       ScopeKind.Scope0,
                                                       traceEntry);
                         }
-                        GetOwner().RecordBackorder(this, OwnerObjectRunSpace, QuantityRemaining);
+                        GetInventory().RecordBackorder(this, OwnerObjectRunSpace, QuantityRemaining);
                     }
                 }
             }
@@ -640,7 +640,7 @@ namespace Recording
             {
                 if (base.GetOwner().GetContext().TreatStockConstraintReservationRequestsAsDemand() && !NotifiedNewDemandOrder)
                 {
-                    GetOwner().NotifyNewDemandOrder(this);
+                    GetInventory().NotifyNewDemandOrder(this);
                 }
 
                 if (CheckedAllowBackorderPolicy && !IsBackordered)
