@@ -26,11 +26,7 @@ namespace Recording {
             // subscribed and matched later.
             this.scheduledEventHandler = new EventHandler<ScheduledEventArgs>(this.OnScheduledEvent);
         }
-        /// <summary>
-        /// Hides the base GetOwner: on this type it returns the condition name, not the manager.
-        /// Call base.GetOwner() for the manager.
-        /// </summary>
-        public new string GetOwner() {
+        public string GetConditionName() {
             return this.conditionName;
         }
         private void SetConditionName(string value) {
@@ -51,16 +47,16 @@ namespace Recording {
         }
         protected override bool CheckConstraintCore() {
             if(this.TokenRunSpace.TraceFlag) {
-                string message = string.Format(ResourceStrings.TraceCheckExpressionConstraint(), this.OwnerObjectRunSpace.HierarchicalName, this.GetOwner());
+                string message = string.Format(ResourceStrings.TraceCheckExpressionConstraint(), this.OwnerObjectRunSpace.HierarchicalName, this.GetConditionName());
                 this.TokenRunSpace.traceMethod(this.TokenRunSpace, ScopeKind.Scope0, message);
             }
             // Positive means satisfied; zero or a negative value means the work is held up.
             bool result = (double)this.conditionExpression.Resolve(this.GetTokenRunSpace(), this.GetTokenRunSpace().ParentRunSpace, this.RepeatGroupRowIndex) > 0d;
             if(this.TokenRunSpace.TraceFlag) {
-                string resultMessage = string.Format(ResourceStrings.TraceExpressionConstraintResult(), this.OwnerObjectRunSpace.HierarchicalName, this.GetOwner(), result ? "True" : "False");
+                string resultMessage = string.Format(ResourceStrings.TraceExpressionConstraintResult(), this.OwnerObjectRunSpace.HierarchicalName, this.GetConditionName(), result ? "True" : "False");
                 this.TokenRunSpace.traceMethod(this.TokenRunSpace, ScopeKind.Scope0, resultMessage);
                 if(!result) {
-                    resultMessage = string.Format(ResourceStrings.TraceExpressionConstraintFailed(), this.GetOwner());
+                    resultMessage = string.Format(ResourceStrings.TraceExpressionConstraintFailed(), this.GetConditionName());
                     this.TokenRunSpace.traceMethod(this.TokenRunSpace, ScopeKind.Scope0, resultMessage);
                 }
             }
