@@ -26,10 +26,9 @@ namespace Recording
         }
 
         /// <summary>
-        /// Hides the base Model and returns the per-layer output buffers; they hold the activations
-        /// of the last run.
+        /// The per-layer output buffers; they hold the activations of the last run.
         /// </summary>
-        public new float[][] Model => _layerOutputs;
+        public float[][] LayerOutputs => _layerOutputs;
 
         protected override float RunCore(float[] inputs)
         {
