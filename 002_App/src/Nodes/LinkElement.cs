@@ -516,9 +516,9 @@ namespace Nodes
                 new DelegatedProperty<double>(() => GetDefaultHeight(), value => SetDefaultHeight(value), null, null, null, null, null, null, null)));
             // The colour row edits the definition-level colour, and changes made there refresh
             // existing instances through SetColor.
-            items.Add(new TreeItem(ResourceStrings.LinkLinkColorDisplayName(), category, GetOwnInstance(), DefaultColor, PropertyGridFeel.color,
+            items.Add(new TreeItem(ResourceStrings.LinkLinkColorDisplayName(), category, GetColor(), DefaultColor, PropertyGridFeel.color,
                 ResourceStrings.LinkLinkColorDescription(),
-                new DelegatedProperty<Color>(() => GetOwnInstance(), value => SetColor(value), null, null, null, null, null, null, null)));
+                new DelegatedProperty<Color>(() => GetColor(), value => SetColor(value), null, null, null, null, null, null, null)));
         }
 
         /// <summary>
@@ -539,7 +539,7 @@ namespace Nodes
         /// <summary>
         /// Gets the display color for new instances of the <see cref="LinkElement"/>.
         /// </summary>
-        public new Color GetOwnInstance()
+        public Color GetColor()
         {
             return this._color;
         }
@@ -688,7 +688,7 @@ namespace Nodes
             // therefore saves the inherited value, and once reloaded it no longer follows its
             // base.
             XmlFormatter.WriteEnumAttribute(writer, "FlowConstraintMode", FlowConstraintMode);
-            XmlFormatter.WriteColorAttribute(writer, "Color", GetOwnInstance());
+            XmlFormatter.WriteColorAttribute(writer, "Color", GetColor());
         }
 
         protected override void ReadAttributesFromXml(XmlReader reader, XmlReadContext context)

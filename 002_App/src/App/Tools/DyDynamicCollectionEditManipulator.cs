@@ -267,7 +267,7 @@ namespace App.Tools
                 // The points are the list of points of the line 
                 ((IDrawable)vConstructionLine).SetPoints(vPoints);
                 // The color is the link element's, or the default link color
-                Color color = vLinkElement != null ? vLinkElement.GetOwnInstance() : LinkElement.DefaultColor;
+                Color color = vLinkElement != null ? vLinkElement.GetColor() : LinkElement.DefaultColor;
                 // The style is applied once when the polyline is created; later calls only refresh
                 // the points, so a link element chosen afterwards does not recolor it.
                 TexturedPath.ApplyStyle(vConstructionLine, null, VisualKind.Kind0, 0d, 1d, color, 0d, true);
@@ -378,7 +378,7 @@ namespace App.Tools
                 {
                     IShapeRenderer dl = vVisualizedModel.Display.GetMaterialSet();
 
-                    TexturedPath.ApplyStyle(dl, null, VisualKind.Kind0, 0d, 1d, (vLinks[i].Definition as LinkElement).GetOwnInstance(), 0d, true);
+                    TexturedPath.ApplyStyle(dl, null, VisualKind.Kind0, 0d, 1d, (vLinks[i].Definition as LinkElement).GetColor(), 0d, true);
 
                     ((IDrawable)dl).SetPoints(vPoints[i]);
 
