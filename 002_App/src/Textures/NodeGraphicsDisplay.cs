@@ -271,7 +271,7 @@ namespace Textures
                                                     SymbolGraphics startDisplay = context.GetDisplay(startNode) as SymbolGraphics;
                                                     if (startDisplay != null)
                                                     {
-                                                        Vector3 start = startDisplay.GetDisplayGroup();
+                                                        Vector3 start = startDisplay.GetSymbolOffset();
                                                         // Start position comes from the source display, with
                                                         // zero location data, identity rotation and no path
                                                         // points.

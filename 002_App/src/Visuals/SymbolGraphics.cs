@@ -270,7 +270,7 @@ namespace Visuals
 				}
 				if (this.agentTracker != null && this.currentSymbol != null)
 				{
-                    Vector3 offset = this.GetDisplayGroup();
+                    Vector3 offset = this.GetSymbolOffset();
 					if (contextStack != null)
 					{
 						this.agentTracker.PlaceAgents( contextStack, offset, this.displayGroup );
@@ -333,7 +333,7 @@ namespace Visuals
 			this.UpdateTextIndicator( host );
 			base.UpdateGraphics( reason, host, context, scale, parentGroup, runSpace, contextStack );
 		}
-        internal new Vector3 GetDisplayGroup()
+        internal Vector3 GetSymbolOffset()
         {
             Symbol overrideSymbol = this.owner.OverrideSymbol;
             // The override symbol's center wins; otherwise the current symbol's center is used,
