@@ -190,8 +190,7 @@ namespace AllocationModel
 								return true;
 							}
 						}
-
-						return null;
+						// Otherwise the entity's own normal rules below decide.
 					}
 				}
 			}
