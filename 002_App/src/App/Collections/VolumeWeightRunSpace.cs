@@ -302,13 +302,14 @@ namespace App.Collections
         }
 
         /// <summary>
-        /// Subscription is only to the movement state, so changes only to the creation-time values
-        /// do not invalidate the cache.
+        /// Subscription is only to the volume and weight states, so changes only to the
+        /// creation-time values do not invalidate the cache.
         /// </summary>
         protected override void NotifyQueueItemInsertedCore(App.Experiments.QueueEntry<Nodes.TravelingEntity> element)
         {
             // Listen for changes to the item's state.
             element.GetItem().GetVolumeState().AddSubscription(this.ChangeHandler, default(Nullable<StateInstance.NotificationScope>));
+            element.GetItem().GetWeightState().AddSubscription(this.ChangeHandler, default(Nullable<StateInstance.NotificationScope>));
 
             this.Invalidate();
             base.NotifyQueueItemInsertedCore(element);
@@ -322,6 +323,7 @@ namespace App.Collections
         {
             // Stop listening for changes to the item's state.
             element.GetItem().GetVolumeState().RemoveSubscription(this.ChangeHandler, default(Nullable<StateInstance.NotificationScope>));
+            element.GetItem().GetWeightState().RemoveSubscription(this.ChangeHandler, default(Nullable<StateInstance.NotificationScope>));
 
             this.Invalidate();
             base.NotifyQueueItemRemovedCore(element);
