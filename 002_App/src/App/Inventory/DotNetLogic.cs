@@ -622,7 +622,7 @@ namespace App.Inventory
         }
 
         /// <summary>
-        /// Rows from builds before 218 lacked a stored value for column 20. The last row is set to
+        /// Rows from builds before 218 lacked a stored value for column 22. The last row is set to
         /// DuringEntireProcessingState so that older models keep their loaded behaviour.
         /// </summary>
         public override void LoadOldDefaultValuesForLoadFrom(XmlReadContext reader)
@@ -633,7 +633,7 @@ namespace App.Inventory
                 // Only the final row is adjusted. The row-count check before it keeps an empty
                 // table from indexing at -1.
                 int lastIndex = GetDefinition().Rows.Count - 1;
-                GetDefinition().Rows[lastIndex][20].StringValue = ConstraintScope.DuringEntireProcessingState.ToString();
+                GetDefinition().Rows[lastIndex][22].StringValue = ConstraintScope.DuringEntireProcessingState.ToString();
             }
 
             // The base load runs after the adjustment, so it sees the upgraded cell value.
