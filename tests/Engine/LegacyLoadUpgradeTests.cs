@@ -14,6 +14,18 @@ namespace Tests.Engine
         }
 
         [Fact]
+        public void MaterialRankingExpressionOfVersion43LoadsIntoAllocationRankingExpression()
+        {
+            var services = new Constraints.ServiceContainer();
+            var material = (Hosting.ElementDefinition)App.Inventory.MaterialDefinition.FindDefinition("Steel", services).Definition;
+
+            var property = material.GetPropertyForLoad("RankingExpression", ReadingVersion(services, 43));
+
+            Assert.NotNull(property);
+            Assert.Equal("AllocationRankingExpression", property.Name);
+        }
+
+        [Fact]
         public void ConstraintRowOfVersion217GetsTheScopeAndKeepsItsLoggingItem()
         {
             var services = new Constraints.ServiceContainer();

@@ -462,7 +462,7 @@ namespace App.Inventory
 			}
 			if (context.GetFileVersion() < 44 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "RankingExpression"))
 			{
-				return GetRootPropertyGroup().FindProperty("AlllocationRankingExpression", FactoryFlag.Flag0);
+				return GetRootPropertyGroup().FindProperty("AllocationRankingExpression", FactoryFlag.Flag0);
 			}
 			if (context.GetFileVersion() < 87 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "LogUsage"))
 			{
