@@ -118,8 +118,8 @@ internal class StateCollection : IEnumerable<StateVariableDefinition>, IEnumerab
 
     public void MoveState(int oldIndex, int newIndex)
     {
-        // This check only rejects the call when both indexes are out of range.
-        if (oldIndex >= Count && newIndex >= Count)
+        // This check rejects the call when either index is out of range.
+        if (oldIndex >= Count || newIndex >= Count)
             throw new ArgumentException("Bad index for move");
         var state = GetStateAt(oldIndex);
         States.RemoveAt(oldIndex);
