@@ -105,8 +105,8 @@ namespace Bindings
                 {
                     return $"{to.InstanceName} - {text} {{0}} ({to.Container.Name})";
                 }
-                // Unlike the step branch, this one reads the owner without a null check.
-                if (!string.IsNullOrWhiteSpace(repeatGroup.Owner.InstanceName))
+                // A group with no owner, or an unnamed one, gets the plain title.
+                if (!string.IsNullOrWhiteSpace(repeatGroup.Owner?.InstanceName))
                 {
                     return repeatGroup.Owner.InstanceName + " - " + text + " {0}";
                 }
