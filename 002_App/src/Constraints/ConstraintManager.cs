@@ -60,7 +60,7 @@ namespace Constraints
         private readonly Dictionary<ObjectRunSpace, int> requestScopeCounts = new Dictionary<ObjectRunSpace, int>();
         private readonly Dictionary<ObjectRunSpace, List<ConstraintBase>> requestConstraintsByObject = new Dictionary<ObjectRunSpace, List<ConstraintBase>>();
         private readonly Stack<List<ConstraintBase>> constraintListPool = new Stack<List<ConstraintBase>>();
-        private readonly Dictionary<int, AllocationGroup> componentGroups = new Dictionary<int, AllocationGroup>();
+        private readonly Dictionary<(ConstraintLogicRunSpace, int), AllocationGroup> componentGroups = new Dictionary<(ConstraintLogicRunSpace, int), AllocationGroup>();
 
         public ConstraintManager(ModelRun modelRun)
         {
@@ -292,17 +292,17 @@ namespace Constraints
             while (handler != assumed);
         }
 
-        internal AllocationGroup CreateComponentGroup(int runIndex, Definitions.TokenRunSpace2 token, ObjectRunSpace parentObject, BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string lotID)
+        internal AllocationGroup CreateComponentGroup(ConstraintLogicRunSpace constraintLogicRunSpace, int runIndex, Definitions.TokenRunSpace2 token, ObjectRunSpace parentObject, BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string lotID)
         {
             AllocationGroup bomGroupRun = GetContext().GetAllocationGroupPool().Rent(token, parentObject, billOfMaterialsGroupRunSpace, lotID);
-            componentGroups.Add(runIndex, bomGroupRun);
+            componentGroups.Add((constraintLogicRunSpace, runIndex), bomGroupRun);
             return bomGroupRun;
         }
 
-        internal AllocationGroup FindComponentGroup(int runIndex)
+        internal AllocationGroup FindComponentGroup(ConstraintLogicRunSpace constraintLogicRunSpace, int runIndex)
         {
             AllocationGroup bomGroupRun;
-            componentGroups.TryGetValue(runIndex, out bomGroupRun);
+            componentGroups.TryGetValue((constraintLogicRunSpace, runIndex), out bomGroupRun);
             return bomGroupRun;
         }
 
@@ -508,10 +508,10 @@ namespace Constraints
                 case BOMActionRules.MaterialFromBOM:
                     if (billOfMaterialsRunSpace != null)
                     {
-                        // The component group is keyed by runIndex, so this row's group can be
-                        // found again with FindComponentGroup. Dictionary.Add throws if the same
-                        // runIndex already has a group before ClearAll runs.
-                        AllocationUnit bomInputsRun = CreateComponentGroup(runIndex, GetObjectContext(), constrainedObject, (BillOfMaterialsGroupRunSpace)null, lotID).AddUnit(billOfMaterialsRunSpace.GetRootGroup());
+                        // The component group is keyed by logic element and runIndex, so this
+                        // row's group can be found again with FindComponentGroup. Dictionary.Add
+                        // throws if the same row already has a group before ClearAll runs.
+                        AllocationUnit bomInputsRun = CreateComponentGroup(constraintLogicRunSpace, runIndex, GetObjectContext(), constrainedObject, (BillOfMaterialsGroupRunSpace)null, lotID).AddUnit(billOfMaterialsRunSpace.GetRootGroup());
                         using (ReadOnlyListView<ComponentQuantityRange>.ListViewEnumerator components = billOfMaterialsRunSpace.ComponentRows.GetListEnumerator())
                         {
                             while (components.MoveNext())
@@ -550,7 +550,7 @@ namespace Constraints
                     {
                         return;
                     }
-                    AllocationGroup bomGroupRun = CreateComponentGroup(runIndex, GetObjectContext(), constrainedObject, billOfMaterialsGroupRunSpace, lotID);
+                    AllocationGroup bomGroupRun = CreateComponentGroup(constraintLogicRunSpace, runIndex, GetObjectContext(), constrainedObject, billOfMaterialsGroupRunSpace, lotID);
                     using (ReadOnlyListView<BomGroupQuantityRange>.ListViewEnumerator groups = billOfMaterialsGroupRunSpace.GroupRows.GetListEnumerator())
                     {
                         while (groups.MoveNext())

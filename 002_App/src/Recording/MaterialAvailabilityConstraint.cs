@@ -206,7 +206,7 @@ namespace Recording
             // allocated.
             if (StockAvailabilityCheckResult == null)
             {
-                AllocationGroup repeatingPropertyForInstance = base.GetOwner().FindComponentGroup(RepeatGroupRowIndex);
+                AllocationGroup repeatingPropertyForInstance = base.GetOwner().FindComponentGroup(LogicRunSpace, RepeatGroupRowIndex);
                 if (repeatingPropertyForInstance != null)
                 {
                     repeatingPropertyForInstance.TryAllocate(AllowPartialAllocationType.Never);
