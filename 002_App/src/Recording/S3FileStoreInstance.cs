@@ -279,15 +279,15 @@ internal class LocalFileStoreInstance : IFileStore
 
     /// <summary>
     /// Leading and trailing slashes are trimmed so Path.Combine does not treat location or path as
-    /// rooted and drop the store folder. A path that still fails PathNormalizer.IsRelativePath after combining
-    /// is rejected.
+    /// rooted and drop the store folder. A combined path that is still rooted or climbs above the
+    /// store folder fails PathNormalizer.IsRelativePath and is rejected.
     /// </summary>
     private string ResolvePath(string location, string path)
     {
         location = TrimSlashes(location);
         string relativePath = path == null ? location : Path.Combine(location, TrimSlashes(path));
         string fullPath = Path.Combine(GetFolderPath(), relativePath);
-        if (!Path.IsPathRooted(relativePath) && !PathNormalizer.IsRelativePath(relativePath, Path.DirectorySeparatorChar))
+        if (!PathNormalizer.IsRelativePath(relativePath, Path.DirectorySeparatorChar))
         {
             throw new InvalidOperationException("Relative path '" + relativePath + "' is invalid.");
         }
