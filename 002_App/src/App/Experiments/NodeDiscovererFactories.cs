@@ -179,7 +179,7 @@ namespace App.Experiments {
         }
         else {
           // If the exe does not exist, call the dll directly.
-          exeArgs = System.IO.Path.GetFullPath(HostProcess.ResolvePath(exePath)) + " " + exeArgs;
+          exeArgs = "\"" + System.IO.Path.GetFullPath(HostProcess.ResolvePath(exePath)) + "\" " + exeArgs;
           exePath = "dotnet";
         }
       }
