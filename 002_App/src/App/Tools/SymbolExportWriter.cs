@@ -44,15 +44,15 @@ internal class SymbolExportWriter : ItemsDocumentWriter
             if (matToWrite < Materials.Count)
             {
                 XmlW.WriteStartElement("Materials");
-                // Null materials are skipped but not counted, so the stored count can fall short
-                // of Materials.Count and the loop can run again over the same range.
+                // Null materials are skipped but still counted, so the stored count reaches
+                // Materials.Count and a later batch does not write the same range again.
                 for (var i = matToWrite; i < Materials.Count; i++)
                 {
                     if (Materials[i] != null)
                     {
                         Materials[i].WriteXml(XmlW, this);
-                        matToWrite++;
                     }
+                    matToWrite++;
                 }
 
                 writtenCounts[mString] = matToWrite;
