@@ -36,8 +36,8 @@ namespace Calendars
             parameterView = new ReadOnlyListView<ScriptParameter>(parameters);
             parentObjDef = parent;
 
-            // A null parent leaves the logger and the context unset, so Log fails on the null
-            // context until one is set.
+            // A null parent leaves the logger and the context unset, so Log writes nothing and
+            // treats debug logging as off.
             if (parent != null)
             {
                 messageLogger = ScriptHostSetup.ResolveLogger(parent.Context);
@@ -50,7 +50,7 @@ namespace Calendars
         {
             // Debug messages are written only while the context has logging on; Information and
             // higher are always passed to the logger, if there is one.
-            if (GetContext().GetDebugLogging() || level > LogLevel.Debug)
+            if (GetContext()?.GetDebugLogging() == true || level > LogLevel.Debug)
                 messageLogger?.LogMessage(message);
         }
 
