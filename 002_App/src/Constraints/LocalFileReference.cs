@@ -172,9 +172,10 @@ namespace Constraints
 
     private static string MakeRelativeToProject(string path, string projectFileName)
     {
-      string directory = PathNormalizer.RemoveEmptySuffixFromPath(System.IO.Path.GetDirectoryName(projectFileName));
-      // The comparison ignores case. The project folder prefix is removed and trailing separators
-      // are trimmed; a path outside the folder is returned unchanged.
+      string directory = PathNormalizer.EnsureTrailingSeparator(PathNormalizer.RemoveEmptySuffixFromPath(System.IO.Path.GetDirectoryName(projectFileName)));
+      // The comparison ignores case. The project folder prefix is removed with its separator, so
+      // the rest is relative, and trailing separators are trimmed; a path outside the folder is
+      // returned unchanged.
       return directory == null || !path.StartsWith(directory, StringComparison.OrdinalIgnoreCase) ? path : path.Substring(directory.Length).TrimEnd(System.IO.Path.DirectorySeparatorChar).TrimEnd(System.IO.Path.AltDirectorySeparatorChar);
     }
 
