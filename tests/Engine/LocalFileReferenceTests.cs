@@ -43,11 +43,13 @@ namespace Tests.Engine
         }
 
         [Fact]
-        public void FilesBesideProjectFolderOpen()
+        public void FilesOutsideProjectFolderOpen()
         {
-            // "ProjectOld" begins with the project folder's name but lies outside it.
+            // "ProjectOld" begins with the project folder's name but lies outside it; "Other" is
+            // given as a fully qualified folder.
             var found = Constraints.LocalFileReference.FindFiles(Path.Combine(folder, "ProjectOld"), projectFile, false);
             Assert.Equal(new[] { "d" }, found.Select(Read));
+            Assert.Equal("c", Read(Constraints.LocalFileReference.CreateInDirectory(Path.Combine(folder, "Other"), "c.csv", projectFile)));
         }
     }
 }

@@ -136,8 +136,8 @@ namespace Constraints
       if (directory == null)
         return path;
       // Leading and trailing slashes are stripped, so that a path starting with a slash does not
-      // replace the directory in Path.Combine.
-      path = System.IO.Path.Combine(PathNormalizer.RemoveSlashesFromStartAndEnd(directory), PathNormalizer.RemoveSlashesFromStartAndEnd(path));
+      // replace the directory in Path.Combine; a fully qualified directory keeps its root.
+      path = System.IO.Path.Combine(LocalFileReference.IsFullyQualified(directory) ? directory : PathNormalizer.RemoveSlashesFromStartAndEnd(directory), PathNormalizer.RemoveSlashesFromStartAndEnd(path));
       return path;
     }
 
