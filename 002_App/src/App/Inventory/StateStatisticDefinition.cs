@@ -236,7 +236,7 @@ namespace App.Inventory
         {
             if (statistic.GetRunContext().IsActive())
             {
-                if ((int)statistic.GetTrackedValue().GetStatus() == (int)VariableBinding.ValueStatus.Unresolved)
+                if ((int)statistic.GetTrackedValue().GetStatus() == (int)VariableBinding.ValueStatus.Resolved)
                 {
                     // When the state did not resolve, GetLastSnapshotTime returns NaN and this
                     // comparison is false, so no snapshot is taken.

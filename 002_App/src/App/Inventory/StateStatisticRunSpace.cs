@@ -48,7 +48,7 @@ namespace App.Inventory
         /// </summary>
         public double GetSnapshotValue()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Resolved)
             {
                 return double.NaN;
             }
@@ -265,7 +265,7 @@ namespace App.Inventory
         /// </summary>
         public double GetMinimumValue()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Resolved)
             {
                 return double.NaN;
             }
@@ -274,7 +274,7 @@ namespace App.Inventory
 
         public double GetMaximumValue()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Resolved)
             {
                 return double.NaN;
             }
@@ -283,7 +283,7 @@ namespace App.Inventory
 
         public double GetAverageValue()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Resolved)
             {
                 return double.NaN;
             }
@@ -292,7 +292,7 @@ namespace App.Inventory
 
         public double GetHalfWidthValue()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Resolved)
             {
                 return double.NaN;
             }
@@ -301,7 +301,7 @@ namespace App.Inventory
 
         public double GetLastValue()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Resolved)
             {
                 return double.NaN;
             }
@@ -312,7 +312,7 @@ namespace App.Inventory
 
         public double GetLastSnapshotTime()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Resolved)
             {
                 return double.NaN;
             }
@@ -325,7 +325,7 @@ namespace App.Inventory
         {
             // Nothing is reported for an unresolved state or when reporting is off for this
             // element.
-            if (GetTrackedValue().GetStatus() != VariableBinding.ValueStatus.Unresolved)
+            if (GetTrackedValue().GetStatus() != VariableBinding.ValueStatus.Resolved)
             {
                 return;
             }
@@ -399,7 +399,7 @@ namespace App.Inventory
                 // Resolution happens once per run; each later check uses the status found here.
                 SetTrackedValue(ElementResolver.ResolveStateOfType(this, instance.GetStateVariableName(), ElementResolver.StateValueDataType.Any));
 
-                if (GetTrackedValue().GetStatus() == VariableBinding.ValueStatus.Unresolved)
+                if (GetTrackedValue().GetStatus() == VariableBinding.ValueStatus.Resolved)
                 {
                     // Surrounding quotes, spaces and tabs are trimmed, so a value such as "\"Line
                     // 1\" " becomes Line 1; an empty result falls back to the defaults below.
@@ -447,7 +447,7 @@ namespace App.Inventory
 
             if (isStartOfReplication)
             {
-                if (GetTrackedValue().GetStatus() == VariableBinding.ValueStatus.Unresolved)
+                if (GetTrackedValue().GetStatus() == VariableBinding.ValueStatus.Resolved)
                 {
                     if (GetTrackedValue().IsNumber)
                     {
@@ -489,7 +489,7 @@ namespace App.Inventory
 
             if (isStartOfRun)
             {
-                if (GetTrackedValue().GetStatus() == VariableBinding.ValueStatus.Unresolved)
+                if (GetTrackedValue().GetStatus() == VariableBinding.ValueStatus.Resolved)
                 {
                     // If site objects are not ready yet, subscribing and the first snapshot are
                     // put off to OnSiteObjectsInitialized, and the method returns here.
@@ -522,7 +522,7 @@ namespace App.Inventory
         public override void Clear(DisplayMode mode)
         {
 
-            if (GetTrackedValue().GetStatus() == VariableBinding.ValueStatus.Unresolved)
+            if (GetTrackedValue().GetStatus() == VariableBinding.ValueStatus.Resolved)
             {
                 GetTrackedValue().Unsubscribe(OnTrackedValueChanged);
             }
