@@ -437,9 +437,9 @@ namespace App.Inventory
 
                     SetLogging(instance.GetLogObservations().ResolveBooleanValue(this, ParentRunSpace));
 
-                    // The condition is checked at start of run: only a value of exactly 1 turns
-                    // stopping on.
-                    stoppingConditionEnabled = instance.GetStoppingCondition().Evaluate(this, ParentRunSpace) == 1;
+                    // Stopping is turned on when a condition is given; its value is checked on
+                    // each update.
+                    stoppingConditionEnabled = instance.GetStoppingCondition().HasValueFor(this, ParentRunSpace) == 1;
 
                     statistic = new TimeWeightedStatistic(this);
                 }
