@@ -75,11 +75,13 @@ namespace App.Reservations
                 dataTableName = dataTable.Table.Name;
             }
 
-            // This reports a property error when the reference has no usable group. Reporting does
-            // not return here; the removal switch below still runs.
+            // This reports a property error when the reference has no usable group, and the token
+            // leaves through the primary exit without removing anything.
             if (dataTable.Group == null || dataTable.Group.GetModel().IsInputTable())
             {
                 ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.TableNameProperty, string.Format(ResourceStrings.ErrorRemoveRowsStepInvalidOutputTableReference(), (object)dataTableName));    
+                PrimaryExit.Execute(c, false);
+                return;
             }
 
             // Get the user choice of removing a row or clearing the entire table 
