@@ -44,7 +44,7 @@ namespace App.Tools
                 // The section is notified only when the name actually changes.
                 if (value == name) return;
                 name = value;
-                section.OnViewRemoved(this);
+                section.OnViewChanged(this);
             }
         }
         [global::System.Reflection.Obfuscation(Exclude = true)]
