@@ -14,11 +14,11 @@ namespace App.Tools {
 			return ((Visuals.ModelContext)(object)y).CreateStatusTable(points[0], points[1]);
 		}
         /// <summary>
-        /// Only ab reaches the shape; z and aa are ignored, and the fill, thin outline width and
+        /// z and aa are the width and length and ab the rotation; the fill, thin outline width and
         /// solid black style stay fixed.
         /// </summary>
         override protected void SetRectangleParams(App.Geometry.IVisualTransform y, double z, double aa, double ab) {
-            ((Expressions.Ellipse)(object)y).SetShape(1d, 1d, 4288675840u, ab, 0.02d, EvlaRex.LineStyle.Solid, 4278190080u, 0d, false);
+            ((Expressions.Ellipse)(object)y).SetShape(z, aa, 4288675840u, ab, 0.02d, EvlaRex.LineStyle.Solid, 4278190080u, 0d, false);
         }
 
 	}
