@@ -227,7 +227,7 @@ namespace Nodes
 
 		/// <summary>
 		/// True when the target names this transporter, or its population parent, directly, or when
-		/// the target's location list contains it.
+		/// the target's location list contains it or its population parent.
 		/// </summary>
 		public bool IsRiderEligible(Properties.PickupTarget entity, TravelingEntity transporter)
 		{
@@ -252,7 +252,7 @@ namespace Nodes
 						{
 							PropertyGrid.ColumnValue element = enumerator1.Current;
 							TransporterRunSpace populationMember = element.GetValue() as TransporterRunSpace;
-							if (populationMember != null && (object)((Textures.PopulationAgent)this).GetDisplayPath().Owner() == (object)populationMember)
+							if (populationMember != null && ((object)this == (object)populationMember || (object)((Textures.PopulationAgent)this).GetDisplayPath().Owner() == (object)populationMember))
 							{
 								return true;
 							}
