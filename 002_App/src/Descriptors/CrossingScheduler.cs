@@ -203,9 +203,9 @@ namespace Descriptors {
 					}
 				}
 
-				// With cancelIfNoMove, an event due now stays when a rate parameter change set the
-				// rate to zero.
-				if (cancelIfNoMove && this.eventItem.Priority() == this.calendar.CurrentHours() &&
+				// Unless cancelIfNoMove is set, an event due now stays when a rate parameter change
+				// set the rate to zero.
+				if (!cancelIfNoMove && this.eventItem.Priority() == this.calendar.CurrentHours() &&
 					this.activeQHE.IsRateParameter(this.crossIndex, parameterIndex) && this.activeQHE.GetRateValue(crossIndex) == 0) {
 					return;
 				}
