@@ -149,12 +149,12 @@ namespace Localization
             this.GetOwner().RemoveChildObject( item );
         }
 
-        public void SetItem( int index, ImportScript item )
+        protected override void SetItem( int index, ImportScript item )
         {
             ImportScript oldItem = base[index];
             if( oldItem != item )
             {
-                base[index] = item;
+                base.SetItem( index, item );
                 this.GetOwner().ReplaceChildObject( index, oldItem, item );
             }
         }
