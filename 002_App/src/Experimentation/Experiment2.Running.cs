@@ -1224,11 +1224,9 @@ namespace Experimentation
                         {
                             // For a maximised response, this scenario is bad when the other's mean
                             // exceeds it by more than the half-width. For example, current 10,
-                            // other 14, half-width 3: -10 + 14 + 3 = 7, which is not below 0, so
-                            // the current scenario is not flagged by this test. The test is
-                            // applied exactly as written, so only a negative sum marks the
-                            // scenario bad.
-                            if (-currentStatistics.Average + otherStatistics.Average + confidenceIntervals[current, other] < 0)
+                            // other 14, half-width 3: 10 - 14 + 3 = -1, which is below 0, so the
+                            // current scenario is flagged bad.
+                            if (currentStatistics.Average - otherStatistics.Average + confidenceIntervals[current, other] < 0)
                             {
                                 isGood = false;
                             }
@@ -1238,7 +1236,7 @@ namespace Experimentation
                             // The minimise case mirrors the maximise test with the sign of the
                             // mean difference flipped. Responses with any other objective never
                             // reach here, because RankResponses skips ResponseObjective.None.
-                            if (currentStatistics.Average - otherStatistics.Average + confidenceIntervals[current, other] < 0)
+                            if (-currentStatistics.Average + otherStatistics.Average + confidenceIntervals[current, other] < 0)
                             {
                                 isGood = false;
                             }
