@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Engine
 {
-    // Ranking and editing of an experiment's scenarios and response results.
+    // Ranking of an experiment's scenarios by their response results.
     public class ExperimentResultsTests
     {
         private static Experimentation.Experiment2 NewExperiment()

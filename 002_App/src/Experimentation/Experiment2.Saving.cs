@@ -815,15 +815,13 @@ namespace Experimentation
 				return;
 			editState.Exit();
 			// Deferred changes run only when the outermost edit closes, in the order they were
-			// queued.
+			// queued, and are cleared once run. A nested EndEdit keeps them queued.
 			if( !editState.IsActive )
 			{
 				foreach( Action action in pendingActions )
 					action();
+				pendingActions.Clear();
 			}
-			// Cleared after any EndEdit. A nested EndEdit that leaves the edit still open
-			// therefore also drops the changes queued so far.
-			pendingActions.Clear();
 		}
 		#endregion
 		#region TypeDescriptor
