@@ -149,14 +149,14 @@ namespace Xml
             this.GetOwner().RemoveChildObject( item );
         }
 
-        public void SetItem( int index, ExportScript item )
+        protected override void SetItem( int index, ExportScript item )
         {
             ExportScript oldItem = base[index];
             // Reference comparison: assigning the same instance again changes nothing and leaves
             // the owner's child list untouched.
             if( oldItem != item )
             {
-                base[index] = item;
+                base.SetItem( index, item );
                 this.GetOwner().ReplaceChildObject( index, oldItem, item );
             }
         }
