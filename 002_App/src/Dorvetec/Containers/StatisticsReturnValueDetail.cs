@@ -93,10 +93,20 @@ namespace Dorvetec.Containers
 				return _identifier.StatisticType;
 			}
 		}
+		/// <summary>
+		/// In the unit named in the Statistic column; NaN and infinity are left as they are.
+		/// </summary>
 		[DisplayName( "Value" )]
 		public double Value
 		{
-			get { return _value; }
+			get
+			{
+				if ( UnitType != UnitType.None && !double.IsNaN( _value ) && !double.IsInfinity( _value ) )
+				{
+					return UnitConversions.FromBaseUnits ( UnitType, GetUnitsFor( UnitType ), _calculationContext?.UnitConversions, _value );
+				}
+				return _value;
+			}
 		}
 		[Browsable ( false )]
 		public UnitType UnitType { get; set; }
