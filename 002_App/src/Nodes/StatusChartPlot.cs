@@ -1051,6 +1051,13 @@ namespace Nodes
 					this.ClearSeries();
 				}
 
+				// Leaving deferred mode clears the display's series before this update's points are
+				// added.
+				if (this.wasDeferredUpdate && y != UpdateReason.Deferred)
+				{
+					this.timeSeriesDisplay.ClearSeries();
+				}
+
 				// A newly created display, an argument expression, or a first deferred update
 				// replays the full stored history. Otherwise only this update's new points are
 				// appended.
@@ -1061,13 +1068,6 @@ namespace Nodes
 				else
 				{
 					this.AddSeriesPoints(ac, 0, ae);
-				}
-
-				// Leaving deferred mode clears the display's series after the points have been
-				// added.
-				if (this.wasDeferredUpdate && y != UpdateReason.Deferred)
-				{
-					this.timeSeriesDisplay.ClearSeries();
 				}
 			}
 
