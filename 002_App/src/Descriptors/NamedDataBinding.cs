@@ -763,10 +763,11 @@ namespace Descriptors
                         }
                     }
 
-                    // The first two groups look up columns through the table model, so they
-                    // require a non-null table. The general group uses the manager first.
-                    ApplyColumnSettings<PropertyDefinition, BoundTable>(table, (host, columnName) => host.GetModel().GetColumnDefinitions().FindProperty(columnName, FactoryFlag.Flag0), (owner, column) => owner.GetColumnBinding(column), readConnector, binding, columnSettings, columnSettingGroups);
-                    ApplyColumnSettings<StateVariableDefinition, BoundTable>(table, (host, columnName) => host.GetModel().GetInstanceFactory().GetStates().FindState(columnName), (owner, column) => owner.GetColumnBinding(column), readConnector, binding, stateSettings, stateSettingGroups);
+                    // The first two groups look up columns through the table model, or through
+                    // the manager's column lookup when there is no table. The general group uses
+                    // the manager first.
+                    ApplyColumnSettings<PropertyDefinition, BoundTable>(table, (host, columnName) => host != null ? host.GetModel().GetColumnDefinitions().FindProperty(columnName, FactoryFlag.Flag0) : manager.GetColumnByName(columnName) as PropertyDefinition, (owner, column) => owner.GetColumnBinding(column), readConnector, binding, columnSettings, columnSettingGroups);
+                    ApplyColumnSettings<StateVariableDefinition, BoundTable>(table, (host, columnName) => host != null ? host.GetModel().GetInstanceFactory().GetStates().FindState(columnName) : manager.GetColumnByName(columnName) as StateVariableDefinition, (owner, column) => owner.GetColumnBinding(column), readConnector, binding, stateSettings, stateSettingGroups);
                     ApplyColumnSettings<object, ITableBindingManager>(manager ?? table, (host, columnName) => host.GetColumnByName(columnName), (owner, column) => owner.GetColumnBinding(column), readConnector, binding, generalSettings, generalSettingGroups);
 
                     return binding;
