@@ -1260,7 +1260,7 @@ namespace Localization
 
 		public void SetLongitude(double y)
 		{
-			projection.SetLatitude(y);
+			projection.SetLongitude(y);
 			session?.SaveDefinition();
 		}
 
@@ -1271,7 +1271,7 @@ namespace Localization
 
 		public void SetLatitude(double y)
 		{
-			projection.SetLongitude(y);
+			projection.SetLatitude(y);
 			session?.SaveDefinition();
 		}
 
