@@ -2046,9 +2046,8 @@ namespace Textures
 				}
 
 				// This is reached only when no view exists yet; an excluded element gets no view
-				// from CreateView, and then the recursive call fails the same lookup and falls
-				// through to return false.
-				if ( !HasViewFor(element) )
+				// from CreateView, so for it nothing is read and false is returned.
+				if ( !HasViewFor(element) && !IsExcluded(element) )
 				{
 					// Create the view, so the saved visual can be read into it
 					SetViewPresence(element, true);
