@@ -654,8 +654,11 @@ namespace ValueProviders
       int resultIndex = ownerIndex = stackIndex - 1;
       ModelRun run = RandomStreamLocator.GetRandomStream(valueStack[ownerIndex].GetElement() as ObjectRunSpace, context);
       if (run == null)
+      {
         errorReporter.ReportError(ResourceStrings.ErrorInvalidScheduleReference(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
-      // Executes even when run is null, right after that case was reported.
+        valueStack[resultIndex] = ExpressionValue.Any;
+        return Token2.Zero;
+      }
       TaskSchedule schedule = run.GetTaskScheduleFactory().GetSchedule(this.calendar);
       valueStack[resultIndex] = new ExpressionValue(schedule);
       return Token2.Zero;
