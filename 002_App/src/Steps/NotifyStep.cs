@@ -142,7 +142,7 @@ namespace Steps
         {
             // We support optional condition of notification because of composite steps that call this step and need
             // to only notifiy under specific circumstances.
-            if (notifyCondition.EvaluateAsDouble(executionContext, executionContext.ParentRunSpace) == 0.0
+            if (notifyCondition.HasValueFor(executionContext, executionContext.ParentRunSpace) == 0.0
                 || (double)notifyCondition.EvaluateValue(executionContext, executionContext.ParentRunSpace, true) > 0)
             {
                 var probSeverity = (NotificationType)failure.GetEnumValue(executionContext, executionContext.ParentRunSpace);
