@@ -454,14 +454,14 @@ internal abstract partial class LogExpressionBase : ILogExpression, IGridObject,
                 var value = _expression.GetForeignExpressionValue(contextObj ?? new ForeignExpressionContext(parentRunSpace, associatedObjectRunSpace), parentRunSpace, rE, expressionContextRunSpace, _unitType, _unitIndex, ((LogExpressions.ElementRunSpace)parentRunSpace)?.GetRunContext().UnitConversions(), true, new ThrowingReporter());
 
                 // Formats that need a number reject any result that has a concrete non-numeric
-                // result type; only None and Any pass as number-like.
+                // result type; only Number and Any pass.
                 if ((_dataFormat == ExpressionDataFormat.Double ||
                     _dataFormat == ExpressionDataFormat.Integer ||
                     _dataFormat == ExpressionDataFormat.Bool ||
                     _dataFormat == ExpressionDataFormat.Time ||
                     _dataFormat == ExpressionDataFormat.TimeSpan ||
                     _dataFormat == ExpressionDataFormat.Color) &&
-                        value.ResultType != Dorvetec.ExpressionResultType.Nothing &&
+                        value.ResultType != Dorvetec.ExpressionResultType.Number &&
                         value.ResultType != Dorvetec.ExpressionResultType.Any)
                 {
                     // A mismatch is reported as a warning and no value is recorded, so the run
