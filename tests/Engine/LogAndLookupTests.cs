@@ -49,5 +49,23 @@ namespace Tests.Engine
                 .SelectMany(record => record.Expressions.EvaluatedResults).Select(result => result.Value.GetValue(null, expression.GetUnitType())).ToList();
             Assert.Contains(20.0, values);
         }
+
+        // The model holds an instance of Cell, which holds an instance of Part; an element reference
+        // property listing object instances offers the nested one by its dotted name.
+        [Fact]
+        public void NestedObjectInstancesAreListedWithTheirParentName()
+        {
+            var services = new Constraints.ServiceContainer();
+            var definition = NewModel(services);
+            var cell = new Textures.FixedObjectDefinition("Cell", null, null, services);
+            cell.AddFacilityElement(new Textures.FixedObjectDefinition("Part", null, null, services), Dorvetec.DorvetecEnums.ElementScope.Public, Schedules.LocationData.Origin, null);
+            definition.AddFacilityElement(cell, Dorvetec.DorvetecEnums.ElementScope.Public, Schedules.LocationData.Origin, null);
+
+            var property = new LogExpressions.ElementReferenceProperty("Target") { ReferenceType = ElementReferenceType.ObjectInstance };
+
+            string[] names = property.ValueProvider.GetValuesUnder(definition);
+            Assert.Contains("Cell.Part", names);
+            Assert.DoesNotContain("Part", names);
+        }
     }
 }

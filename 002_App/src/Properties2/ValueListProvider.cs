@@ -73,8 +73,8 @@ namespace Properties2
             }
             else if (this.listObjectInstances)
             {
-                values.AddRange(parent.ModelObjects.Select(p => p.InstanceName));
-                values.AddRange(parent.FacilityNodes.Select(p => p.InstanceName));
+                values.AddRange(parent.ModelObjects.Select(p => s + p.InstanceName));
+                values.AddRange(parent.FacilityNodes.Select(p => s + p.InstanceName));
             }
             else
             {
