@@ -334,7 +334,7 @@ namespace Properties2
             {
                 try
                 {
-                    nextValue = compiledExpression.GetExpressionValue(host, execContext, element, default(Dorvetec.DorvetecEnums.UnitType), 0, ((LogExpressions.ElementRunSpace)execContext).GetRunContext().UnitConversions(), false, new Calendars.ThrowingReporter());
+                    nextValue = compiledExpression.GetExpressionValue(host, execContext, element, default(Dorvetec.DorvetecEnums.UnitType), 0, (((LogExpressions.ElementRunSpace)execContext)?.GetRunContext() ?? ((LogExpressions.ElementRunSpace)host.ParentObjectRunSpace).GetRunContext()).UnitConversions(), false, new Calendars.ThrowingReporter());
 
                     switch (expressionEvaluation)
                     {
