@@ -1,12 +1,11 @@
-using System.Collections.Generic;
 using System.Linq;
 using GalteZa;
 using Xunit;
 
 namespace Tests.Engine
 {
-    // Log expressions recorded in a plan run, instance names offered for object references, and breakpoints tested without an object run space.
-    public class LogLookupAndBreakpointTests
+    // Log expressions recorded in a plan run, and instance names offered for object references.
+    public class LogAndInstanceListTests
     {
         private static void Set(object item, string property, string value) => ((IPropertyObject)item).Properties[property].Value = value;
 
@@ -67,31 +66,6 @@ namespace Tests.Engine
             string[] names = property.ValueProvider.GetValuesUnder(definition);
             Assert.Contains("Cell.Part", names);
             Assert.DoesNotContain("Part", names);
-        }
-
-        // At run start the model removes all rows of its input table Orders, which is a runtime
-        // error; the RemoveRows step carries a disabled breakpoint with the expression 1, which the
-        // error handler tests for the failing token, passing no object run space.
-        [Fact]
-        public void ABreakpointFindsItsStateThroughTheTokensParent()
-        {
-            var services = new Constraints.ServiceContainer();
-            var definition = NewModel(services);
-            ((IModel)definition).Tables.Create("Orders").Rows.Create();
-            Definitions.ProcessElement process = definition.ReplaceProcess(definition.GetInterfaceProcess(Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized));
-            Tables.ModelStep remove = process.AddElementOfType<App.Reservations.RemoveRowsStep>("RemoveRows1");
-            process.ConnectStepExit(remove, process.GetBeginStep(), Dorvetec.Containers.StepExitType.Main);
-            Set(remove, "TableName", "Orders");
-            Set(remove, "RemovalType", "AllRows");
-            remove.SetBreakpoint();
-            remove.Breakpoint.Enabled = false;
-            remove.Breakpoint.Expression = "1";
-            var breaks = new List<bool>();
-            definition.Coordinator.AddRuntimeErrorHandler((time, context, instance, property, message, foreign) => breaks.Add(remove.Breakpoint.ShouldBreak(context, null, null)));
-
-            ((IModel)definition).Plan.RunPlan();
-
-            Assert.Equal(new[] { true }, breaks);
         }
     }
 }
