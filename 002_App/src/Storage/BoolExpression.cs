@@ -40,14 +40,14 @@ namespace Storage
             {
                 return null;
             }
-            // Matched on the raw text, ignoring case, so "true" and "TRUE" both pass.
-            if (StringExtensions.IsSameIgnoreCase(StringValue, "True"))
+            // Matched on the normalized text, ignoring case, so "true" and "TRUE" both pass.
+            if (StringExtensions.IsSameIgnoreCase(text, "True"))
             {
                 StoredDouble = 1.0;
                 boolValue = true;
                 return null;
             }
-            if (StringExtensions.IsSameIgnoreCase(StringValue, "False"))
+            if (StringExtensions.IsSameIgnoreCase(text, "False"))
             {
                 StoredDouble = 0.0;
                 boolValue = false;
