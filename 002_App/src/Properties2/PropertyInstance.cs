@@ -326,9 +326,9 @@ namespace Properties2
 
         public virtual void SetCultureInvariantStringValue(string value, PropertyKindHelper kind) => SetStringValue(value, null, kind);
 
-        public bool HasEquivalentStringValueToDefaultString() => HasEquivalentStringValueToDefaultString(stringValue);
+        public bool HasEquivalentStringValueToDefaultString() => HasEquivalentStringValueToDefaultString(DefaultString);
 
-        public virtual bool HasEquivalentStringValueToDefaultString(string value) => string.Equals(value ?? string.Empty, DefaultString ?? string.Empty, StringComparison.Ordinal);
+        public virtual bool HasEquivalentStringValueToDefaultString(string value) => string.Equals(stringValue ?? string.Empty, value ?? string.Empty, StringComparison.Ordinal);
 
         public virtual string GetCultureInvariantStringValue() => stringValue;
 
