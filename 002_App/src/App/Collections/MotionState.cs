@@ -421,7 +421,7 @@ namespace App.Collections {
 		#region Comparison operators.
 
 		public bool Equals(MotionState y_) {
-			return track.Equals(y_.track) && travel.Equals(y_.travel) && position == y_.position && direction.Equals(y_.direction) && orientation == y_.orientation && heading == y_.heading && pitch == y_.pitch && roll == y_.roll;
+			return track.Equals(y_.track) && travel.Equals(y_.travel) && position == y_.position && direction.Equals(y_.direction) && turnAxis.Equals(y_.turnAxis) && turnEndTime == y_.turnEndTime && turnAcceleration == y_.turnAcceleration && orientation == y_.orientation && heading == y_.heading && pitch == y_.pitch && roll == y_.roll;
 		}
 
 		public override int GetHashCode() {
