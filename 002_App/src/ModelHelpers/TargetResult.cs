@@ -390,8 +390,8 @@ namespace ModelHelpers
     #region Public Methods (entire structure)
 
     /// <summary>
-    /// The struct is immutable. Each With method returns a copy and shares the same observation
-    /// list reference.
+    /// The struct is immutable. Each With method returns a copy; all but WithObservation share the
+    /// same observation list reference.
     /// </summary>
     public TargetResult WithTarget( TableTarget Subject )
     {
@@ -416,9 +416,9 @@ namespace ModelHelpers
     public TargetResult WithObservation( double Observation,
                                          BoundsType BoundsType )
     {
-      // The new observation goes into the existing list when there is one, and a list is created
-      // only when this result has none yet.
-      var sortedList = observations;
+      // The new observation goes into a copy of the existing list when there is one, so this result
+      // keeps its own observations, and a list is created only when this result has none yet.
+      var sortedList = observations == null ? null : new List<double>( observations );
       if (sortedList == null)
         sortedList = new List<double>();
 
