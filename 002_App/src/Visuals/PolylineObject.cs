@@ -239,6 +239,7 @@ namespace Visuals {
                     GetPoints()[index] = rotation * (GetPoints()[index] - center) + center;
                 }
 
+                boundsValid = false;
                 ((ChangeTracker)Owner).NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
             }
         }
