@@ -385,14 +385,15 @@ namespace Visuals
             set
             {
                 // Only the difference between the wanted and the current angle is applied, turning
-                // every point about the vertical axis through the center. The bounding box is not
-                // marked stale here.
+                // every point about the vertical axis through the center, and the bounding box is
+                // marked stale.
                 double cur = this.Rotation;
                 DorvetecTypes.Quaternion q = new DorvetecTypes.Quaternion(new DorvetecTypes.Radian(value - cur), DorvetecTypes.Vector3.UNIT_Y);
                 for (int i = 0; i < GetPoints().Count; ++i)
                 {
                     GetPoints()[i] = q * (GetPoints()[i] - center) + center;
                 }
+                boundingBoxValid = false;
                 host.NotifyChanged(this, ChangeKind.Graphics, true);
             }
         }
