@@ -61,16 +61,16 @@ internal class PathProbes
     public void Add(string key, SearchLocation location)
     {
         List<SearchLocation> list;
-        // Only the creation of a key's list happens under the lock, so concurrent first calls for
-        // one key share a single list.
+        // The list is created and added to under the lock, so concurrent calls for one key share a
+        // single list and never race with each other or with Lookup's copy.
         lock (syncRoot) {
             if (!entries.TryGetValue(key, out list)) {
                 list = new List<SearchLocation>();
                 entries[key] = list;
             }
-        }
 
-        list.Add(location);
+            list.Add(location);
+        }
     }
 
     public static IEnumerable<SearchLocation> Lookup(string key, params PathProbes[] probes)
