@@ -65,18 +65,30 @@ class VmHostManager : IDisposable
                 {
                     _availableVmSockets.Add(new(vmProcess, vmMessageTransport, socketToInternalId, allowNetworkAccess));
                 }
-                // The VM is registered before its READY wait, so if that wait throws, the VM stays
-                // in the pool and no second VM of this mode is started later.
+                // The VM is registered before its READY wait; if the connect or that wait fails, the
+                // VM and its sockets are dropped from the pool and stopped, so a later request of
+                // this mode starts a new VM.
                 _vmProcesses.Add((vmProcess, vmMessageTransport, allowNetworkAccess));
 
-                vmMessageTransport.Connect();
-
-                Trace("Connecting to primary message transport on VM...");
-
-                // Wait for READY message to ensure the guest transport is connected
-                if (!WaitForReady(vmMessageTransport, TimeSpan.FromMinutes(5)))
+                try
                 {
-                    throw new InvalidOperationException("Did not get READY message from vm host!");
+                    vmMessageTransport.Connect();
+
+                    Trace("Connecting to primary message transport on VM...");
+
+                    // Wait for READY message to ensure the guest transport is connected
+                    if (!WaitForReady(vmMessageTransport, TimeSpan.FromMinutes(5)))
+                    {
+                        throw new InvalidOperationException("Did not get READY message from vm host!");
+                    }
+                }
+                catch
+                {
+                    _availableVmSockets.RemoveAll(io => io.vm == vmProcess);
+                    _vmProcesses.RemoveAll(vm => vm.Item1 == vmProcess);
+                    vmMessageTransport.Dispose();
+                    vmProcess.Dispose();
+                    throw;
                 }
             }
 
