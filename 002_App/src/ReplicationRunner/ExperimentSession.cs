@@ -746,10 +746,14 @@ namespace ReplicationRunner
 		}
 
 		/// <summary>
-		/// Empty: the model lock stream is not closed here.
+		/// Closes the model lock stream, if any, which deletes its temporary file.
 		/// </summary>
 		public void Dispose()
 		{
+			if (this.lockFile != null)
+			{
+				this.lockFile.Dispose();
+			}
 		}
 
 		private void OnRunStarted()
