@@ -144,7 +144,7 @@ namespace Experimentation
 
 		protected override void WriteXmlBody(XmlWriter writer, ItemsDocumentWriter documentWriter)
 		{
-			IArchiveEntry entry = documentWriter.Archive.CreateEntry(string.Format($"Models\\{ModelContext.Coordinator.Name}\\NeuralNetworkModels\\{Name}.onnx"));
+			IArchiveEntry entry = documentWriter.Archive.CreateEntry($"Models\\{ModelContext.Coordinator.Name}\\NeuralNetworkModels\\{Name}.onnx");
 			using (Stream stream = entry.OpenWriteStream())
 			{
 				if (modelStream != null)
