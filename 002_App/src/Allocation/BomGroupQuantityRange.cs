@@ -138,6 +138,7 @@ namespace Allocation
 				// Any result of zero or below counts as false, so a condition returning 0.5 still
 				// passes.
 				bool flag2 = (double)this.validityCondition.Resolve(pooledRunSpace, pooledRunSpace.ParentRunSpace, this.conditionIndex) <= 0.0;
+				pooledRunSpace.Dispose();
 				if (flag2)
 				{
 					bool traceFlag4 = token.TraceFlag;
