@@ -61,9 +61,8 @@ namespace Expressions
 				else
 				{
 					var propertyValue = currentValue.PropertyGroup[property.PropertyIndex];
-					// A plain property leaves its own value on the stack, not a 0 or 1.
-					valueStack[i] = (ExpressionValue)propertyValue.Evaluate(attachedExecutionEngine, currentValue.PropertyParentRunSpace ?? objectRunSpace, null, null, true
-						, currentValue.RGRowIndex);
+					// A plain property has a value when the text in effect for the object is not blank.
+					valueStack[i] = (propertyValue.IsBlank(currentValue.PropertyParentRunSpace ?? objectRunSpace) ? 0.0 : 1.0);
 				}
 			}
 			else
