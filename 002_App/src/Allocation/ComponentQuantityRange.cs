@@ -232,6 +232,7 @@ namespace Allocation
 				// A condition result of zero or less rejects the component, the same rule the
 				// group check uses.
 				bool flag2 = (double)this.validityCondition.Resolve(pooledRunSpace, pooledRunSpace.ParentRunSpace, this.conditionIndex) <= 0.0;
+				pooledRunSpace.Dispose();
 				if (flag2)
 				{
 					bool traceFlag4 = token.TraceFlag;
