@@ -129,11 +129,14 @@ namespace App.Reservations
                     // Get the active row of the object for this table
                     LookupResult lookup = objMy.tableRowReferences.Locate(dataTable.Group, (ExecutionContext)c, dataTable.Parent, (IErrorReporter)null);
                     // The object has no active row in this table, so an error is reported against
-                    // the table name property.
+                    // the table name property, and the token leaves through the primary exit
+                    // without removing anything.
                     if (lookup.IsMissing())    
                     { 
                         ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.TableNameProperty, string.Format(
                             ResourceStrings.ErrorRemoveRowsStepObjectOrElementHasNoActiveTableReference(), (object)dataTableName)); 
+                        PrimaryExit.Execute(c, false);
+                        return;
                     }
 
                     // This deletes the row at the index of the active row that the lookup found.
