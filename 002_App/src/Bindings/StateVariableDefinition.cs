@@ -543,6 +543,10 @@ namespace Bindings
             {
                 definition.SetPropertyError(this, ResourceStrings.StateTableName());
             }
+            else if (definition != null)
+            {
+                definition.ClearPropertyError(this, ResourceStrings.StateTableName());
+            }
         }
 
         /// <summary>
