@@ -542,8 +542,9 @@ namespace Descriptors
                 attributeReader =>
                 {
                     // The values are reset for each element because the captured variables are
-                    // shared across repeated reads.
-                    columnName = null;
+                    // shared across repeated reads. A missing ColumnName is the empty name, for
+                    // which WriteColumnSettings omits the attribute.
+                    columnName = string.Empty;
                     XmlFormatter.ReadBoolAttribute(attributeReader, "ColumnName", (string value) => columnName = value);
                     configName = null;
                     XmlFormatter.ReadBoolAttribute(attributeReader, "ConfigName", (string value) => configName = value);
