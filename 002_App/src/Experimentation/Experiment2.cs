@@ -475,7 +475,7 @@ namespace Experimentation
         // grid. A move is reported to the grid as a delete followed by an add.
         private void OnEntityMoved(ContextFlags flags, int fromIndex, int toIndex)
         {
-            if (flags.Owner is not null)
+            if (flags.ParentProperty is not null)
             {
                 return;
             }
