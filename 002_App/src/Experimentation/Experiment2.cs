@@ -472,7 +472,8 @@ namespace Experimentation
         }
 
         // Moves from a nested owner are ignored, so only moves of root properties reorder the
-        // grid. A move is reported to the grid as a delete followed by an add.
+        // grid. A move is reported to the grid as a delete followed by an add. The old column
+        // index is read before the move, because afterwards another property sits at fromIndex.
         private void OnEntityMoved(ContextFlags flags, int fromIndex, int toIndex)
         {
             if (flags.ParentProperty is not null)
@@ -480,10 +481,10 @@ namespace Experimentation
                 return;
             }
             PropertyDefinition property = GetRootPropertyGroup()[fromIndex];
+            int columnIndex = this.GetVisiblePropertyIndex(fromIndex, null);
             GetRootPropertyGroup().Move(fromIndex, toIndex);
-            fromIndex = this.GetVisiblePropertyIndex(fromIndex, null);
             toIndex = this.GetVisiblePropertyIndex(toIndex, null);
-            this.NotifyEntityRemoved(fromIndex, property);
+            this.NotifyEntityRemoved(columnIndex, property);
             this.NotifyEntityAdded(toIndex, property);
         }
 
