@@ -26,6 +26,21 @@ namespace Tests.Engine
             Assert.False(definition.HasPropertyError(state));
         }
 
+        // The user adds a property to a model that already has an experiment.
+        [Fact]
+        public void APropertyAddedToAModelWithAnExperimentStaysShownInTheModel()
+        {
+            var services = new Constraints.ServiceContainer();
+            var definition = new Textures.FixedObjectDefinition("Model", null, null, services);
+            definition.Coordinator = new App.Experiments.ModelSession(definition, services);
+            ((App.Experiments.ModelSession)definition.Coordinator).AddExperiment();
+            var rate = new ModelElements.NumericProperty("Rate", Dorvetec.DorvetecEnums.NumericDataType.Real);
+
+            definition.GetRootPropertyGroup().Add(rate);
+
+            Assert.True(rate.IsVisibleIn(definition.GetRootPropertyGroup()));
+        }
+
         // The model has properties A, B and C, and its experiment shows A and C but hides B. The
         // user moves A behind B, so B takes A's old place.
         [Fact]

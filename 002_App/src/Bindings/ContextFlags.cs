@@ -238,10 +238,13 @@ namespace Bindings
             ListChanged?.Invoke(this, new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemMoved, toIndex, fromIndex));
         }
 
+        // A definition that another group owns (a model's property listed in its experiment)
+        // keeps its own group and position.
         private void Renumber(int from)
         {
             for (int i = from; i < definitions.Count; i++)
-                definitions[i].SetGroup(this, i);
+                if (definitions[i].Group == null || definitions[i].Group == this)
+                    definitions[i].SetGroup(this, i);
         }
 
         /// <summary>
